@@ -1,0 +1,46 @@
+using System;
+using System.Text;
+using System.Security.Cryptography;
+
+namespace Json
+{
+    /// <summary>
+    /// HMAC + SHA256
+    /// jose + jsonwebtoken, base64url
+    /// http://tools.ietf.org/html/draft-ietf-oauth-json-web-token-06
+    /// http://jwt.io/
+    /// </summary>
+    public class JwtToken
+    {
+        private static readonly string _base64header = "eyJhbGciOiJIUzI1NiJ9";
+
+
+        public static string encode(DefaultDictionary dic, string secret)
+        {
+            var secondary = Helper.base64url_encode(Json2.stringify(dic));
+            var result = _base64header + "." + secondary;
+            var signed = jwsign(result, secret);
+            result = result + "." + signed;
+            return result;
+        }
+
+
+        public static DefaultDictionary decode(string token) => decode(token, null);
+        public static DefaultDictionary decode(string token, string secret)
+        {
+            var split = token.Split('.');
+            if (split.Length != 3)
+                return null;
+            if (split[0] != _base64header)
+                return null;
+            if (secret != null)
+            {
+                if (split[2] != jwsign(split[0] + '.' + split[1], secret))
+                    return null;
+            }
+            return Json2.dictify(Helper.base64url_decode(split[1], Encoding.UTF8));
+        }
+
+        private static string jwsign(string token, string secret) => Helper.base64url_encode(Helper.hmacsha256(Encoding.UTF8.GetBytes(token), Encoding.UTF8.GetBytes(secret)));
+    }
+}
