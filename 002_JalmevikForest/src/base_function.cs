@@ -9,7 +9,6 @@ using System.Net;
 using System.Diagnostics;
 using System.Collections.Generic;
 using Boxa.BOXAI;
-using NoName = Boxa.BOXAI.JalmevikMath;
 
 namespace Jalmevik.Forest
 {
@@ -686,7 +685,47 @@ namespace Jalmevik.Forest
             return 1;
 
         }
+        /// <summary>
+        /// 检测升级: 需要升级时取得升级包，返回 false 让调用方退出；不需要升级返回 true
+        /// </summary>
+        public static bool AutoUpdate()
+        {
+            string ls_exe = NoName.ApplicationPath + "\\" + NoName.ModuleFileName + ".exe";
+            if (CheckUpdate(string.Empty, 0, ls_exe) == 0) return true;
+            return GetUpdatePackage() != 1;
+        }
+
+        /// <summary>
+        /// 取得本程序的升级包，保存到程序目录的 Update 下
+        /// </summary>
+        public static int GetUpdatePackage()
+        {
+            zgFile o = GetFileInfo(NoName.ApplicationPath + "\\" + NoName.ModuleFileName + ".exe");
+            return GetUpdatePack(string.Empty, 0, o.Fullname, o.Version, o.path + "Update\\" + o.Name + ".zip");
+        }
         #region 本机物理地址
+        /// <summary>
+        /// 本机第一块在用网卡的 Mac 地址，格式同 GetMac(ip)
+        /// </summary>
+        public static string GetMac()
+        {
+            foreach (System.Net.NetworkInformation.NetworkInterface ni in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
+            {
+                if (ni.NetworkInterfaceType == System.Net.NetworkInformation.NetworkInterfaceType.Loopback) continue;
+                byte[] MacAddr = ni.GetPhysicalAddress().GetAddressBytes();
+                if (MacAddr.Length == 6) return BitConverter.ToString(MacAddr, 0, 6);
+            }
+            return string.Empty;
+        }
+
+        /// <summary>
+        /// 是否以管理员身份运行
+        /// </summary>
+        public static bool IsRunAsAdmin()
+        {
+            System.Security.Principal.WindowsIdentity id = System.Security.Principal.WindowsIdentity.GetCurrent();
+            return new System.Security.Principal.WindowsPrincipal(id).IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator);
+        }
         /// <summary>
         /// 获取 远程计算机的Mac地址
         /// as_ip:针对IP地址，获取Mac地址
@@ -1029,6 +1068,14 @@ namespace Jalmevik.Forest
         }
 
         /// <summary>
+        /// 按文件自身的编码读取全部文本
+        /// </summary>
+        public static string ReadAllFormatText(string filename)
+        {
+            return readFile(filename);
+        }
+
+        /// <summary>
         /// 读使用gb2312编码的文件
         /// </summary>
         /// <param name="filename"></param>
@@ -1053,6 +1100,27 @@ namespace Jalmevik.Forest
             return System.Net.Dns.GetHostName();
         }
 
+
+        /// <summary>
+        /// 本机全部 IPv4 地址，格式为 ",ip1,ip2,"
+        /// </summary>
+        public static string GetLocalIPAddressList()
+        {
+            StringBuilder sb = new StringBuilder(",");
+            foreach (System.Net.NetworkInformation.NetworkInterface ni in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
+                foreach (System.Net.NetworkInformation.UnicastIPAddressInformation ua in ni.GetIPProperties().UnicastAddresses)
+                    if (ua.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork) sb.Append(ua.Address.ToString()).Append(",");
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// 目录下符合条件的文件，目录不存在时为空
+        /// </summary>
+        public static string[] GetDirectoryFileList(string as_path, string as_pattern, SearchOption as_option)
+        {
+            if (!Directory.Exists(as_path)) return new string[0];
+            return Directory.GetFiles(as_path, as_pattern, as_option);
+        }
 
         /// <summary>
         /// 获取本机IP

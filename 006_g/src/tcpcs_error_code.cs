@@ -1,3 +1,5 @@
+using Json;
+
 namespace g
 {
     /// <summary>

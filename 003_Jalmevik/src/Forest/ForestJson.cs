@@ -1,4 +1,5 @@
 using g;
+using Json;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -1070,7 +1071,7 @@ namespace Jalmevik.Forest
             if (keys != keysorg)
                 throw new WarningException("签名错误2!");
         }
-        public static object GetSQLJSon(this xsql sqlcn, string as_sql)
+        public static object GetSQLJSon(this Json.SqlDataAccess sqlcn, string as_sql)
         {
             List<xdic> rs1 = new List<xdic>();
             using (IDataReader vx = sqlcn.get_reader(as_sql))

@@ -1,7 +1,5 @@
 using System; 
-using g = Gobal; 
   
-using fm  = Gob.FileEx.INIFile;  
 
 using Jalmevik.Data;
 using System.Collections.Generic;

@@ -1,40 +1,43 @@
 using System;
 using System.Collections.Generic;
 
-namespace Json
+namespace g
 {
     /// <summary>
     /// 针对字符串索引集合的弱类型字典对象。
     /// 根据指定的键提取对应的值，并根据需要进行转换。
     /// 不存在的键均返回值类型的默认值，或 null。
     /// </summary>
-    public class DefaultDictionary : Dictionary<string, object>
+    public class xdic : Dictionary<string, object>
     {
         public string GetString(string name) => ToStringValue(name);
         public int GetInt32(string name) => ParseInt32(name);
         public decimal GetDecimal(string name) => ParseDecimal(name);
         public DateTime GetDateTime(string name) => ParseDateTime(name);
+        public double GetDouble(string name) => GetValue<double>(name, 0d, double.TryParse);
+        public string str(string name) => ToStringValue(name);
+        public object GetValue(string name) => this[name];
 
         /// <summary>
         /// 实例化一个忽略大小写的字典对象
         /// </summary>
-        public DefaultDictionary() : this(true) { }
+        public xdic() : this(true) { }
         /// <summary>
         /// 实例化一个字典对象
         /// </summary>
         /// <param name="ignoreCase">是否忽略大小写</param>
-        public DefaultDictionary(bool ignoreCase) : base(ignoreCase ? StringComparer.CurrentCultureIgnoreCase : StringComparer.CurrentCulture) { }
+        public xdic(bool ignoreCase) : base(ignoreCase ? StringComparer.CurrentCultureIgnoreCase : StringComparer.CurrentCulture) { }
 
         /// <summary>
         /// 实例化一个忽略大小写的字典对象并载入指定的参数行
         /// </summary>
         /// <param name="args"></param>
-        public DefaultDictionary(params object[] args) : this(true, args) { }
+        public xdic(params object[] args) : this(true, args) { }
         /// <summary>
         /// 实例化一个字典对象
         /// </summary>
         /// <param name="args"></param>
-        public DefaultDictionary(bool ignoreCase, params object[] args) : this(ignoreCase)
+        public xdic(bool ignoreCase, params object[] args) : this(ignoreCase)
         {
             // args is alternating key, value; an odd count or a non-string key throws.
             if (args.Length % 2 != 0) throw new ArgumentOutOfRangeException();
@@ -97,7 +100,10 @@ namespace Json
             return defval;
         }
     }
+}
 
+namespace Json
+{
     /// <summary>
     /// Missing keys return a fresh new T(), which is not stored in the dictionary.
     /// </summary>

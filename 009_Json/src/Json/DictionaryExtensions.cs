@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using g;
 
 namespace Json
 {
@@ -12,7 +13,7 @@ namespace Json
         /// 根据指定的路径检索弱类型字典树的值。支持“.”分隔符。
         /// 如果指定的路径不存在，则返回 null。
         /// </summary>
-        public static object query(this DefaultDictionary dic, string path)
+        public static object query(this xdic dic, string path)
         {
             // Segments are split on '.'; a segment like "a[2]" indexes a list found at key "a".
             string[] keys = path.Split('.');
@@ -25,7 +26,7 @@ namespace Json
                 int left = key.IndexOf('[');
                 if (left == -1)
                 {
-                    DefaultDictionary subdic = tree as DefaultDictionary;
+                    xdic subdic = tree as xdic;
                     if (subdic == null || !subdic.ContainsKey(key)) return null;
                     tree = subdic[key];
                 }
@@ -35,7 +36,7 @@ namespace Json
                     // Assumes the segment ends with ']' right after the number; a non-numeric
                     // index throws FormatException.
                     int index = int.Parse(key.Substring(left + 1, key.Length - (left + 1 + 1)));
-                    DefaultDictionary subdic = tree as DefaultDictionary;
+                    xdic subdic = tree as xdic;
                     if (subdic == null || !subdic.ContainsKey(newkey)) return null;
                     tree = subdic[newkey];
 
@@ -74,7 +75,7 @@ namespace Json
         /// <param name="value"></param>
         /// <param name="conditional">是否添加</param>
         /// <returns></returns>
-        public static DefaultDictionary AddConditional(this DefaultDictionary dic, string key, object value, bool conditional = true)
+        public static xdic AddConditional(this xdic dic, string key, object value, bool conditional = true)
         {
             if (conditional)
             {
@@ -90,7 +91,7 @@ namespace Json
         /// <param name="oldkey"></param>
         /// <param name="newkey"></param>
         /// <returns>如果指定的原有键不存在，则返回 false</returns>
-        public static bool RenameKey(this DefaultDictionary dic, string oldkey, string newkey)
+        public static bool RenameKey(this xdic dic, string oldkey, string newkey)
         {
             if (!dic.ContainsKey(oldkey)) return false;
             object val = dic[oldkey];
@@ -104,7 +105,7 @@ namespace Json
         /// <summary>
         /// 清空此字典并返回
         /// </summary>
-        public static DefaultDictionary empty(this DefaultDictionary dic)
+        public static xdic empty(this xdic dic)
         {
             dic.Clear();
             return dic;
@@ -113,14 +114,14 @@ namespace Json
         /// <summary>
         /// 提取指定键的值并转换为布尔值
         /// </summary>
-        public static bool booln(this DefaultDictionary dic, string name, bool defval = false) => dic[name].sbool(defval);
+        public static bool booln(this xdic dic, string name, bool defval = false) => dic[name].sbool(defval);
 
         /// <summary>
         /// 复制此字典到指定字典
         /// </summary>
         /// <param name="dicsrc"></param>
         /// <param name="dicdst"></param>
-        public static void copyTo(this DefaultDictionary dicsrc, DefaultDictionary dicdst)
+        public static void copyTo(this xdic dicsrc, xdic dicdst)
         {
             foreach (var kvp in dicsrc)
             {

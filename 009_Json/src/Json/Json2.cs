@@ -3,10 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.IO;
+using g;
 
-namespace Json
+namespace g
 {
-    public static class Json2
+    public static class xjson
     {
         public static string stringify(object obj)
         {
@@ -70,16 +71,16 @@ namespace Json
             }
         }
 
-        public static DefaultDictionary dictify(string text)
+        public static xdic dictify(string text)
         {
-            DefaultDictionary dic = new DefaultDictionary();
+            xdic dic = new xdic();
             to_dic(dic, text);
             return dic;
         }
 
-        public static DefaultDictionary to_dic(string text) => dictify(text);
+        public static xdic to_dic(string text) => dictify(text);
 
-        public static void to_dic(DefaultDictionary dic, string text)
+        public static void to_dic(xdic dic, string text)
         {
             StringBuilder sbhelper = new StringBuilder();
             using (StringReader reader = new StringReader(text))
@@ -258,14 +259,14 @@ namespace Json
             return sbhelper.ToString();
         }
 
-        private static DefaultDictionary _read_dic(StringReader reader, StringBuilder sbhelper)
+        private static xdic _read_dic(StringReader reader, StringBuilder sbhelper)
         {
-            DefaultDictionary dic = new DefaultDictionary();
+            xdic dic = new xdic();
             _read_dic(dic, reader, sbhelper);
             return dic;
         }
 
-        private static void _read_dic(DefaultDictionary dic, StringReader reader, StringBuilder sbhelper)
+        private static void _read_dic(xdic dic, StringReader reader, StringBuilder sbhelper)
         {
             // Consumes the opening '{' without checking it.
             reader.Read();
@@ -279,7 +280,7 @@ namespace Json
             if (reader.Read() != '}') throw new ArgumentException();
         }
 
-        private static bool _reader_dic_item(DefaultDictionary dic, StringReader reader, StringBuilder sbhelper)
+        private static bool _reader_dic_item(xdic dic, StringReader reader, StringBuilder sbhelper)
         {
             if (reader.Peek() == '}') return false;
             string name = _read_string(reader, sbhelper);

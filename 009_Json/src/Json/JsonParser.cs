@@ -5,17 +5,18 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Diagnostics;
+using g;
 
 namespace Json
 {
     public class JsonParser
     {
-        public static DefaultDictionary ParseDictionary(string s)
+        public static xdic ParseDictionary(string s)
         {
             j2._s = s;
             j2._pos = 0;
             j2._len = s.Length;
-            return j2.readvalue() as DefaultDictionary;
+            return j2.readvalue() as xdic;
         }
 
         public static IEnumerable<T> ParseList<T>(string s) => (new JsonParser(s).readvalue() as List<object>).Cast<T>();
@@ -100,13 +101,13 @@ namespace Json
             skipwhitespace();
             return val;
         }
-        private DefaultDictionary readdict()
+        private xdic readdict()
         {
             skipwhitespace();
             var c = read();
             if (c == -1 || c != '{') throweof();
 
-            var dic = new DefaultDictionary();
+            var dic = new xdic();
             skipwhitespace();
             if (peek() == '}')
             {

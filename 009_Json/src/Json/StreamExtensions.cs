@@ -3,9 +3,9 @@ using System.Linq;
 using System.Text;
 using System.IO;
 
-namespace Json
+namespace g
 {
-    public static class StreamExtensions
+    public static partial class xapi
     {
         #region read
 

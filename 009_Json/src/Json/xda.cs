@@ -3,35 +3,36 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using g;
 
 namespace Json
 {
     public static class DataAccessExtensions
     {
-        public static DefaultDictionary sql_to_ndic(this DataAccessBase data, string format, params object[] args)
+        public static xdic sql_to_ndic(this DataAccessBase data, string format, params object[] args)
         {
             var dic = data.sql_to_dic(true, format, args);
             return dic.Count > 0 ? dic : null;
         }
 
-        public static DefaultDictionary sql_to_dic(this DataAccessBase data, string format, params object[] args)
+        public static xdic sql_to_dic(this DataAccessBase data, string format, params object[] args)
         {
             return data.sql_to_dic(false, format, args);
         }
 
-        public static void sql_to_dic(this DataAccessBase data, DefaultDictionary dic, string format, params object[] args)
+        public static void sql_to_dic(this DataAccessBase data, xdic dic, string format, params object[] args)
         {
             data.sql_to_dic(dic, false, format, args);
         }
 
-        public static DefaultDictionary sql_to_dic(this DataAccessBase data, bool allownone, string format, params object[] args)
+        public static xdic sql_to_dic(this DataAccessBase data, bool allownone, string format, params object[] args)
         {
-            var dic = new DefaultDictionary();
+            var dic = new xdic();
             data.sql_to_dic(dic, allownone, format, args);
             return dic;
         }
 
-        public static void sql_to_dic(this DataAccessBase data, DefaultDictionary dic, bool allownone, string format, params object[] args)
+        public static void sql_to_dic(this DataAccessBase data, xdic dic, bool allownone, string format, params object[] args)
         {
             using (var table = data.get_table(format, args))
             {
@@ -46,14 +47,14 @@ namespace Json
             }
         }
 
-        public static List<DefaultDictionary> sql_to_dic_list(this DataAccessBase data, string format, params object[] args)
+        public static List<xdic> sql_to_dic_list(this DataAccessBase data, string format, params object[] args)
         {
-            var go = new List<DefaultDictionary>();
+            var go = new List<xdic>();
             data.sql_to_dic_list(go, format, args);
             return go;
         }
 
-        public static void sql_to_dic_list(this DataAccessBase data, List<DefaultDictionary> list, string format, params object[] args)
+        public static void sql_to_dic_list(this DataAccessBase data, List<xdic> list, string format, params object[] args)
         {
             using (var table = data.get_table(format, args))
             {
@@ -83,9 +84,9 @@ namespace Json
             }
         }
 
-        public static DefaultDictionary RowToDictionary(this DataRow row, DataColumnCollection cols)
+        public static xdic RowToDictionary(this DataRow row, DataColumnCollection cols)
         {
-            var dic = new DefaultDictionary();
+            var dic = new xdic();
             for (var i = 0; i < cols.Count; i++)
             {
                 dic[cols[i].ColumnName] = row[i];

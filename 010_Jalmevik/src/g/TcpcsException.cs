@@ -27,7 +27,7 @@ namespace g
         /// The message is the code's title followed by its integer value in parentheses, so a code
         /// whose value is 5 reads as title + " (错误码: 5)".
         /// </summary>
-        public TcpcsException(tcpcs_error_code code, Exception inner) : base(ErrorText.title(code) + " (错误码: " + ((int)code) + ")", inner) { }
+        public TcpcsException(tcpcs_error_code code, Exception inner) : base(xapi.get_title(code) + " (错误码: " + ((int)code) + ")", inner) { }
     }
 
     // 服务器端异常

@@ -10,7 +10,7 @@ namespace Gob.Config
     /// </summary>
     public class JsonConfig
     {
-        readonly Json.DefaultDictionary _dic_cfg;
+        readonly g.xdic _dic_cfg;
 
         /// <summary>
         /// 获取一个配置项值
@@ -53,7 +53,7 @@ namespace Gob.Config
                 // The default file is optional; without it every lookup returns null.
                 if (!File.Exists(filename))
                 {
-                    _dic_cfg = new Json.DefaultDictionary();
+                    _dic_cfg = new g.xdic();
                     return;
                 }
             }
@@ -70,14 +70,14 @@ namespace Gob.Config
         /// <param name="path">配置项路径</param>
         /// <param name="predicate">过滤条件</param>
         /// <returns>指定配置项下的一条配置项记录</returns>
-        public Json.DefaultDictionary Find(string path, Func<Json.DefaultDictionary, bool> predicate)
+        public g.xdic Find(string path, Func<g.xdic, bool> predicate)
         {
             // If the path does not resolve to a List<object>, ret is null and Cast throws
             // ArgumentNullException.
             var ret = Json.DictionaryExtensions.query(_dic_cfg, path) as System.Collections.Generic.List<object>;
             // A list item that is not a DefaultDictionary throws InvalidCastException only when it
             // is reached.
-            var data = ret.Cast<Json.DefaultDictionary>();
+            var data = ret.Cast<g.xdic>();
 
             // The first match wins; null when nothing matches.
             var dic = data.FirstOrDefault(predicate);

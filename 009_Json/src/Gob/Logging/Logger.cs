@@ -104,9 +104,9 @@ namespace Gob.Logging
                 {
                     var jc = Gob.Config.JsonConfig.Default;
                     var lc = jc["logging"];
-                    if (lc is Json.DefaultDictionary)
+                    if (lc is g.xdic)
                     {
-                        var xDic = (Json.DefaultDictionary)lc;
+                        var xDic = (g.xdic)lc;
                         var level = xDic.ToStringValue("level");
                         LogLevel llevel;
                         // An absent or unparsable level falls back to Verbose, letting everything
@@ -117,7 +117,7 @@ namespace Gob.Logging
                         }
                         var factory = new Logging.LoggerFactory();
                         // "providers" must be a list of dictionaries; any other shape throws here.
-                        var cfgs = (xDic["providers"] as List<object>).Cast<Json.DefaultDictionary>();
+                        var cfgs = (xDic["providers"] as List<object>).Cast<g.xdic>();
                         var bset = false;
                         foreach (var cfg in cfgs)
                         {

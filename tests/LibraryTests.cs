@@ -1,0 +1,53 @@
+using System.IO;
+using System.Text;
+using g;
+using Jalmevik;
+using Jalmevik.Forest;
+using Xunit;
+
+public class LibraryTests
+{
+    [Fact]
+    public void OptionCarryReadsKeysIgnoringCaseAndSavesChanges()
+    {
+        string file = Path.GetTempFileName();
+        File.WriteAllText(file, "[Main]\nServer=10.0.0.1\nTimer=7\n");
+        var ini = new OptionCarry(file);
+        Assert.Equal("10.0.0.1", ini.GetString("main", "SERVER"));
+        Assert.Equal(7, ini.GetInt32("Main", "timer", 5));
+        Assert.Equal("x", ini.GetString("Main", "Missing", "x"));
+        ini.SetString("Other", "Port", "7295");
+        ini.Save();
+        Assert.Equal("7295", new OptionCarry(file).GetString("OTHER", "port"));
+        Assert.Equal(string.Empty, new OptionCarry(file + ".none").GetString("Main", "Server"));
+    }
+
+    [Fact]
+    public void JsonParsesIntoXdicAndWritesBack()
+    {
+        var dic = xjson.to_object("{\"code\":\"01\",\"price\":\"2.5\"}") as xdic;
+        Assert.Equal(2.5, dic.GetDouble("price"));
+        Assert.Equal("01", dic.str("CODE"));
+        Assert.Null(dic.GetValue("none"));
+        Assert.Equal("01", (xjson.to_object(xjson.to_string(dic)) as xdic).GetString("code"));
+    }
+
+    [Fact]
+    public void GetTypeTellsUtf8FromLegacyText()
+    {
+        string file = Path.GetTempFileName();
+        File.WriteAllBytes(file, new byte[] { 0xC4, 0xE3, 0xBA, 0xC3 });
+        Assert.Equal(Encoding.Default, NoName.GetType(file));
+        File.WriteAllText(file, "你好", new UTF8Encoding(false));
+        Assert.Equal(Encoding.UTF8, NoName.GetType(file));
+        Assert.Equal("你好", base_function.ReadAllFormatText(file));
+    }
+
+    [Fact]
+    public void LocalAddressListIsCommaFramed()
+    {
+        string list = base_function.GetLocalIPAddressList();
+        Assert.StartsWith(",", list);
+        Assert.Contains(",127.0.0.1,", list);
+    }
+}
