@@ -8,6 +8,7 @@ using System.Text;
 using System.Globalization;
 using Boxa.Data;
 using Boxa.Mass;
+using MySqlConnector;
 
 namespace Jalmevik.Forest
 {
@@ -93,7 +94,7 @@ namespace Jalmevik.Forest
 		
 		public virtual void SetMariaDBConnection()
 		{
-			
+			Connection = new MySqlConnection();
 		}
 		
 		public virtual void SetSybaseASEConnection()
