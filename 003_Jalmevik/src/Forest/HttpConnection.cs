@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
+using System.Text;
 using g;
 using Jalmevik.Data;
 
@@ -47,19 +49,139 @@ namespace Jalmevik.Forest
         public string iniFile { get; set; }
         public string Tips { get; set; }
         public Exception ex { get; set; }
-        public bool Connect() { throw new NotSupportedException(); }
-        public bool Connect(string ConnectionString) { throw new NotSupportedException(); }
-        public bool Connect(string ls_host, int li_port) { throw new NotSupportedException(); }
+        public bool Connect()
+        {
+            IsConnected = Request("connect", new xdic()) != null;
+            return IsConnected;
+        }
+        /// <summary>
+        /// ConnectionString: "host:port"
+        /// </summary>
+        public bool Connect(string ConnectionString)
+        {
+            string[] ls_parts = ConnectionString.Split(':');
+            return Connect(ls_parts[0], int.Parse(ls_parts[1]));
+        }
+        public bool Connect(string ls_host, int li_port)
+        {
+            ServerName = ls_host;
+            ServerPort = li_port.ToString();
+            return Connect();
+        }
         public bool Connect(string ls_host, int li_port, bool iRequired) { throw new NotSupportedException(); }
         public void Open() { throw new NotSupportedException(); }
         public void Open(string aIniFile, string section) { throw new NotSupportedException(); }
-        public void Open(string aIniFile, string section, string db) { throw new NotSupportedException(); }
-        public void Close() { throw new NotSupportedException(); }
+        /// <summary>
+        /// 从 ini 的 section 读取 Server/Port(或 ServerName/ServerPort) 与 Database, db 非空时优先, 然后连接
+        /// </summary>
+        public void Open(string aIniFile, string section, string db)
+        {
+            OptionCarry option = new OptionCarry(aIniFile);
+            iniFile = aIniFile;
+            ServerName = option.GetString(section, "Server", option.GetString(section, "ServerName", ""));
+            ServerPort = option.GetString(section, "Port", option.GetString(section, "ServerPort", ""));
+            Database = db != string.Empty ? db : option.GetString(section, "Database", "");
+            Connect();
+        }
+        public void Close()
+        {
+            IsConnected = false;
+        }
+
+        /// <summary>
+        /// 向应用服务器发出一个请求: POST http://ServerName:ServerPort/as_action, 内容为 json,
+        /// 带上 ApplicationKey 与 Database. 失败时返回 null, 错误在 ErrorMessage 中
+        /// </summary>
+        private xdic Request(string as_action, xdic request)
+        {
+            ErrorMessage = string.Empty;
+            IsCompleted = 0;
+            ex = null;
+            request["key"] = ApplicationKey;
+            request["database"] = Database ?? string.Empty;
+            try
+            {
+                using (WebClient client = new WebClient())
+                {
+                    client.Encoding = Encoding.UTF8;
+                    string ls_url = string.Format("http://{0}:{1}/{2}", ServerName, ServerPort, as_action);
+                    xdic answer = xjson.to_object(client.UploadString(ls_url, xjson.to_string(request))) as xdic;
+                    if (answer.GetString("error") != string.Empty)
+                    {
+                        ErrorMessage = answer.GetString("error");
+                        return null;
+                    }
+                    RowsAffected = answer.GetInt32("rowsaffected");
+                    IsCompleted = 1;
+                    return answer;
+                }
+            }
+            catch (Exception e)
+            {
+                ex = e;
+                ErrorMessage = e.Message;
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// 执行查询, 返回字段名与数据行; 失败时为 null
+        /// </summary>
+        private object[] Query(string as_sql, out object[] columns)
+        {
+            xdic answer = Request("query", new xdic("sql", as_sql));
+            columns = answer == null ? new object[0] : answer["columns"] as object[];
+            return answer == null ? null : answer["rows"] as object[];
+        }
+
+        private static string CsvValue(object value)
+        {
+            string ls_value = value == null ? string.Empty : value.ToString();
+            if (ls_value.IndexOfAny(new char[] { ',', '"', '\r', '\n' }) < 0) return ls_value;
+            return "\"" + ls_value.Replace("\"", "\"\"") + "\"";
+        }
         public int GetDbConnectionInfo() { throw new NotSupportedException(); }
-        public string GetSQLResult(string as_sql) { throw new NotSupportedException(); }
+        /// <summary>
+        /// 查询结果为 CSV 文本: 值以逗号分隔, 行以 "\r\n" 分隔
+        /// </summary>
+        public string GetSQLResult(string as_sql)
+        {
+            object[] columns;
+            object[] rows = Query(as_sql, out columns);
+            if (rows == null) return string.Empty;
+            List<string> ls_lines = new List<string>();
+            foreach (object[] row in rows)
+                ls_lines.Add(string.Join(",", Array.ConvertAll(row, CsvValue)));
+            return string.Join("\r\n", ls_lines);
+        }
         public string GetSQLResult(string as_sql, string as_database, string as_window_name, string as_quick) { throw new NotSupportedException(); }
-        public string GetSQLString(string as_sql) { throw new NotSupportedException(); }
-        public object GetSQLJSon(string as_sql) { throw new NotSupportedException(); }
+        /// <summary>
+        /// 第一行第一列的值, 没有时为空字符串
+        /// </summary>
+        public string GetSQLString(string as_sql)
+        {
+            object[] columns;
+            object[] rows = Query(as_sql, out columns);
+            if (rows == null || rows.Length == 0) return string.Empty;
+            object value = (rows[0] as object[])[0];
+            return value == null ? string.Empty : value.ToString();
+        }
+        /// <summary>
+        /// 返回 List&lt;xdic&gt;, 每行一个以字段名为键的 xdic; 失败时为空列表
+        /// </summary>
+        public object GetSQLJSon(string as_sql)
+        {
+            object[] columns;
+            object[] rows = Query(as_sql, out columns);
+            List<xdic> list = new List<xdic>();
+            foreach (object[] row in rows ?? new object[0])
+            {
+                xdic dic = new xdic();
+                for (int i = 0; i < columns.Length; i++) dic[columns[i].ToString()] = row[i];
+                list.Add(dic);
+            }
+            return list;
+        }
         public object GetSQLJSon(string as_sql, object cfg) { throw new NotSupportedException(); }
         public object GetSQLJSon(string as_sql, object cfg, string retType) { throw new NotSupportedException(); }
         public List<string> GetSQLJSonFile(string as_sql) { throw new NotSupportedException(); }
@@ -72,7 +194,13 @@ namespace Jalmevik.Forest
         public bool GetExcelTemplate(string as_corpid) { throw new NotSupportedException(); }
         public bool GetExcelTemplate(string as_corpid, string as_lastdate) { throw new NotSupportedException(); }
         public bool GetExcelTemplate(string as_corpid, string as_lastdate, string as_path) { throw new NotSupportedException(); }
-        public bool ExecuteSQLTransaction(string as_sql) { throw new NotSupportedException(); }
+        /// <summary>
+        /// 在一个事务中执行, 全部成功才提交
+        /// </summary>
+        public bool ExecuteSQLTransaction(string as_sql)
+        {
+            return Request("execute", new xdic("sql", as_sql, "transaction", true)) != null;
+        }
         public bool ExecuteSQLTransaction(string as_sql, string as_database) { throw new NotSupportedException(); }
         public bool ExecuteSQLTransaction(string as_sql, string as_database, string as_window) { throw new NotSupportedException(); }
         public string GetProcResult(string as_sql) { throw new NotSupportedException(); }
@@ -82,7 +210,10 @@ namespace Jalmevik.Forest
         public string GetQueryResult(g.xdic dic) { throw new NotSupportedException(); }
         public string DbDateAddString(string colname, string ls_unit, int li_value) { throw new NotSupportedException(); }
         public string DbDateAddString(string as_dbms, string colname, string ls_unit, int li_value) { throw new NotSupportedException(); }
-        public bool ExecuteSQL(string as_sql) { throw new NotSupportedException(); }
+        public bool ExecuteSQL(string as_sql)
+        {
+            return Request("execute", new xdic("sql", as_sql, "transaction", false)) != null;
+        }
         public bool ExecuteSQL(string as_sql, string as_database) { throw new NotSupportedException(); }
         public bool ExecuteSQL(string ls_sql, string as_database, string ls_window_name) { throw new NotSupportedException(); }
         public bool ExecuteSQL(string ls_sql, string as_database, string ls_window_name, string as_trans) { throw new NotSupportedException(); }
@@ -94,8 +225,20 @@ namespace Jalmevik.Forest
         public string GetServerBillid(string ls_Corpid, string ls_bill_code, string ls_code_title) { throw new NotSupportedException(); }
         public string GetServerBillid(string ls_Corpid, string ls_bill_code, string ls_code_title, int li_bill_len) { throw new NotSupportedException(); }
         public string GetServerBillid(string ls_Corpid, string ls_bill_code, string ls_code_title, int li_bill_len, string as_database) { throw new NotSupportedException(); }
-        public string GetString(string sql) { throw new NotSupportedException(); }
-        public JsenTable GetSQLTable(string ls_sql) { throw new NotSupportedException(); }
+        public string GetString(string sql)
+        {
+            return GetSQLString(sql);
+        }
+        /// <summary>
+        /// 返回 JsenTable; 失败时为 null
+        /// </summary>
+        public JsenTable GetSQLTable(string ls_sql)
+        {
+            object[] columns;
+            object[] rows = Query(ls_sql, out columns);
+            if (rows == null) return null;
+            return new JsenTable(Array.ConvertAll(columns, column => column.ToString()), Array.ConvertAll(rows, row => row as object[]));
+        }
         public JsenTable GetSQLTable(string as_sql, string as_database) { throw new NotSupportedException(); }
         public JsenTable GetSQLTable(string ls_sql, string ls_database, string ls_window_name) { throw new NotSupportedException(); }
         public JsenTable GetSQLTable(string ls_sql, string ls_database, string ls_window_name, string ls_QuickSearch) { throw new NotSupportedException(); }
@@ -117,7 +260,14 @@ namespace Jalmevik.Forest
         public bool GetDirectoryFileList(string as_path, string as_filter) { throw new NotSupportedException(); }
         public bool GetDirectoryFileList(string as_path, string as_filter, string as_lastdate) { throw new NotSupportedException(); }
         public string ServerProFileString(string iniFile, string sec, string item, string defval) { throw new NotSupportedException(); }
-        public object ServiceInvoke(string func, object obj = null) { throw new NotSupportedException(); }
+        /// <summary>
+        /// 调用应用服务器的函数 func, 参数 obj; 返回其结果, 失败时为 null
+        /// </summary>
+        public object ServiceInvoke(string func, object obj = null)
+        {
+            xdic answer = Request("invoke", new xdic("func", func, "parm", obj));
+            return answer == null ? null : answer["result"];
+        }
         public string GetCommodityList(g.xdic js) { throw new NotSupportedException(); }
         public string GetCommodityInfo(g.xdic js) { throw new NotSupportedException(); }
         public string GetVipCardsList(g.xdic js) { throw new NotSupportedException(); }
