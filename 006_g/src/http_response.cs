@@ -36,7 +36,9 @@ namespace g
 
 			_http = http;
 			_ms = new MemoryStream();
-			_writer = new StreamWriter(_http.Writer, System.Text.Encoding.Default);
+			// 报头不带 BOM, 行以 CRLF 结束 (Mono 上 Encoding.Default 为带 BOM 的 UTF-8, NewLine 为 LF)
+			_writer = new StreamWriter(_http.Writer, new UTF8Encoding(false));
+			_writer.NewLine = "\r\n";
 		}
 
 		public void Write(string text)

@@ -110,6 +110,16 @@ namespace g {
                 break;
             }
 
+            // 范围内没有空闲的端口 (如同一端口上已有另一个服务的 netlog)
+            if (baseport > maxport)
+            {
+                xlog.write(xloglevel.warn, "netlog: no free port in {0}-{1}.", args[0], maxport);
+                xapi.close_socket(_listen_socket, true);
+                _listen_socket = null;
+                _exited = true;
+                return;
+            }
+
             _listen_socket.Listen(_default_back_log);
             xlog.on_write += boardcast_event;
 

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
 using System.Net;
+using Json;
 
 namespace g
 {

@@ -157,7 +157,7 @@ namespace g
 				}
 			}
 			xlog.write(xloglevel.notice, ">{0}{1}<", method, useheaders ? ":" : string.Empty);
-			MemoryStream ms = ustpcs.build_buffer_stream(flags, _memory_output, ref _memory_encrypt, ref _memory_encrypt);
+			MemoryStream ms = ustpcs.build_buffer_stream(flags, _memory_output, ref _memory_compress, ref _memory_encrypt);
 
 			// 2. 发送请求
 			ustpcs.build_request_header(ref _memory_send, ustpcs._stringmethod);

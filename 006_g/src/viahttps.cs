@@ -79,7 +79,7 @@ namespace g
 		{
 			Assembly asm = Assembly.GetEntryAssembly();
 			string wwwroot = Path.Combine(Path.GetDirectoryName(asm.Location), asm.GetName().Name);
-			string localpath = wwwroot + Request.Url.Replace('/', '\\');
+			string localpath = wwwroot + Request.Url.Replace('/', Path.DirectorySeparatorChar);
 			if (!File.Exists(localpath)) throw new http_not_found_ex();
 			FileInfo fi = new FileInfo(localpath);
 			if (!fi.DirectoryName.StartsWith(wwwroot)) throw new http_not_found_ex();
