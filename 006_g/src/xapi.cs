@@ -165,7 +165,7 @@ namespace g
         }
 
         /// <summary>
-        /// 服务的状态, 未安装时为 0. Mono 上由 mono-service 的锁文件得知入口程序集的服务是否在运行
+        /// 服务的状态, 未安装时为 0. Mono 上由 mono-service 的锁文件 (-l:/tmp/服务名.lock) 得知服务是否在运行
         /// </summary>
         public static ServiceControllerStatus get_service_status(string name)
         {
@@ -173,7 +173,7 @@ namespace g
             {
                 if (sc != null) return sc.Status;
             }
-            string lockfile = Path.Combine(Path.GetTempPath(), Path.GetFileName(Assembly.GetEntryAssembly().Location) + ".lock");
+            string lockfile = Path.Combine(Path.GetTempPath(), name + ".lock");
             if (Environment.OSVersion.Platform != PlatformID.Win32NT && File.Exists(lockfile)
                 && Directory.Exists("/proc/" + File.ReadAllText(lockfile).Trim()))
                 return ServiceControllerStatus.Running;
