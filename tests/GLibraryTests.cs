@@ -1,0 +1,159 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using g;
+using Xunit;
+
+/// <summary>
+/// The g library through the example host examples/gservice (one class, so the tests run one at a time).
+/// </summary>
+public class GLibraryTests
+{
+    static string ExampleExe => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "gservice.exe");
+
+    static int FreePort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    static void Until(Func<bool> done, int seconds = 10)
+    {
+        var end = DateTime.Now.AddSeconds(seconds);
+        while (!done() && DateTime.Now < end)
+        {
+            Application.DoEvents();
+            Thread.Sleep(20);
+        }
+    }
+
+    [Fact]
+    public void UstpCallGetsResultOrServerError()
+    {
+        int port = FreePort();
+        var listener = new tcpslistener<gservice.hello_server>();
+        listener.Start(port);
+        try
+        {
+            var c = new ustpc("127.0.0.1", port);
+            Until(() => c.getstringres("hello", "glib"));
+            Assert.Equal("hello, glib", c.Response.Result);
+
+            c.Request.New("greet", "t1");
+            c.Request.Set("name", "ustp");
+            Assert.True(c.getstringres(), c.ErrorText);
+            Assert.Equal("hello, ustp", c.Response.Result);
+            Assert.Equal("t1", c.Response.Get("target"));
+
+            Assert.False(c.getstringres("hello", ""));
+            Assert.Equal((int)tcpcs_error_code.general, c.ErrorCode);
+            Assert.Equal("name is empty.", c.ErrorText);
+
+            Assert.False(c.getstringres("nothing"));
+            Assert.Equal(xapi.get_title(tcpcs_error_code.unknown_command) + " (错误码: 8)", c.ErrorText);
+        }
+        finally
+        {
+            listener.Stop();
+        }
+    }
+
+    [Fact]
+    public void ServiceUnderMonoServiceServesPageAndStaticFile()
+    {
+        string lockfile = "/tmp/gservice_http.lock";
+        Process.Start(new ProcessStartInfo("mono-service", "-n:gservice_http -l:" + lockfile + " " + ExampleExe) { UseShellExecute = false }).WaitForExit();
+        try
+        {
+            var web = new WebClient();
+            string page = null;
+            Until(() => { try { page = web.DownloadString("http://127.0.0.1:7382/gservice/hello.zop"); } catch (WebException) { } return page != null; });
+            Assert.Contains("<h1>hello</h1>", page);
+            Assert.Equal("body { color: #333; }\n", web.DownloadString("http://127.0.0.1:7382/site.css"));
+            Assert.Equal("text/css", web.ResponseHeaders["Content-Type"]);
+            var ex = Assert.Throws<WebException>(() => web.DownloadString("http://127.0.0.1:7382/gservice/none.zop"));
+            Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)ex.Response).StatusCode);
+        }
+        finally
+        {
+            if (File.Exists(lockfile)) Process.Start("kill", File.ReadAllText(lockfile).Trim()).WaitForExit();
+            Until(() => !File.Exists(lockfile));
+        }
+    }
+
+    [Fact]
+    public void NetlogLinesShowInNetlogbox()
+    {
+        int port = FreePort();
+        netlog.Start(port);
+        var form = new Form();
+        var box = new netlogbox();
+        form.Controls.Add(box);
+        form.Show();
+        try
+        {
+            box.Start(string.Empty, port);
+            Until(() => box.ConnectStatus == netlogbox_connect_status.connected && box.Text.Contains("++++"));
+            xlog.write(xloglevel.warn, "line for {0}", "netlogbox");
+            Until(() => box.Text.Contains("line for netlogbox"));
+            Assert.Contains(" WRN line for netlogbox", box.Text);
+        }
+        finally
+        {
+            box.Stop();
+            netlog.Stop();
+            form.Dispose();
+        }
+    }
+
+    [Fact]
+    public void ServiceStatusBoxListsTheExampleServices()
+    {
+        // The panel reads the entry assembly, so the example runs as the entry of its own domain.
+        var domain = AppDomain.CreateDomain("gservice", null, AppDomain.CurrentDomain.BaseDirectory, null, false);
+        try
+        {
+            domain.DoCallBack(ReadPanelThenExit);
+            domain.ExecuteAssembly(ExampleExe);
+            Assert.Equal("gservice_ustp|gservice ustp|not installed yet;gservice_http|gservice http|not installed yet;", domain.GetData("rows"));
+        }
+        finally
+        {
+            AppDomain.Unload(domain);
+        }
+    }
+
+    static object Field(object o, string name) => o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+
+    /// <summary>
+    /// Waits in the example's domain for the panel, keeps its rows, then leaves through the tray menu's Exit.
+    /// </summary>
+    static void ReadPanelThenExit()
+    {
+        new Thread(() =>
+        {
+            Form box = null;
+            while (box == null || !box.IsHandleCreated)
+            {
+                Thread.Sleep(50);
+                foreach (Form f in Application.OpenForms) if (f is ServiceStatusBox) box = f;
+            }
+            box.Invoke((Action)(() =>
+            {
+                string rows = string.Empty;
+                foreach (ListViewItem item in ((ListView)Field(box, "ServiceList")).Items)
+                    rows += item.Text + "|" + item.SubItems[1].Text + "|" + item.SubItems[2].Text + ";";
+                AppDomain.CurrentDomain.SetData("rows", rows);
+                ((ToolStripMenuItem)Field(box, "ExitMenuItem")).PerformClick();
+            }));
+        }) { IsBackground = true }.Start();
+    }
+}
