@@ -70,7 +70,9 @@ public class GLibraryTests
     public void ServiceUnderMonoServiceServesPageAndStaticFile()
     {
         string lockfile = "/tmp/gservice_http.lock";
-        Process.Start(new ProcessStartInfo("mono-service", "-n:gservice_http -l:" + lockfile + " " + ExampleExe) { UseShellExecute = false }).WaitForExit();
+        var psi = new ProcessStartInfo("mono-service", "-n:gservice_http -l:" + lockfile + " " + ExampleExe) { UseShellExecute = false };
+        psi.EnvironmentVariables.Remove("MONO_IOMAP");
+        Process.Start(psi).WaitForExit();
         try
         {
             var web = new WebClient();
@@ -146,14 +148,20 @@ public class GLibraryTests
                 Thread.Sleep(50);
                 foreach (Form f in Application.OpenForms) if (f is ServiceStatusBox) box = f;
             }
-            box.Invoke((Action)(() =>
+            string rows = "-;";
+            while (rows.Contains("-;"))
             {
-                string rows = string.Empty;
-                foreach (ListViewItem item in ((ListView)Field(box, "ServiceList")).Items)
-                    rows += item.Text + "|" + item.SubItems[1].Text + "|" + item.SubItems[2].Text + ";";
-                AppDomain.CurrentDomain.SetData("rows", rows);
-                ((ToolStripMenuItem)Field(box, "ExitMenuItem")).PerformClick();
-            }));
+                Thread.Sleep(50);
+                rows = (string)box.Invoke((Func<string>)(() =>
+                {
+                    string text = string.Empty;
+                    foreach (ListViewItem item in ((ListView)Field(box, "ServiceList")).Items)
+                        text += item.Text + "|" + item.SubItems[1].Text + "|" + item.SubItems[2].Text + ";";
+                    return text.Length == 0 ? "-;" : text;
+                }));
+            }
+            AppDomain.CurrentDomain.SetData("rows", rows);
+            box.Invoke((Action)(() => ((ToolStripMenuItem)Field(box, "ExitMenuItem")).PerformClick()));
         }) { IsBackground = true }.Start();
     }
 }
