@@ -119,18 +119,12 @@ public class GLibraryTests
     [Fact]
     public void ServiceStatusBoxListsTheExampleServices()
     {
-        // The panel reads the entry assembly, so the example runs as the entry of its own domain.
+        // The panel reads the entry assembly, so the example runs as the entry of its own domain
+        // (left loaded: unloading a domain that ran Mono's WinForms can hang).
         var domain = AppDomain.CreateDomain("gservice", null, AppDomain.CurrentDomain.BaseDirectory, null, false);
-        try
-        {
-            domain.DoCallBack(ReadPanelThenExit);
-            domain.ExecuteAssembly(ExampleExe);
-            Assert.Equal("gservice_ustp|gservice ustp|not installed yet;gservice_http|gservice http|not installed yet;", domain.GetData("rows"));
-        }
-        finally
-        {
-            AppDomain.Unload(domain);
-        }
+        domain.DoCallBack(ReadPanelThenExit);
+        domain.ExecuteAssembly(ExampleExe);
+        Assert.Equal("gservice_ustp|gservice ustp|not installed yet;gservice_http|gservice http|not installed yet;", domain.GetData("rows"));
     }
 
     static object Field(object o, string name) => o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);

@@ -42,17 +42,6 @@ namespace g
             return attr == null ? value.ToString() : attr.Title;
         }
 
-        #region 带长度报头的文本, 编码为 UTF-8
-
-        public static string read_string_x1(this Stream s) => s.read_string(Encoding.UTF8, 1);
-        public static string read_string_x2(this Stream s) => s.read_string(Encoding.UTF8, 2);
-        public static string read_string_x4(this Stream s) => s.read_string(Encoding.UTF8, 4);
-        public static void write_string_x1(this Stream s, string text) => s.write(text, Encoding.UTF8, 1);
-        public static void write_string_x2(this Stream s, string text) => s.write(text, Encoding.UTF8, 2);
-        public static void write_string_x4(this Stream s, string text) => s.write(text, Encoding.UTF8, 4);
-
-        #endregion
-
         #region socket
 
         public static Socket create_tcp_socket()

@@ -290,6 +290,16 @@ namespace g
             }
         }
 
+        /// <summary>
+        /// Strings with a 1, 2 or 4 byte length prefix, in UTF-8.
+        /// </summary>
+        public static string read_string_x1(this Stream s) => s.read_string(Encoding.UTF8, 1);
+        public static string read_string_x2(this Stream s) => s.read_string(Encoding.UTF8, 2);
+        public static string read_string_x4(this Stream s) => s.read_string(Encoding.UTF8, 4);
+        public static void write_string_x1(this Stream s, string text) => s.write(text, Encoding.UTF8, 1);
+        public static void write_string_x2(this Stream s, string text) => s.write(text, Encoding.UTF8, 2);
+        public static void write_string_x4(this Stream s, string text) => s.write(text, Encoding.UTF8, 4);
+
         public static string text(this MemoryStream ms) => ms.text(Encoding.UTF8);
         /// <summary>
         /// Decodes only the written Length, not the whole capacity of GetBuffer.
