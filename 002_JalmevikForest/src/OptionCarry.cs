@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace Jalmevik.Forest
@@ -57,6 +58,11 @@ namespace Jalmevik.Forest
             return as_default;
         }
 
+        public int GetInt32(string as_section, string as_key)
+        {
+            return GetInt32(as_section, as_key, 0);
+        }
+
         public int GetInt32(string as_section, string as_key, int ai_default)
         {
             int li_value;
@@ -68,7 +74,21 @@ namespace Jalmevik.Forest
             Section(as_section)[as_key] = as_value;
         }
 
+        /// <summary>
+        /// 以指定编码写回文件，ab_bom 为 false 时不写字节顺序标记
+        /// </summary>
+        public void Save(Encoding aenc, bool ab_bom)
+        {
+            byte[] lb_text = aenc.GetBytes(Text());
+            File.WriteAllBytes(is_file, ab_bom ? aenc.GetPreamble().Concat(lb_text).ToArray() : lb_text);
+        }
+
         public void Save()
+        {
+            File.WriteAllText(is_file, Text(), Encoding.Default);
+        }
+
+        private string Text()
         {
             StringBuilder sb = new StringBuilder();
             foreach (var section in idic_sections)
@@ -77,7 +97,7 @@ namespace Jalmevik.Forest
                 foreach (var item in section.Value) sb.AppendLine(item.Key + "=" + item.Value);
                 sb.AppendLine();
             }
-            File.WriteAllText(is_file, sb.ToString(), Encoding.Default);
+            return sb.ToString();
         }
     }
 }

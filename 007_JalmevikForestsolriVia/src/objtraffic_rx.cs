@@ -5,8 +5,6 @@ using System.Threading;
 using System.Windows.Forms;
 using Jalmevik.Forest.Tiger;
 using g;
-using Maxshop;
-using Jalmevik.Maxshop;
 
 namespace Jalmevik.Forest.solriVia
 {

@@ -5,7 +5,6 @@ using System.Data;
 using System.Runtime.InteropServices;
 using System.IO;
 using System.Threading;
-using g = Jalmevik;
 
 using Jalmevik.Data;
 
@@ -108,15 +107,15 @@ namespace Jalmevik.Forest.solriVia
             string ipaddr = string.Empty;
             string startdll = string.Empty;
 
-            string ls_PluFile = ZGHelper.ApplicationPath + "\\sh_plu.txt";
+            string ls_PluFile = NoName.ApplicationPath + "\\sh_plu.txt";
             List<g.xdic> str_retcode = new List<g.xdic>();
             string ls_sql = string.Empty;
             string ls_rsdate = string.Empty;
 
             StringBuilder stb_sh = new StringBuilder();
             string insStr = string.Empty;
-            string ShDefinepath = ZGHelper.ApplicationPath + "\\ShDefineFile.ini";
-            string ShResultPath = ZGHelper.ApplicationPath + "\\ShResultFile.txt";
+            string ShDefinepath = NoName.ApplicationPath + "\\ShDefineFile.ini";
+            string ShResultPath = NoName.ApplicationPath + "\\ShResultFile.txt";
 
             g.xdic li_item = null;
 
@@ -171,7 +170,7 @@ namespace Jalmevik.Forest.solriVia
                         continue;
                     }
 
-                    ls_PluFile = ZGHelper.ApplicationPath + "\\sh_plu." + ForestJson.GetItem(li_item1, "code");
+                    ls_PluFile = NoName.ApplicationPath + "\\sh_plu." + ForestJson.GetItem(li_item1, "code");
                     li_item1["PluFile"] = ls_PluFile;
                     File.Delete(ls_PluFile);
                     File.WriteAllText(ls_PluFile, reStr, Encoding.Default);

@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.IO;
 
 using Jalmevik.Data;
-using g = Jalmevik;
 
 namespace Jalmevik.Forest.solriVia
 {
@@ -46,10 +45,10 @@ namespace Jalmevik.Forest.solriVia
                 // Quotes, line breaks and commas are removed or replaced because each product is
                 // one comma-separated line; a comma in the name would shift every later field.
                 ls_syscode = ls_syscode.Replace("'", "#").Replace("'", "#").Replace("\r\n", "").Replace("\r", "").Replace("\n", "").Replace(",", "");
-                // Names of 10 characters or more are cut through CNSpell.GetSubstring with a limit
+                // Names of 10 characters or more are cut through base_function.GetChineseSubstring with a limit
                 // of 18.
                 if (ls_syscode.Length >= 10)
-                    ls_syscode = CNSpell.GetSubstring(ls_syscode, 18);
+                    ls_syscode = base_function.GetChineseSubstring(ls_syscode, 18);
                 ls_bcode = ReTable[i].GetString("code");
                 li_syssort = ReTable[i].GetInt32("sort");
                 lm_price = ReTable[i].GetDouble(PriceColumn);
@@ -122,7 +121,7 @@ namespace Jalmevik.Forest.solriVia
             string ls_ipaddr = string.Empty;
             string ls_startdll = string.Empty;
 
-            string ls_PluFile = ZGHelper.ApplicationPath + "\\sm_plu.txt";
+            string ls_PluFile = NoName.ApplicationPath + "\\sm_plu.txt";
             List<g.xdic> str_retcode = new List<g.xdic>();
             string ls_sql = string.Empty;
             string ls_rsdate = string.Empty;
@@ -185,20 +184,20 @@ namespace Jalmevik.Forest.solriVia
                     continue;
                 }
                 
-                filepath = ZGHelper.ApplicationPath + "\\digicon\\data";
+                filepath = NoName.ApplicationPath + "\\digicon\\data";
                 if (!Directory.Exists(filepath))
                     Directory.CreateDirectory(filepath);
 
                 // One file per scale code, so scales with different last dates do not overwrite
                 // each other's data.
-                ls_PluFile = ZGHelper.ApplicationPath + "\\digicon\\data\\\\sm_plu." + ForestJson.GetItem(li_item, "code");
+                ls_PluFile = NoName.ApplicationPath + "\\digicon\\data\\\\sm_plu." + ForestJson.GetItem(li_item, "code");
                 li_item["PluFile"] = ls_PluFile;
                 // File.Delete does nothing when the file is absent, so no existence check is
                 // needed.
                 File.Delete(ls_PluFile);
                 File.WriteAllText(ls_PluFile, insStr, Encoding.Default);
 
-                filepath = ZGHelper.ApplicationPath + "\\";
+                filepath = NoName.ApplicationPath + "\\";
                 if (li_item.GetString("type") == "寺冈SM110")
                 {
                     // SM110 needs the ":sm110" suffix on the address. SM120 passes the address
@@ -212,7 +211,7 @@ namespace Jalmevik.Forest.solriVia
                 stb_sh.AppendLine(filepath);
             }
             // The batch file is written even when it is empty.
-            filepath = ZGHelper.ApplicationPath + "\\digicon\\sm.bat";
+            filepath = NoName.ApplicationPath + "\\digicon\\sm.bat";
             File.WriteAllText(filepath, stb_sh.ToString(), Encoding.Default);
 
             List<xdic> li_arrdic = scalelist.FindAll(delegate(xdic row)
@@ -221,7 +220,7 @@ namespace Jalmevik.Forest.solriVia
             });
             if (li_arrdic != null && li_arrdic.Count > 0)
             {
-                filepath = ZGHelper.ApplicationPath + "\\digicon\\digicon_detail.log";
+                filepath = NoName.ApplicationPath + "\\digicon\\digicon_detail.log";
                 // The old log is deleted first, so only a log written during this dialog counts as
                 // a result.
                 if (File.Exists(filepath)) File.Delete(filepath);

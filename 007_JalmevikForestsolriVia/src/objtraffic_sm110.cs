@@ -1,4 +1,3 @@
-using g = Jalmevik;
 
 
 

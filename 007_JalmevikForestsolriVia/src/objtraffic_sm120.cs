@@ -1,4 +1,3 @@
-using g = Jalmevik;
 using Jalmevik.Data;
 
 namespace Jalmevik.Forest.solriVia

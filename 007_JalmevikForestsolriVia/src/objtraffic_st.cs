@@ -5,7 +5,6 @@ using System.Data;
 using System.Runtime.InteropServices;
 using System.IO;
 using System.Threading;
-using g = Jalmevik;
 
 using Jalmevik.Data;
 
@@ -131,7 +130,7 @@ namespace Jalmevik.Forest.solriVia
             string lastdate = "2099-12-31";
             string nowtime = string.Empty;
             double port = 0;
-            string filepath = ZGHelper.ApplicationPath + "\\st.ini";
+            string filepath = NoName.ApplicationPath + "\\st.ini";
             string ls_logFile = string.Empty;
 
             //生成石田秤商品 
@@ -154,7 +153,7 @@ namespace Jalmevik.Forest.solriVia
             reStr = st_data.ToString();
             if (reStr == string.Empty) return;
             nowtime = zg.GetSQLResult("select now()").Replace("\r\n", "").Replace("\n", "");
-            File.WriteAllText(ZGHelper.ApplicationPath + "\\st_plu.txt", reStr, Encoding.Default);
+            File.WriteAllText(NoName.ApplicationPath + "\\st_plu.txt", reStr, Encoding.Default);
 
             if (File.Exists(filepath))
             {

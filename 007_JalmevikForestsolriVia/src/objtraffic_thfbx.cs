@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using System.IO;
 
 using Jalmevik.Data;
-using g = Jalmevik;
 
 namespace Jalmevik.Forest.solriVia
 {
@@ -68,7 +67,7 @@ namespace Jalmevik.Forest.solriVia
                 li_dzbz = ReTable[i].GetInt32("dzbz");
                 // PLU numbers above 99999 stop the whole build with a warning, because this scale
                 // accepts only 5 digits.
-                if (li_pno > 99999) throw new g.WarningException("PLU号超限, 大华秤只接收5位!");
+                if (li_pno > 99999) throw new WarningException("PLU号超限, 大华秤只接收5位!");
                 // Shelf lives over 999 days are replaced by 365.
                 if (li_bzq > 999) li_bzq = 365;
 
@@ -114,7 +113,7 @@ namespace Jalmevik.Forest.solriVia
             if (str_data == string.Empty) return;
 
             //生成大华秤文件
-            fullfilename = ZGHelper.ApplicationPath + "\\thfbx.txt";
+            fullfilename = NoName.ApplicationPath + "\\thfbx.txt";
             if (File.Exists(fullfilename)) File.Delete(fullfilename);
             File.WriteAllText(fullfilename, str_data, Encoding.Default);
             for (int i = 0; i < scales.Count; i++)

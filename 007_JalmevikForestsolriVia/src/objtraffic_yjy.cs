@@ -4,7 +4,6 @@ using System.Data;
 using System.Runtime.InteropServices;
 
 using Jalmevik.Data;
-using g = Jalmevik;
 
 namespace Jalmevik.Forest.solriVia
 {
@@ -155,7 +154,7 @@ namespace Jalmevik.Forest.solriVia
             lTransType = Convert.ToUInt32(iport);
             lAddr = MakeHostToDWord(ip);
 
-            string PluFile = ZGHelper.ApplicationPath + "\\PLU.txt";
+            string PluFile = NoName.ApplicationPath + "\\PLU.txt";
 
             TASSDKDeviceInfo DeviceInfo = new TASSDKDeviceInfo();
             if (SDK_GetDevicesInfo(lAddr, ref DeviceInfo))

@@ -1,5 +1,4 @@
 using Jalmevik.Data;
-using g = Jalmevik;
 
 namespace Jalmevik.Forest.solriVia
 {

@@ -11,7 +11,6 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Jalmevik;
-using Jalmevik.Forest.Function;
 using System.Diagnostics;
 
 namespace Jalmevik.Forest.solriVia {

@@ -1,5 +1,4 @@
 using g;
-using Jalmevik.Dialog;
 
 using System;
 using System.Collections.Generic;

@@ -7,6 +7,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Sybase.DataWindow;
 using Jalmevik;
+using g;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading;
@@ -46,9 +47,9 @@ namespace Jalmevik.Forest.solriVia
 			{
 				if (e.Object != null)
 				{
-					List<Svg2.Xdic> list = e.Object as List<Svg2.Xdic>;
+					List<xdic> list = e.Object as List<xdic>;
 					dw_1.SetRedrawOff();
-					foreach (Svg2.Xdic row in list)
+					foreach (xdic row in list)
 					{						
 						// Ping results are matched to grid rows by scale code. Rows whose type is
 						// in the quoted list are never updated here, and results with no matching
@@ -178,12 +179,12 @@ namespace Jalmevik.Forest.solriVia
 				{
 					while (true)
 					{
-						List<Svg2.Xdic> list = dw_1.ExportJson(1, dw_1.RowCount, "", "");
-						foreach (Svg2.Xdic row in list)
+						List<xdic> list = dw_1.ExportJson(1, dw_1.RowCount, "", "");
+						foreach (xdic row in list)
 						{
 							Thread t2 = new Thread(new ParameterizedThreadStart((obj1) =>
 							{
-								Svg2.Xdic row1 = obj1 as Svg2.Xdic;
+								xdic row1 = obj1 as xdic;
 								try
 								{
 									if (base_function.IsIpAddress(row1.GetString("ipaddress")) && base_function.ping(row1.GetString("ipaddress")))
@@ -210,7 +211,7 @@ namespace Jalmevik.Forest.solriVia
 
 						while (true)
 						{
-							List<Svg2.Xdic> pingrows = list.FindAll(row => row.GetString("pinged") != "YES");
+							List<xdic> pingrows = list.FindAll(row => row.GetString("pinged") != "YES");
 							if (pingrows.Count == 0)
 							{
 								break;
@@ -252,8 +253,8 @@ namespace Jalmevik.Forest.solriVia
 							where sh_tld.moditime<date_format(now(),'%Y-%m-%d') or sh_tld.moditime<pop_info.moditime;";
 				if (!zg.ExecuteSQLTransaction(ls_sql)) throw new Exception(zg.ErrorMessage);
 
-				List<Svg2.Xdic> scales = dw_1.ExportJson(1, dw_1.RowCount, "", "");
-				foreach (Svg2.Xdic scale in scales)
+				List<xdic> scales = dw_1.ExportJson(1, dw_1.RowCount, "", "");
+				foreach (xdic scale in scales)
 				{
 					if (scale.GetString("netstatus") == "0")
 					{
@@ -269,14 +270,14 @@ namespace Jalmevik.Forest.solriVia
 				// Builds one group per type and moresort. Its lastdate is the earliest scale
 				// lastdate minus one day, with a missing date read as 2000-01-01.
 				ls_sql = string.Format("select type,ifnull(moresort,'') as moresort,min(date_add(ifnull(lastdate,'2000-01-01'),interval -1 day)) as lastdate from sh_scale where serverid='{0}' and state='正常' and code in ({1}) group by type,ifnull(moresort,'')", SqlQuote(OrganCode), ls_codes);
-				List<Svg2.Xdic> list = zg.GetSQLJSon(ls_sql) as List<Svg2.Xdic>;
-				foreach (Svg2.Xdic row in list)
+				List<xdic> list = zg.GetSQLJSon(ls_sql) as List<xdic>;
+				foreach (xdic row in list)
 				{
 					// Each scale's own lastdate is moved back two hours.
 					ls_sql = string.Format(@"select code,name,type,ipaddress,date_format(date_add(ifnull(lastdate,'2000-01-01'),interval -2 hour),'%Y-%m-%d %H:%i:%s') as lastdate from sh_scale 
 							where serverid='{0}' and type='{1}' and code in ({3}) and ifnull(moresort,'')='{2}' and state='正常' order by code", SqlQuote(OrganCode),
 SqlQuote(row.GetString("type")), SqlQuote(row.GetString("moresort")),ls_codes);
-					List<Svg2.Xdic> datas = zg.GetSQLJSon(ls_sql) as List<Svg2.Xdic>;
+					List<xdic> datas = zg.GetSQLJSon(ls_sql) as List<xdic>;
 					mylist = FormatJsonScale(datas) as List<str_scale>;
 
 					n_traffic = objtraffic.GetTraffic(row.GetString("type")) as objtraffic;
@@ -322,10 +323,10 @@ SqlQuote(row.GetString("type")), SqlQuote(row.GetString("moresort")),ls_codes);
 				this.IsThreadWorking = false;
 			}
 		}
-        public object FormatJsonScale(List<Svg2.Xdic> list)
+        public object FormatJsonScale(List<xdic> list)
         {
             List<str_scale> mylist = new List<str_scale>();
-            foreach (Svg2.Xdic row in list)
+            foreach (xdic row in list)
             {
                 str_scale ls = new str_scale();
                 ls.code = row.GetString("code");

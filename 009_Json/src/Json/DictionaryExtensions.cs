@@ -10,6 +10,14 @@ namespace Json
     public static class DictionaryExtensions
     {
         /// <summary>
+        /// 取 row 中 col 的 double 值，与 xdic.GetDouble 相同
+        /// </summary>
+        public static double GetDouble(this xdic row, string col)
+        {
+            return row.GetDouble(col);
+        }
+
+        /// <summary>
         /// 根据指定的路径检索弱类型字典树的值。支持“.”分隔符。
         /// 如果指定的路径不存在，则返回 null。
         /// </summary>

@@ -62,7 +62,7 @@ namespace g
             }
         }
 
-        public static object to_object(string text)
+        public static object to_object(this string text)
         {
             StringBuilder sbhelper = new StringBuilder();
             using (StringReader reader = new StringReader(text))
