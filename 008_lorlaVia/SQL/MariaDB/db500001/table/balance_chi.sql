@@ -1,0 +1,7 @@
+CREATE TABLE IF NOT EXISTS balance_chi (
+	ID varchar(40) NOT NULL,
+	NO int NOT NULL,
+	OCCUR_SUM decimal(18,2) NULL DEFAULT 0,
+	SUM_PRICE decimal(18,2) NULL DEFAULT 0,
+	PRIMARY KEY (ID, NO)
+);

@@ -1,0 +1,9 @@
+CREATE TABLE IF NOT EXISTS billdata_chi (
+	ID varchar(40) NOT NULL,
+	NO int NOT NULL,
+	CODE varchar(20) NULL,
+	AMOUNT decimal(18,3) NULL DEFAULT 0,
+	COSTPRICE decimal(18,4) NULL DEFAULT 0,
+	PRICE decimal(18,2) NULL DEFAULT 0,
+	PRIMARY KEY (ID, NO)
+);

@@ -1,0 +1,9 @@
+CREATE TABLE IF NOT EXISTS commodity_acc (
+	CODE varchar(20) NOT NULL,
+	BILL_TYPE varchar(20) NOT NULL,
+	NO int NOT NULL,
+	ITEM varchar(60) NULL,
+	MESSAGE varchar(200) NULL,
+	STATE varchar(10) NULL DEFAULT '正常',
+	PRIMARY KEY (CODE, BILL_TYPE, NO)
+);

@@ -1,0 +1,10 @@
+CREATE TABLE IF NOT EXISTS operator (
+	CODE varchar(20) NOT NULL,
+	OPER_CODE varchar(20) NULL,
+	LOGID varchar(20) NULL,
+	NAME varchar(40) NULL,
+	PASSWORD varchar(60) NULL,
+	STATE varchar(10) NULL,
+	MARRIED int NULL DEFAULT 0,
+	PRIMARY KEY (CODE)
+);

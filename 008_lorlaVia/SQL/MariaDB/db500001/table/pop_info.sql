@@ -1,0 +1,18 @@
+CREATE TABLE IF NOT EXISTS pop_info (
+	ID int NOT NULL AUTO_INCREMENT,
+	ORGAN varchar(20) NULL,
+	DEPART varchar(20) NULL,
+	CODE varchar(20) NULL,
+	TYPE varchar(20) NULL,
+	BILL_TYPE varchar(20) NULL,
+	SPEC_PRICE decimal(18,2) NULL DEFAULT 0,
+	AGIO decimal(18,2) NULL DEFAULT 0,
+	STARTDATE date NULL,
+	ENDDATE date NULL,
+	STARTTIME varchar(5) NULL DEFAULT '00:00',
+	ENDTIME varchar(5) NULL DEFAULT '23:59',
+	MINAMOU_BUY decimal(18,3) NULL DEFAULT 0,
+	VIP_TYPE varchar(20) NULL,
+	MODITIME datetime NULL DEFAULT current_timestamp(),
+	PRIMARY KEY (ID)
+);

@@ -1,0 +1,6 @@
+CREATE TABLE IF NOT EXISTS pos_config (
+	CODE varchar(40) NOT NULL,
+	MESSAGE varchar(500) NULL,
+	TITLE varchar(100) NULL,
+	PRIMARY KEY (CODE)
+);

@@ -1,0 +1,8 @@
+CREATE TABLE IF NOT EXISTS receive_repo (
+	BUSDATE date NOT NULL,
+	ORGAN varchar(20) NOT NULL,
+	OPERATOR varchar(20) NOT NULL DEFAULT '',
+	SUM_SELL decimal(18,2) NULL DEFAULT 0,
+	MODITIME datetime NULL DEFAULT current_timestamp(),
+	PRIMARY KEY (BUSDATE, ORGAN, OPERATOR)
+);

@@ -1,0 +1,10 @@
+CREATE TABLE IF NOT EXISTS sell_waste_all (
+	ID int NOT NULL AUTO_INCREMENT,
+	SELLDATE datetime NOT NULL,
+	DEPART varchar(20) NULL,
+	CODE varchar(20) NULL,
+	AMOUNT decimal(18,3) NULL DEFAULT 0,
+	SUM_SELL decimal(18,2) NULL DEFAULT 0,
+	MODITIME datetime NULL DEFAULT current_timestamp(),
+	PRIMARY KEY (ID)
+);

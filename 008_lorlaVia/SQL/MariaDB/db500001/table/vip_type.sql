@@ -1,0 +1,6 @@
+CREATE TABLE IF NOT EXISTS vip_type (
+	TYPE varchar(10) NOT NULL,
+	NAME varchar(40) NULL,
+	DISC decimal(18,2) NULL DEFAULT 0,
+	PRIMARY KEY (TYPE)
+);

@@ -1,0 +1,12 @@
+CREATE TABLE IF NOT EXISTS system_config (
+	CORPID varchar(20) NOT NULL,
+	CODE varchar(40) NOT NULL,
+	STATUS int NULL,
+	MESSAGE varchar(500) NULL,
+	AUTOMATISM_LEN int NULL,
+	TABLE_NAME varchar(60) NULL,
+	TABLE_COLUMN varchar(60) NULL,
+	TITLE varchar(100) NULL,
+	TYPE varchar(20) NULL,
+	PRIMARY KEY (CORPID, CODE)
+);

@@ -1,0 +1,7 @@
+CREATE TABLE IF NOT EXISTS sys_app (
+	CODE varchar(40) NOT NULL,
+	NAME varchar(100) NULL,
+	VERSION varchar(40) NULL,
+	URL varchar(200) NULL,
+	PRIMARY KEY (CODE)
+);
