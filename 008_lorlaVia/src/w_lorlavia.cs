@@ -15,6 +15,7 @@ using System.Drawing.Drawing2D;
 using g;
 using Jalmevik.Forest;
 using Jalmevik;
+using xres = Json.ResourceLocator;
 
 using Microsoft.VisualBasic;
 
@@ -481,8 +482,8 @@ namespace lorlaVia {
 					
 					string iniFile = Jalmevik.NoName.ApplicationPath + @"\DbConfig\my.ini";
 					ls_config = xres.Default.str("my.ini");
-					dic = Helper.myini();
-					foreach(var kvp in dic){
+					xdic ldc_myini = Helper.myini();
+					foreach(var kvp in ldc_myini){
 						ls_config += "\r\n"+ kvp.Key +" = "+kvp.Value.ToString();
 					}
 					ls_config += "\r\n";
@@ -626,7 +627,6 @@ select '{0}' as corpid, '{1}' as posid, '{2}' as ipaddress, '{3}' as mac, '{4}' 
 			dic["CurrentIP"] = currentIP;
 			dic["IP"] = currentIP;
 			dic["CenterIP"] = remote_ip;
-			dic["Centerid"] = string.Empty;
 			
 			SetIniFileMessage(corpid, organCode,ls_nature, currentIP, remote_ip);
 			

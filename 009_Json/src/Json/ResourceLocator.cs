@@ -59,6 +59,8 @@ namespace Json
             }
         }
 
+        public string str(string resname) => ReadText(resname);
+
         public bool ExtractToFile(string resname, string filepath)
         {
             if (Directory.Exists(filepath))
