@@ -19,7 +19,7 @@ namespace Jalmevik.Forest
         /// <summary>
         /// 以 as_method 调用 as_url (as_parms 附加为查询串),as_body 为请求正文,返回响应正文
         /// </summary>
-        public static string GetWebMethodResult(string as_url, string as_method, xdic as_parms, string as_body, xdic as_headers = null, string as_contenttype = "application/json;charset=utf-8")
+        public static string GetWebMethodResult(string as_url, string as_method, xdic as_parms, object as_body, xdic as_headers = null, string as_contenttype = "application/json;charset=utf-8")
         {
             if (as_parms != null && as_parms.Count > 0)
             {
@@ -36,7 +36,7 @@ namespace Jalmevik.Forest
 
             if (as_body != null && as_method.ToUpper() != "GET")
             {
-                byte[] lb_body = Encoding.UTF8.GetBytes(as_body);
+                byte[] lb_body = Encoding.UTF8.GetBytes(as_body.ToString());
                 request.ContentType = as_contenttype;
                 request.ContentLength = lb_body.Length;
                 using (Stream output = request.GetRequestStream()) output.Write(lb_body, 0, lb_body.Length);
