@@ -30,6 +30,7 @@ namespace Sybase.DataWindow
             grid.ReadOnly = true;
             grid.AllowUserToAddRows = false;
             grid.RowHeadersVisible = false;
+            grid.ColumnAdded += (s, e) => e.Column.HeaderText = table.Columns[e.Column.DataPropertyName].Caption;
             Controls.Add(grid);
         }
 
@@ -66,7 +67,6 @@ namespace Sybase.DataWindow
                     }
                 }
                 grid.DataSource = table;
-                foreach (DataGridViewColumn gc in grid.Columns) gc.HeaderText = table.Columns[gc.DataPropertyName].Caption;
             }
         }
 

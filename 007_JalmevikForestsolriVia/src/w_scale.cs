@@ -165,9 +165,10 @@ namespace Jalmevik.Forest.solriVia
 					{
 						if (li_timer <= 0) break;
 						Thread.Sleep(60000 * li_timer);
-						// A tick is skipped while a transfer is still running.
+						// A tick is skipped while a transfer is still running. The transfer runs on
+						// the UI thread, which owns the form's controls.
 						if (this.IsThreadWorking == true) continue;
-						cmdStart_Click(null, null);
+						this.Invoke(new Action(() => cmdStart_Click(null, null)));
 					}
 				}));
 				t.IsBackground = true;
