@@ -148,12 +148,6 @@ namespace Sybase.DataWindow
             return table.Rows[al_row - 1].IsNull(as_column);
         }
 
-        public int SetItemString(int al_row, string as_column, string as_value)
-        {
-            table.Rows[al_row - 1][as_column] = (object)as_value ?? DBNull.Value;
-            return 1;
-        }
-
         public int SetItemDouble(int al_row, string as_column, double adb_value)
         {
             table.Rows[al_row - 1][as_column] = adb_value;
