@@ -8,12 +8,13 @@ using System.Threading;
 using System.Windows.Forms;
 using Jalmevik;
 using lorlaVia;
+using MySqlConnector;
 using Xunit;
 
 // lorlaVia's jobs through w_lorlavia's own handlers. D:\ is the file-system root under the path shim
 // (stubs/iomap, preloaded by lorlavia.runsettings), so the setup's folders are /Jalmevik and /MariaDB.
 // Each message box the setup shows is answered (Yes/OK) by a timer and its text kept in Shown.
-public class LorlaViaTests : IDisposable
+public class LorlaViaTests : IDisposable, IClassFixture<LorlaViaServers>
 {
     static readonly string App = NoName.ApplicationPath;
     readonly List<string> Shown = new List<string>();
@@ -21,9 +22,12 @@ public class LorlaViaTests : IDisposable
     string pick = null;
     w_lorlavia w;
 
-    public LorlaViaTests()
+    readonly LorlaViaServers servers;
+
+    public LorlaViaTests(LorlaViaServers servers)
     {
-        foreach (string dir in new[] { "/Jalmevik", "/MariaDB", App + "/Temp" })
+        this.servers = servers;
+        foreach (string dir in new[] { "/Jalmevik", "/MariaDB", App + "/Temp", App + "/temp" })
             if (Directory.Exists(dir)) Directory.Delete(dir, true);
         Directory.CreateDirectory(App + "/DbConfig");
         typeof(Json.ResourceLocator).GetField("__default", BindingFlags.NonPublic | BindingFlags.Static)
@@ -107,17 +111,19 @@ public class LorlaViaTests : IDisposable
             Assert.True(WaitFor(() => Shown.Contains("安装文件下载成功,可以开始安装了!")), string.Join("|", Shown));
         }
         finally { server.Kill(); }
-        Assert.True(File.Exists("/Jalmevik/Tiger/Tiger.exe"));
-        Assert.True(File.Exists("/Jalmevik/solriVia/solriVia.ini"));
-        Assert.True(File.Exists(App + "/Temp/Maxmis.zip"));
-        Assert.True(File.Exists("/Jalmevik/HeidiSQL_Setup.exe"));
+        Assert.True(File.Exists("/Jalmevik/Tiger/Tiger.exe"), "/Jalmevik/Tiger/Tiger.exe");
+        Assert.True(File.Exists("/Jalmevik/solriVia/solriVia.ini"), "/Jalmevik/solriVia/solriVia.ini");
+        Assert.True(File.Exists(App + @"\Temp\Maxmis.zip"));
+        Assert.True(File.Exists("/Jalmevik/HeidiSQL_Setup.exe"), "/Jalmevik/HeidiSQL_Setup.exe");
         Assert.StartsWith(@"D:\Jalmevik\mariadb-10.1.", Get<TextBox>("txtMariadb").Text);
     }
 
     static Process Downloads()
     {
         string root = Path.Combine(Path.GetTempPath(), "lorla-downloads");
-        var server = Process.Start(new ProcessStartInfo("bash", $"{Build("../../../../stubs/downloads/serve.sh")} {Build("SetupTool.exe")} {root} 3000") { UseShellExecute = false });
+        var server = Process.Start(new ProcessStartInfo("bash", $"{Build("../../../../stubs/downloads/serve.sh")} {Build("SetupTool.exe")} {root} 3000") { UseShellExecute = false, RedirectStandardError = true });
+        server.ErrorDataReceived += (o, e) => Console.WriteLine("serve: " + e.Data);
+        server.BeginErrorReadLine();
         var sw = Stopwatch.StartNew();
         while (!File.Exists(root + "/downloads/SetupFiles/Puma.zip") && sw.Elapsed.TotalSeconds < 20) Thread.Sleep(100);
         Thread.Sleep(1000);
@@ -166,5 +172,214 @@ public class LorlaViaTests : IDisposable
         Call("LabSQL_DoubleClick");
         Assert.Equal(before, File.GetLastWriteTime(Build("zgSQL.zip")));
         Assert.Empty(Shown);
+    }
+
+    // 开始安装: fields as a user fills them, then the button's handler
+    void Setup(string corpid, string organ, bool branch = false, string center = "", object sender = null)
+    {
+        if (w == null) Open();
+        Get<RadioButton>(branch ? "rtype2" : "rtype1").Checked = true;
+        Get<TextBox>("txtCorpid").Text = corpid;
+        Get<TextBox>("txtOrgan").Text = organ;
+        Get<TextBox>("txtCenter").Text = center;
+        Call("CmbSetup_Click", sender);
+    }
+
+    // the install folder as 下载安装文件 leaves it, and MariaDB counted as installed
+    static void Installed()
+    {
+        foreach (string app in new[] { "Maxmis", "Elritec", "Puma", "Tiger" })
+        {
+            Directory.CreateDirectory("/Jalmevik/" + app);
+            File.WriteAllText($"/Jalmevik/{app}/{app}.ini", "[Main]\r\nServer=\r\n");
+            File.Copy(Build("SetupTool.exe"), $"/Jalmevik/{app}/{app}.exe");
+        }
+        Directory.CreateDirectory("/Jalmevik/Tiger/bill_print/db500001");
+        foreach (string tool in new[] { "HeidiSQL_Setup.exe", "sysdiag-all-5.0.17.4.exe", "mysql-connector-odbc-5.1.11-win32.msi" })
+            File.Copy(Build("SetupTool.exe"), "/Jalmevik/" + tool);
+        Directory.CreateDirectory("/MariaDB/data");
+    }
+
+    static string Ini(string app, string section, string key) => new Jalmevik.Forest.OptionCarry($"/Jalmevik/{app}/{app}.ini").GetString(section, key);
+
+    [Fact]
+    public void SetupOfANewCustomer()
+    {
+        servers.Shop("577001", "01", "新客户总店");
+        Installed();
+        Setup("577001", "01");
+
+        Assert.Contains("服务器安装配置完成！", Shown);
+        Assert.Equal("1", servers.Cloud("select IsCompleted from sys_shop where corpid='577001' and code='01'"));
+        Assert.Equal("新客户总店", servers.Cloud("select name from sys_organ where corpid='577001' and code='01'"));
+        Assert.Equal("01", LorlaViaServers.Scalar(LorlaViaServers.Local, "select posid from db577001.poslist where corpid='577001'"));
+        Assert.Equal("01", LorlaViaServers.Scalar(LorlaViaServers.Local, "select message from db577001.system_config where corpid='577001' and code='MS'"));
+        Assert.Equal("277001", LorlaViaServers.Scalar(LorlaViaServers.Local, "select code from db577001.operator"));
+        Assert.Equal("sh_scale", LorlaViaServers.Scalar(LorlaViaServers.Local, "select table_name from information_schema.tables where table_schema='db577001' and table_name='sh_scale'"));
+        Assert.Equal("127.0.0.1", Ini("Maxmis", "Main", "Server"));
+        Assert.Equal("577001", Ini("Elritec", "Main", "CorpID"));
+        Assert.True(Directory.Exists("/Jalmevik/Tiger/bill_print/db577001"));
+        Assert.Contains("Tiger.exe aaaaaa", File.ReadAllText("/Jalmevik/Tiger/Tiger.exe.log"));
+        Assert.True(File.Exists("/Jalmevik/mysql-connector-odbc-5.1.11-win32.msi.log"), "/Jalmevik/mysql-connector-odbc-5.1.11-win32.msi.log");
+        Assert.True(File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory) + "/分店数据通讯.lnk"));
+        Assert.Contains("netsh advfirewall", File.ReadAllText(App + @"\Temp\添加防火墙规则.bat"));
+
+        Shown.Clear();
+        Setup("577001", "01");
+        Assert.Equal(new[] { "服务器已安装完成,不允许重复安装!" }, Shown);
+    }
+
+    [Fact]
+    public void SetupOfABranchOfAnExistingCustomer()
+    {
+        servers.Shop("577002", "01", "老客户总店", completed: true);
+        servers.Shop("577002", "02", "老客户分店");
+        servers.HeadOffice("577002", "01");
+        Installed();
+        Open();
+        Get<CheckBox>("chkDepart").Checked = true;
+        Setup("577002", "02", branch: true, center: "127.0.0.1:" + LorlaViaServers.HeadOfficePort);
+
+        Assert.Contains("部门自动创建成功!", Shown);
+        Assert.Contains("服务器安装配置完成！", Shown);
+        Assert.Equal("01", servers.Cloud("select centerid from sys_organ where corpid='577002' and code='02'"));
+        Assert.Equal("01", LorlaViaServers.Scalar(LorlaViaServers.HeadOfficeDb, "select centerid from db577002.sys_organ where code='02'"));
+        Assert.Equal("0201", LorlaViaServers.Scalar(LorlaViaServers.HeadOfficeDb, "select code from db577002.sys_depart where organ='02'"));
+        Assert.Equal("02", LorlaViaServers.Scalar(LorlaViaServers.Local, "select posid from db577002.poslist"));
+        Assert.Equal("127.0.0.1:" + LorlaViaServers.HeadOfficePort, Ini("Maxmis", "01", "Server"));
+        Assert.Equal(LorlaViaServers.HeadOfficePort.ToString(), Ini("Elritec", "Remote", "Port"));
+    }
+
+    [Fact]
+    public void SetIniConfigRewritesOnlyTheIniFiles()
+    {
+        servers.Shop("577003", "01", "改配置", completed: true);
+        Installed();
+        typeof(w_lorlavia).Assembly.GetType("lorlaVia.Program").GetField("SetIniConfig").SetValue(null, "YES");
+        try
+        {
+            Open();
+            Get<TextBox>("txtCurrentIP").Text = "10.1.2.3";
+            Get<RadioButton>("rtype1").Checked = true;
+            Get<TextBox>("txtCorpid").Text = "577003";
+            Get<TextBox>("txtOrgan").Text = "01";
+            Call("Label6_DoubleClick");
+        }
+        finally { typeof(w_lorlavia).Assembly.GetType("lorlaVia.Program").GetField("SetIniConfig").SetValue(null, "NO"); }
+
+        Assert.Equal("10.1.2.3", Ini("Maxmis", "Main", "Server"));
+        Assert.Equal("577003", Ini("Puma", "Main", "Corpid"));
+        Assert.Empty(Shown);
+        Assert.False(File.Exists("/Jalmevik/Tiger/Tiger.exe.log"));
+        Assert.True(Directory.Exists("/Jalmevik/Tiger/bill_print/db500001"));
+        Assert.Equal("", LorlaViaServers.Scalar(LorlaViaServers.Local, "select 1 from information_schema.schemata where schema_name='db577003'"));
+    }
+
+    [Theory]
+    [InlineData(false, "577009", "01", "请设置用户类型!")]
+    [InlineData(true, "", "01", "请先设置用户ID")]
+    [InlineData(true, "577009", "", "请先设置门店代码!")]
+    [InlineData(true, "577009';", "01", "用户ID或门店代码含有非法字符!")]
+    public void SetupRefusesIncompleteInput(bool type, string corpid, string organ, string message)
+    {
+        Open();
+        Get<RadioButton>("rtype1").Checked = type;
+        Get<TextBox>("txtCorpid").Text = corpid;
+        Get<TextBox>("txtOrgan").Text = organ;
+        Call("CmbSetup_Click");
+        Assert.Equal(new[] { message }, Shown);
+    }
+}
+
+// The cloud (app-server stand-in on 7299) and a head office (another on HeadOfficePort), each on its own
+// MariaDB started here; the local store is this machine's MariaDB (root password DB_ROOT_PASSWORD, set by .ci/run).
+public class LorlaViaServers : IDisposable
+{
+    public const int HeadOfficePort = 47395;
+    public const string Local = "Server=/run/mysqld/mysqld.sock;Protocol=Unix;User ID=root";
+    public const string CloudDb = "Server=127.0.0.1;Port=3317;User ID=root";
+    public const string HeadOfficeDb = "Server=127.0.0.1;Port=3318;User ID=root";
+    static readonly string Sql = NoName.ApplicationPath + "/../../../../008_lorlaVia/SQL/MariaDB/";
+    readonly List<Process> started = new List<Process>();
+
+    public LorlaViaServers()
+    {
+        Directory.CreateDirectory("/MariaDB");
+        MariaDB("cloud", 3317);
+        MariaDB("headoffice", 3318);
+        Run(CloudDb, "create database lorla_cloud; create database unpointx;");
+        Run(CloudDb + ";Database=lorla_cloud", Script("db500001/table/sys_organ") + "create table sys_shop like sys_organ; alter table sys_shop add ORGAN_CODE varchar(20), add IsCompleted int default 0;"
+            + "create table sys_token(corpid varchar(20), organ varchar(20), type varchar(20), state varchar(20));");
+        Run(CloudDb + ";Database=unpointx", Script("public/table/system_config") + Script("unpointx/table/sys_app") + Script("db500001/table/operator")
+            + "alter table sys_app add nd varchar(10); alter table operator add wokephone varchar(20);"
+            + "insert into sys_app values('Maxmis','进销存','3.0','','x');"
+            + "insert into system_config(corpid,code,status,message,title,type) values('SYSTEM','PluPriceType',1,'price','售价','HIDE');");
+        Run(HeadOfficeDb, "create database unpointx;");
+        Run(HeadOfficeDb + ";Database=unpointx", Script("public/table/system_config"));
+        started.Add(Mono("ForestServer.exe", $"7299 lorla_cloud \"{CloudDb}\""));
+        started.Add(Mono("ForestServer.exe", $"{HeadOfficePort} unpointx \"{HeadOfficeDb}\""));
+        foreach (string db in new[] { "db577001", "db577002", "db577003" }) Run(Local, $"drop database if exists {db};");
+        Thread.Sleep(2000);
+    }
+
+    public void Dispose()
+    {
+        foreach (Process p in started) if (!p.HasExited) p.Kill();
+    }
+
+    static string Script(string name) => File.ReadAllText(Sql + name + ".sql");
+
+    void MariaDB(string name, int port)
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "lorla-" + name);
+        if (Directory.Exists(dir)) Directory.Delete(dir, true);
+        Process.Start(new ProcessStartInfo("mariadb-install-db", $"--datadir={dir} --user=root --auth-root-authentication-method=normal --skip-test-db") { UseShellExecute = false, RedirectStandardOutput = true }).WaitForExit();
+        started.Add(Process.Start(new ProcessStartInfo("mariadbd", $"--no-defaults --datadir={dir} --port={port} --bind-address=127.0.0.1 --character-set-server=utf8mb4 --socket={dir}.sock --user=root --pid-file={dir}.pid") { UseShellExecute = false, RedirectStandardError = true }));
+        var sw = Stopwatch.StartNew();
+        while (sw.Elapsed.TotalSeconds < 30)
+        {
+            try { Run($"Server=127.0.0.1;Port={port};User ID=root", "select 1"); return; }
+            catch (MySqlException) { Thread.Sleep(300); }
+        }
+    }
+
+    static Process Mono(string exe, string args) =>
+        Process.Start(new ProcessStartInfo("mono", Path.Combine(NoName.ApplicationPath, exe) + " " + args) { UseShellExecute = false, RedirectStandardOutput = true });
+
+    public static void Run(string connection, string sql)
+    {
+        using (var conn = new MySqlConnection(connection))
+        {
+            conn.Open();
+            new MySqlCommand(sql, conn).ExecuteNonQuery();
+        }
+    }
+
+    public static string Scalar(string connection, string sql)
+    {
+        using (var conn = new MySqlConnection(connection))
+        {
+            conn.Open();
+            return Convert.ToString(new MySqlCommand(sql, conn).ExecuteScalar());
+        }
+    }
+
+    public string Cloud(string sql) => Scalar(CloudDb + ";Database=lorla_cloud", sql);
+
+    public void Shop(string corpid, string code, string name, bool completed = false)
+    {
+        Run(CloudDb + ";Database=lorla_cloud", $"delete from sys_shop where corpid='{corpid}' and code='{code}'; delete from sys_organ where corpid='{corpid}' and code='{code}';"
+            + $"insert into sys_shop(corpid,code,name,nature,state,IsCompleted) values('{corpid}','{code}','{name}','M1','正常',{(completed ? 1 : 0)});"
+            + (completed ? $"insert into sys_organ(corpid,code,name,branch_id,centerid,nature,state) values('{corpid}','{code}','{name}','{code}','','M1','正常');" : "")
+            + $"replace into unpointx.operator(code,oper_code,logid,name,password,state) values('2{corpid.Substring(1)}','2{corpid.Substring(1)}','admin','管理员','','正常');");
+    }
+
+    // the head office's store database, as its own setup left it
+    public void HeadOffice(string corpid, string code)
+    {
+        Run(HeadOfficeDb, $"drop database if exists db{corpid}; create database db{corpid};");
+        Run(HeadOfficeDb + $";Database=db{corpid}", Script("public/table/system_config") + Script("db500001/table/sys_organ") + Script("db500001/table/sys_depart")
+            + $"insert into sys_organ(corpid,code,name,branch_id,centerid,nature,state) values('{corpid}','{code}','总店','{code}','','M1','正常');");
+        Run(HeadOfficeDb, $"replace into unpointx.system_config(corpid,code,message,type) values('SYSTEM','CORPID','{corpid}','HIDE');");
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 
 namespace lorlaVia
 {
@@ -16,7 +17,8 @@ namespace lorlaVia
 		public static void Decompress(string as_zipfile, string as_targetdir, string as_password)
 		{
 			if(!Directory.Exists(as_targetdir)) Directory.CreateDirectory(as_targetdir);
-			using(Ionic.Zip.ZipFile zipFile = Ionic.Zip.ZipFile.Read(as_zipfile)){
+			// 文件名按系统默认编码读取,与生成安装包(LabSQL_DoubleClick)时一致
+			using(Ionic.Zip.ZipFile zipFile = Ionic.Zip.ZipFile.Read(as_zipfile, new Ionic.Zip.ReadOptions{ Encoding = Encoding.Default })){
 				if(!string.IsNullOrEmpty(as_password)) zipFile.Password = as_password;
 				zipFile.ExtractAll(as_targetdir, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
 			}

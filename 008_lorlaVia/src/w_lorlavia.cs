@@ -503,6 +503,7 @@ namespace lorlaVia {
 				sqlca.ServerIP = "127.0.0.1";
 				sqlca.Database = "mysql";
 				sqlca.ServerName="127.0.0.1";
+				sqlca.ServerPort="3306";
 				sqlca.Logid="root";
 				sqlca.LogPass="DB_ROOT_PASSWORD";
 				while(true){
@@ -629,6 +630,7 @@ select '{0}' as corpid, '{1}' as posid, '{2}' as ipaddress, '{3}' as mac, '{4}' 
 			dic["CenterIP"] = remote_ip;
 			
 			SetIniFileMessage(corpid, organCode,ls_nature, currentIP, remote_ip);
+			if(sender is string && (string)sender == "SetIniConfig") return;
 			
 			if(this.checkBox1.Checked || (ls_nature=="9" && !Directory.Exists(@"D:\Jalmevik\Maxpos"))){
 				Microsoft.VisualBasic.FileIO.FileSystem.CopyDirectory(@"D:\Jalmevik\MaxposSetup\Maxpos",@"D:\Jalmevik\Maxpos", Microsoft.VisualBasic.FileIO.UIOption.AllDialogs);

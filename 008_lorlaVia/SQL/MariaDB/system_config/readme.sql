@@ -1,0 +1,1 @@
+-- system_config: removed by the setup before the scripts run

@@ -1,0 +1,1 @@
+-- 日常维护: removed by the setup before the scripts run

@@ -1,0 +1,1 @@
+-- 系统设置: removed by the setup before the scripts run
