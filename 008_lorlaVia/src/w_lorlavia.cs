@@ -15,6 +15,7 @@ using System.Drawing.Drawing2D;
 using g;
 using Jalmevik.Forest;
 using Jalmevik;
+using xres = Json.ResourceLocator;
 
 using Microsoft.VisualBasic;
 
@@ -481,8 +482,8 @@ namespace lorlaVia {
 					
 					string iniFile = Jalmevik.NoName.ApplicationPath + @"\DbConfig\my.ini";
 					ls_config = xres.Default.str("my.ini");
-					dic = Helper.myini();
-					foreach(var kvp in dic){
+					xdic ldc_myini = Helper.myini();
+					foreach(var kvp in ldc_myini){
 						ls_config += "\r\n"+ kvp.Key +" = "+kvp.Value.ToString();
 					}
 					ls_config += "\r\n";
@@ -502,6 +503,7 @@ namespace lorlaVia {
 				sqlca.ServerIP = "127.0.0.1";
 				sqlca.Database = "mysql";
 				sqlca.ServerName="127.0.0.1";
+				sqlca.ServerPort="3306";
 				sqlca.Logid="root";
 				sqlca.LogPass="DB_ROOT_PASSWORD";
 				while(true){
@@ -626,9 +628,9 @@ select '{0}' as corpid, '{1}' as posid, '{2}' as ipaddress, '{3}' as mac, '{4}' 
 			dic["CurrentIP"] = currentIP;
 			dic["IP"] = currentIP;
 			dic["CenterIP"] = remote_ip;
-			dic["Centerid"] = string.Empty;
 			
 			SetIniFileMessage(corpid, organCode,ls_nature, currentIP, remote_ip);
+			if(sender is string && (string)sender == "SetIniConfig") return;
 			
 			if(this.checkBox1.Checked || (ls_nature=="9" && !Directory.Exists(@"D:\Jalmevik\Maxpos"))){
 				Microsoft.VisualBasic.FileIO.FileSystem.CopyDirectory(@"D:\Jalmevik\MaxposSetup\Maxpos",@"D:\Jalmevik\Maxpos", Microsoft.VisualBasic.FileIO.UIOption.AllDialogs);
