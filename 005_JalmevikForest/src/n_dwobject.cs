@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
 using Sybase.DataWindow;
 
 namespace Jalmevik.Forest
@@ -10,10 +14,66 @@ namespace Jalmevik.Forest
     /// </summary>
     public class n_dwobject : DataWindowControl
     {
+        private string is_rightmenu = string.Empty;
+
         /// <summary>
-        /// 右键菜单项，逗号分隔，"-" 为分隔线
+        /// 右键菜单项，逗号分隔，"-" 为分隔线；复制、查找、Excel导出由本控件处理，其余项没有处理
         /// </summary>
-        public string RightMenu { get; set; }
+        public string RightMenu
+        {
+            get { return is_rightmenu; }
+            set
+            {
+                is_rightmenu = value ?? string.Empty;
+                ContextMenuStrip menu = new ContextMenuStrip();
+                foreach (string ls_item in is_rightmenu.Split(','))
+                {
+                    if (ls_item == "-") menu.Items.Add(new ToolStripSeparator());
+                    else menu.Items.Add(ls_item, null, (sender, e) => RightMenuClick(ls_item));
+                }
+                grid.ContextMenuStrip = menu;
+            }
+        }
+
+        /// <summary>
+        /// 复制: 选中的单元格放入剪贴板；查找: 从当前行的下一行起找含有输入文字的行；Excel导出: 全部行存为 CSV
+        /// </summary>
+        public void RightMenuClick(string as_item)
+        {
+            switch (as_item)
+            {
+                case "复制":
+                    DataObject lo_data = grid.GetClipboardContent();
+                    if (lo_data != null) Clipboard.SetDataObject(lo_data);
+                    break;
+                case "查找":
+                    string ls_find = Microsoft.VisualBasic.Interaction.InputBox("查找内容:", as_item, "", -1, -1);
+                    if (ls_find == string.Empty) break;
+                    int li_current = grid.CurrentRow == null ? -1 : grid.CurrentRow.Index;
+                    for (int i = 1; i <= RowCount; i++)
+                    {
+                        int li_row = (li_current + i) % RowCount;
+                        if (!table.Rows[li_row].ItemArray.Any(o => Convert.ToString(o).IndexOf(ls_find, StringComparison.OrdinalIgnoreCase) >= 0)) continue;
+                        grid.CurrentCell = grid.Rows[li_row].Cells[0];
+                        break;
+                    }
+                    break;
+                case "Excel导出":
+                    SaveFileDialog dlg = new SaveFileDialog { Filter = "Excel (CSV)|*.csv", FileName = DataWindowObject + ".csv" };
+                    if (dlg.ShowDialog() != DialogResult.OK) break;
+                    StringBuilder sb = new StringBuilder();
+                    sb.AppendLine(string.Join(",", table.Columns.Cast<DataColumn>().Select(c => CsvField(c.Caption))));
+                    foreach (DataRow dr in table.Rows)
+                        sb.AppendLine(string.Join(",", dr.ItemArray.Select(o => CsvField(Convert.ToString(o)))));
+                    File.WriteAllText(dlg.FileName, sb.ToString(), new UTF8Encoding(true));
+                    break;
+            }
+        }
+
+        private static string CsvField(string as_value)
+        {
+            return "\"" + as_value.Replace("\"", "\"\"") + "\"";
+        }
 
         /// <summary>
         /// 第 al_start 到 al_end 行导出为 xdic 列表；as_columns 为空时导出全部列，as_dropcolumn 中的列不导出
