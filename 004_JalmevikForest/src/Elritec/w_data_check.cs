@@ -70,8 +70,8 @@ namespace Jalmevik.Forest.Elritec
         {
             Program.ad_startdate = Program.ad_startdate.AddYears(1);
             Program.ad_enddate = Program.ad_startdate.AddYears(1).AddDays(-1);
-            startdate.Text = Program.ad_startdate.ToString("yyyy-MM-dd");
-            enddate.Text = Program.ad_enddate.ToString("yyyy-MM-dd");
+            startdate.Value = Program.ad_startdate;
+            enddate.Value = Program.ad_enddate;
         }
 
         /// <summary>
@@ -93,8 +93,8 @@ namespace Jalmevik.Forest.Elritec
             dw_1.DataWindowObject = "dw_data_check";
             dw_1.RightMenu = "复制,查找,-,Excel导出,-,数据重传";
 
-            startdate.Text = Program.ad_startdate.ToString("yyyy-MM-dd");
-            enddate.Text = Program.ad_enddate.ToString("yyyy-MM-dd");
+            startdate.Value = Program.ad_startdate;
+            enddate.Value = Program.ad_enddate;
         }
 
         private void cmbEnter_Click(object sender, EventArgs e)
@@ -129,12 +129,11 @@ namespace Jalmevik.Forest.Elritec
                 sqlra.Database = "db" + is_corpid;
             }
             
-            // Long-date picker text such as yyyy年M月d日 becomes yyyy-M-d, which both DateTime.Parse
-            // and the SQL date literals accept.
-            ls_start = startdate.Text.Replace("年", "-").Replace("月", "-").Replace("日", "");
-            ls_end = enddate.Text.Replace("年", "-").Replace("月", "-").Replace("日", "");
-            // Unparsable text throws here before any query runs. The parsed range is stored back
-            // on Program.
+            // The picked dates as yyyy-MM-dd, which both DateTime.Parse and the SQL date literals
+            // accept, whatever the culture's picker text looks like.
+            ls_start = startdate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+            ls_end = enddate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+            // The range is stored back on Program.
             Program.ad_startdate = DateTime.Parse(ls_start); 
             Program.ad_enddate =  DateTime.Parse(ls_end);
 
