@@ -162,8 +162,8 @@ namespace Jalmevik.Forest.Elritec
                 dw_1.SetRedrawOff();
                 // The same query runs twice, with "fd" against the local side and "zb" against the
                 // remote side. The suffix sends each side's totals to its own columns of the row
-                // sharing the same busdate key. A key found on one side only leaves the other
-                // side's columns unfilled.
+                // sharing the same organ and busdate key. A key found on one side only leaves the
+                // other side's columns unfilled.
                 string[] fieldset = { "fd", "zb" };
                 foreach (string fieldname in fieldset)
                 {
@@ -341,7 +341,7 @@ namespace Jalmevik.Forest.Elritec
                     }
                     if (ls_from == String.Empty) return;
                     List<g.xdic> ld_list = fieldname == "fd" ? sqlca.GetSQLJSon(ls_from) as List<g.xdic> : sqlra.GetSQLJSon(ls_from) as List<g.xdic>;
-                    dw_1.UpdateOrImportFromJson(ld_list, "busdate");
+                    dw_1.UpdateOrImportFromJson(ld_list, "organ,busdate");
                 }
 
                 // A row is marked when any of the three totals differs between the two sides.
