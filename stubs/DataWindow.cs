@@ -30,6 +30,7 @@ namespace Sybase.DataWindow
             grid.ReadOnly = true;
             grid.AllowUserToAddRows = false;
             grid.RowHeadersVisible = false;
+            grid.ColumnAdded += (s, e) => e.Column.HeaderText = table.Columns[e.Column.DataPropertyName].Caption;
             Controls.Add(grid);
         }
 
@@ -66,7 +67,6 @@ namespace Sybase.DataWindow
                     }
                 }
                 grid.DataSource = table;
-                foreach (DataGridViewColumn gc in grid.Columns) gc.HeaderText = table.Columns[gc.DataPropertyName].Caption;
             }
         }
 
@@ -146,12 +146,6 @@ namespace Sybase.DataWindow
         public bool IsItemNull(int al_row, string as_column)
         {
             return table.Rows[al_row - 1].IsNull(as_column);
-        }
-
-        public int SetItemString(int al_row, string as_column, string as_value)
-        {
-            table.Rows[al_row - 1][as_column] = (object)as_value ?? DBNull.Value;
-            return 1;
         }
 
         public int SetItemDouble(int al_row, string as_column, double adb_value)
