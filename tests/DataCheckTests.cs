@@ -88,6 +88,11 @@ public class DataCheckServers : IDisposable
     }
 }
 
+// Alone, so that no other class's dialog closer takes this one's message box, nor this one theirs.
+[CollectionDefinition("DataCheck", DisableParallelization = true)]
+public class DataCheckCollection { }
+
+[Collection("DataCheck")]
 public class DataCheckTests : IClassFixture<DataCheckServers>
 {
     static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
@@ -123,12 +128,12 @@ public class DataCheckTests : IClassFixture<DataCheckServers>
     {
         var form = CheckedForm();
         var timer = new System.Windows.Forms.Timer { Interval = 300 };
-        int dialogs = 0;
+        string message = null;
         timer.Tick += (s, e) =>
         {
-            foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != form).ToList())
+            foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
             {
-                dialogs++;
+                message = (string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f);
                 f.Close();
             }
         };
@@ -136,7 +141,7 @@ public class DataCheckTests : IClassFixture<DataCheckServers>
         Field<Button>(form, "cmbSend").PerformClick();
         timer.Stop();
         form.Close();
-        Assert.Equal(1, dialogs);
+        Assert.Equal("数据重传成功!", message);
         Assert.Equal(0L, DataCheckServers.Scalar(DataCheckServers.Remote, "select count(*) from account where busdate='2026-03-02'"));
         Assert.Equal(1L, DataCheckServers.Scalar(DataCheckServers.Remote, "select count(*) from account where busdate='2026-03-01'"));
         Assert.Equal(1L, DataCheckServers.Scalar(DataCheckServers.Local, "select count(*) from account where busdate='2026-03-02' and moditime>'2020-01-01'"));
