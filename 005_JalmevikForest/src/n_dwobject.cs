@@ -50,10 +50,10 @@ namespace Jalmevik.Forest
                     string ls_find = Microsoft.VisualBasic.Interaction.InputBox("查找内容:", as_item, "", -1, -1);
                     if (ls_find == string.Empty) break;
                     int li_current = grid.CurrentRow == null ? -1 : grid.CurrentRow.Index;
-                    for (int i = 1; i <= RowCount; i++)
+                    for (int i = 1; i <= grid.Rows.Count; i++)
                     {
-                        int li_row = (li_current + i) % RowCount;
-                        if (!table.Rows[li_row].ItemArray.Any(o => Convert.ToString(o).IndexOf(ls_find, StringComparison.OrdinalIgnoreCase) >= 0)) continue;
+                        int li_row = (li_current + i) % grid.Rows.Count;
+                        if (!grid.Rows[li_row].Cells.Cast<DataGridViewCell>().Any(c => Convert.ToString(c.Value).IndexOf(ls_find, StringComparison.OrdinalIgnoreCase) >= 0)) continue;
                         grid.CurrentCell = grid.Rows[li_row].Cells[0];
                         break;
                     }
