@@ -12,11 +12,12 @@ using MySqlConnector;
 using Xunit;
 
 // lorlaVia's jobs through w_lorlavia's own handlers. D:\ is the file-system root under the path shim
-// (stubs/iomap, preloaded by lorlavia.runsettings), so the setup's folders are /Jalmevik and /MariaDB.
+// (stubs/iomap, preloaded by lorlavia.runsettings) is the folder IOMAP_DRIVE, holding Jalmevik and MariaDB.
 // Each message box the setup shows is answered (Yes/OK) by a timer and its text kept in Shown.
 public class LorlaViaTests : IDisposable, IClassFixture<LorlaViaServers>
 {
     static readonly string App = NoName.ApplicationPath;
+    static readonly string D = LorlaViaServers.D;
     readonly List<string> Shown = new List<string>();
     readonly System.Threading.Timer closer;
     string pick = null;
@@ -27,7 +28,7 @@ public class LorlaViaTests : IDisposable, IClassFixture<LorlaViaServers>
     public LorlaViaTests(LorlaViaServers servers)
     {
         this.servers = servers;
-        foreach (string dir in new[] { "/Jalmevik", "/MariaDB", App + "/Temp", App + "/temp" })
+        foreach (string dir in new[] { D + "/Jalmevik", D + "/MariaDB", App + "/Temp", App + "/temp" })
             if (Directory.Exists(dir)) Directory.Delete(dir, true);
         Directory.CreateDirectory(App + "/DbConfig");
         typeof(Json.ResourceLocator).GetField("__default", BindingFlags.NonPublic | BindingFlags.Static)
@@ -92,8 +93,8 @@ public class LorlaViaTests : IDisposable, IClassFixture<LorlaViaServers>
     [Fact]
     public void StartUpFillsPackageScriptAndAddress()
     {
-        Directory.CreateDirectory("/Jalmevik");
-        File.WriteAllText("/Jalmevik/mariadb-10.1.38-winx64.zip", "");
+        Directory.CreateDirectory(D + "/Jalmevik");
+        File.WriteAllText(D + "/Jalmevik/mariadb-10.1.38-winx64.zip", "");
         Open();
         Assert.Equal(@"D:\jalmevik/mariadb-10.1.38-winx64.zip", Get<TextBox>("txtMariadb").Text);
         Assert.Equal(App + @"\zgSQL.zip", Get<TextBox>("txtSQL").Text);
@@ -111,19 +112,17 @@ public class LorlaViaTests : IDisposable, IClassFixture<LorlaViaServers>
             Assert.True(WaitFor(() => Shown.Contains("安装文件下载成功,可以开始安装了!")), string.Join("|", Shown));
         }
         finally { server.Kill(); }
-        Assert.True(File.Exists("/Jalmevik/Tiger/Tiger.exe"), "/Jalmevik/Tiger/Tiger.exe");
-        Assert.True(File.Exists("/Jalmevik/solriVia/solriVia.ini"), "/Jalmevik/solriVia/solriVia.ini");
+        Assert.True(File.Exists(D + "/Jalmevik/Tiger/Tiger.exe"), D + "/Jalmevik/Tiger/Tiger.exe");
+        Assert.True(File.Exists(D + "/Jalmevik/solriVia/solriVia.ini"), D + "/Jalmevik/solriVia/solriVia.ini");
         Assert.True(File.Exists(App + @"\Temp\Maxmis.zip"));
-        Assert.True(File.Exists("/Jalmevik/HeidiSQL_Setup.exe"), "/Jalmevik/HeidiSQL_Setup.exe");
+        Assert.True(File.Exists(D + "/Jalmevik/HeidiSQL_Setup.exe"), D + "/Jalmevik/HeidiSQL_Setup.exe");
         Assert.StartsWith(@"D:\Jalmevik\mariadb-10.1.", Get<TextBox>("txtMariadb").Text);
     }
 
     static Process Downloads()
     {
         string root = Path.Combine(Path.GetTempPath(), "lorla-downloads");
-        var server = Process.Start(new ProcessStartInfo("bash", $"{Build("../../../../stubs/downloads/serve.sh")} {Build("SetupTool.exe")} {root} 3000") { UseShellExecute = false, RedirectStandardError = true });
-        server.ErrorDataReceived += (o, e) => Console.WriteLine("serve: " + e.Data);
-        server.BeginErrorReadLine();
+        var server = Process.Start(LorlaViaServers.Plain("bash", $"{Build("../../../../stubs/downloads/serve.sh")} {Build("SetupTool.exe")} {root} 3000"));
         var sw = Stopwatch.StartNew();
         while (!File.Exists(root + "/downloads/SetupFiles/Puma.zip") && sw.Elapsed.TotalSeconds < 20) Thread.Sleep(100);
         Thread.Sleep(1000);
@@ -134,9 +133,9 @@ public class LorlaViaTests : IDisposable, IClassFixture<LorlaViaServers>
     public void BrowseSetsThePackage()
     {
         Open();
-        Directory.CreateDirectory("/Jalmevik");
-        File.WriteAllText("/Jalmevik/mariadb-10.1.38-winx64.zip", "");
-        pick = "/Jalmevik/mariadb-10.1.38-winx64.zip";
+        Directory.CreateDirectory(D + "/Jalmevik");
+        File.WriteAllText(D + "/Jalmevik/mariadb-10.1.38-winx64.zip", "");
+        pick = D + "/Jalmevik/mariadb-10.1.38-winx64.zip";
         Call("Button2_Click");
         Assert.Equal(pick, Get<TextBox>("txtMariadb").Text);
     }
@@ -144,8 +143,8 @@ public class LorlaViaTests : IDisposable, IClassFixture<LorlaViaServers>
     [Fact]
     public void Label2WritesShortcutsAndLabel7WritesMyIni()
     {
-        Directory.CreateDirectory("/Jalmevik/Maxmis");
-        File.Copy(Build("SetupTool.exe"), "/Jalmevik/Maxmis/Maxmis.exe");
+        Directory.CreateDirectory(D + "/Jalmevik/Maxmis");
+        File.Copy(Build("SetupTool.exe"), D + "/Jalmevik/Maxmis/Maxmis.exe");
         string desktop = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
         File.Delete(desktop + "/示例进销存管理系统.lnk");
         File.Copy(Build("SetupTool.exe"), Build("notepad.exe"), true);
@@ -190,17 +189,17 @@ public class LorlaViaTests : IDisposable, IClassFixture<LorlaViaServers>
     {
         foreach (string app in new[] { "Maxmis", "Elritec", "Puma", "Tiger" })
         {
-            Directory.CreateDirectory("/Jalmevik/" + app);
-            File.WriteAllText($"/Jalmevik/{app}/{app}.ini", "[Main]\r\nServer=\r\n");
-            File.Copy(Build("SetupTool.exe"), $"/Jalmevik/{app}/{app}.exe");
+            Directory.CreateDirectory(D + "/Jalmevik/" + app);
+            File.WriteAllText($"{D}/Jalmevik/{app}/{app}.ini", "[Main]\r\nServer=\r\n");
+            File.Copy(Build("SetupTool.exe"), $"{D}/Jalmevik/{app}/{app}.exe");
         }
-        Directory.CreateDirectory("/Jalmevik/Tiger/bill_print/db500001");
+        Directory.CreateDirectory(D + "/Jalmevik/Tiger/bill_print/db500001");
         foreach (string tool in new[] { "HeidiSQL_Setup.exe", "sysdiag-all-5.0.17.4.exe", "mysql-connector-odbc-5.1.11-win32.msi" })
-            File.Copy(Build("SetupTool.exe"), "/Jalmevik/" + tool);
-        Directory.CreateDirectory("/MariaDB/data");
+            File.Copy(Build("SetupTool.exe"), D + "/Jalmevik/" + tool);
+        Directory.CreateDirectory(D + "/MariaDB/data");
     }
 
-    static string Ini(string app, string section, string key) => new Jalmevik.Forest.OptionCarry($"/Jalmevik/{app}/{app}.ini").GetString(section, key);
+    static string Ini(string app, string section, string key) => new Jalmevik.Forest.OptionCarry($"{D}/Jalmevik/{app}/{app}.ini").GetString(section, key);
 
     [Fact]
     public void SetupOfANewCustomer()
@@ -218,9 +217,9 @@ public class LorlaViaTests : IDisposable, IClassFixture<LorlaViaServers>
         Assert.Equal("sh_scale", LorlaViaServers.Scalar(LorlaViaServers.Local, "select table_name from information_schema.tables where table_schema='db577001' and table_name='sh_scale'"));
         Assert.Equal("127.0.0.1", Ini("Maxmis", "Main", "Server"));
         Assert.Equal("577001", Ini("Elritec", "Main", "CorpID"));
-        Assert.True(Directory.Exists("/Jalmevik/Tiger/bill_print/db577001"));
-        Assert.Contains("Tiger.exe aaaaaa", File.ReadAllText("/Jalmevik/Tiger/Tiger.exe.log"));
-        Assert.True(File.Exists("/Jalmevik/mysql-connector-odbc-5.1.11-win32.msi.log"), "/Jalmevik/mysql-connector-odbc-5.1.11-win32.msi.log");
+        Assert.True(Directory.Exists(D + "/Jalmevik/Tiger/bill_print/db577001"));
+        Assert.Contains("Tiger.exe aaaaaa", File.ReadAllText(D + "/Jalmevik/Tiger/Tiger.exe.log"));
+        Assert.True(File.Exists(D + "/Jalmevik/mysql-connector-odbc-5.1.11-win32.msi.log"), D + "/Jalmevik/mysql-connector-odbc-5.1.11-win32.msi.log");
         Assert.True(File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory) + "/分店数据通讯.lnk"));
         Assert.Contains("netsh advfirewall", File.ReadAllText(App + @"\Temp\添加防火墙规则.bat"));
 
@@ -270,8 +269,8 @@ public class LorlaViaTests : IDisposable, IClassFixture<LorlaViaServers>
         Assert.Equal("10.1.2.3", Ini("Maxmis", "Main", "Server"));
         Assert.Equal("577003", Ini("Puma", "Main", "Corpid"));
         Assert.Empty(Shown);
-        Assert.False(File.Exists("/Jalmevik/Tiger/Tiger.exe.log"));
-        Assert.True(Directory.Exists("/Jalmevik/Tiger/bill_print/db500001"));
+        Assert.False(File.Exists(D + "/Jalmevik/Tiger/Tiger.exe.log"));
+        Assert.True(Directory.Exists(D + "/Jalmevik/Tiger/bill_print/db500001"));
         Assert.Equal("", LorlaViaServers.Scalar(LorlaViaServers.Local, "select 1 from information_schema.schemata where schema_name='db577003'"));
     }
 
@@ -295,18 +294,19 @@ public class LorlaViaTests : IDisposable, IClassFixture<LorlaViaServers>
 // MariaDB started here; the local store is this machine's MariaDB (root password DB_ROOT_PASSWORD, set by .ci/run).
 public class LorlaViaServers : IDisposable
 {
-    public const int HeadOfficePort = 47395;
+    public static readonly string D = Environment.GetEnvironmentVariable("IOMAP_DRIVE") ?? "";
+    public static readonly int HeadOfficePort = FreePort();
     public const string Local = "Server=/run/mysqld/mysqld.sock;Protocol=Unix;User ID=root";
-    public const string CloudDb = "Server=127.0.0.1;Port=3317;User ID=root";
-    public const string HeadOfficeDb = "Server=127.0.0.1;Port=3318;User ID=root";
+    public static readonly string CloudDb = "Server=127.0.0.1;User ID=root;Port=" + FreePort();
+    public static readonly string HeadOfficeDb = "Server=127.0.0.1;User ID=root;Port=" + FreePort();
     static readonly string Sql = NoName.ApplicationPath + "/../../../../008_lorlaVia/SQL/MariaDB/";
     readonly List<Process> started = new List<Process>();
 
     public LorlaViaServers()
     {
-        Directory.CreateDirectory("/MariaDB");
-        MariaDB("cloud", 3317);
-        MariaDB("headoffice", 3318);
+        Directory.CreateDirectory(D + "/MariaDB");
+        MariaDB("cloud", CloudDb);
+        MariaDB("headoffice", HeadOfficeDb);
         Run(CloudDb, "create database lorla_cloud; create database unpointx;");
         Run(CloudDb + ";Database=lorla_cloud", Script("db500001/table/sys_organ") + "create table sys_shop like sys_organ; alter table sys_shop add ORGAN_CODE varchar(20), add IsCompleted int default 0;"
             + "create table sys_token(corpid varchar(20), organ varchar(20), type varchar(20), state varchar(20));");
@@ -329,22 +329,41 @@ public class LorlaViaServers : IDisposable
 
     static string Script(string name) => File.ReadAllText(Sql + name + ".sql");
 
-    void MariaDB(string name, int port)
+    static int FreePort()
     {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    void MariaDB(string name, string connection)
+    {
+        string port = connection.Substring(connection.LastIndexOf('=') + 1);
         string dir = Path.Combine(Path.GetTempPath(), "lorla-" + name);
+        if (File.Exists(dir + ".pid")) try { Process.GetProcessById(int.Parse(File.ReadAllText(dir + ".pid").Trim())).Kill(); Thread.Sleep(1000); } catch (ArgumentException) { }
         if (Directory.Exists(dir)) Directory.Delete(dir, true);
-        Process.Start(new ProcessStartInfo("mariadb-install-db", $"--datadir={dir} --user=root --auth-root-authentication-method=normal --skip-test-db") { UseShellExecute = false, RedirectStandardOutput = true }).WaitForExit();
-        started.Add(Process.Start(new ProcessStartInfo("mariadbd", $"--no-defaults --datadir={dir} --port={port} --bind-address=127.0.0.1 --character-set-server=utf8mb4 --socket={dir}.sock --user=root --pid-file={dir}.pid") { UseShellExecute = false, RedirectStandardError = true }));
+        Process.Start(Plain("mariadb-install-db", $"--datadir={dir} --user=root --auth-root-authentication-method=normal --skip-test-db")).WaitForExit();
+        started.Add(Process.Start(Plain("mariadbd", $"--no-defaults --datadir={dir} --port={port} --bind-address=127.0.0.1 --character-set-server=utf8mb4 --socket={dir}.sock --user=root --pid-file={dir}.pid --log-error={dir}.err")));
         var sw = Stopwatch.StartNew();
         while (sw.Elapsed.TotalSeconds < 30)
         {
-            try { Run($"Server=127.0.0.1;Port={port};User ID=root", "select 1"); return; }
+            try { Run(connection, "select 1"); return; }
             catch (MySqlException) { Thread.Sleep(300); }
         }
     }
 
     static Process Mono(string exe, string args) =>
-        Process.Start(new ProcessStartInfo("mono", Path.Combine(NoName.ApplicationPath, exe) + " " + args) { UseShellExecute = false, RedirectStandardOutput = true });
+        Process.Start(Plain("mono", Path.Combine(NoName.ApplicationPath, exe) + " " + args));
+
+    // the servers run without the path shim
+    public static ProcessStartInfo Plain(string file, string args)
+    {
+        var info = new ProcessStartInfo(file, args) { UseShellExecute = false };
+        info.EnvironmentVariables.Remove("LD_PRELOAD");
+        return info;
+    }
 
     public static void Run(string connection, string sql)
     {

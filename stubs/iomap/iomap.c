@@ -1,8 +1,9 @@
 /* Stand-in for the Windows file-name rules that lorlaVia's paths rely on (what MONO_IOMAP=all did
  * in older Mono): preloaded (LD_PRELOAD) into mono, it rewrites a path that holds a backslash or
- * starts with a drive letter ("D:\Jalmevik\x" -> "/Jalmevik/x"; the drive is the file-system root,
- * as Mono's Process.Start also strips it) and resolves each missing part of such a path, or of an
- * absolute path whose top folder is missing, case-insensitively against what is on disk.
+ * a drive letter ("D:\Jalmevik\x" -> "$IOMAP_DRIVE/Jalmevik/x"; every drive is the folder named by
+ * IOMAP_DRIVE, or the file-system root when it is unset) and resolves each missing part of such a path
+ * case-insensitively against what is on disk. An absolute path whose top folder is missing (Mono's
+ * Process.Start strips the drive letter) is looked for on the drive the same way.
  * mkdir of such a path makes the missing parents, as Directory.CreateDirectory does on Windows.
  * Other paths pass through unchanged. */
 #define _GNU_SOURCE
@@ -33,58 +34,26 @@ static int exists(const char *p)
 	return real_lstat(p, &st) == 0;
 }
 
-/* Returns p itself or buf holding the mapped path. */
-static const char *map(const char *p, char *buf)
+/* Resolves each missing part of path in place, case-insensitively; tells whether its first n
+ * characters now name a folder that exists. */
+static int resolve(char *path, size_t n)
 {
-	int marked, i, o;
-	const char *q, *drive = NULL;
-	char *s, *slash;
-	if (!p) return p;
-	/* a drive letter at the start, or after the current folder that Mono put before it */
-	for (q = p; q; q = strchr(q + 1, '/'))
-		if (((q == p ? q[0] : q[1]) | 32) >= 'a' && ((q == p ? q[0] : q[1]) | 32) <= 'z' && (q == p ? q[1] : q[2]) == ':'
-			&& ((q == p ? q[2] : q[3]) == '\\' || (q == p ? q[2] : q[3]) == '/' || (q == p ? q[2] : q[3]) == 0))
-			drive = q == p ? q : q + 1;
-	marked = strchr(p, '\\') != NULL || drive != NULL;
-	if (!marked && p[0] != '/') return p;
-	if (strlen(p) >= PATH_MAX - 1) return p;
-	i = 0; o = 0;
-	if (drive) {
-		p = drive;
-		i = 2;
-		buf[o++] = '/';
-	}
-	for (; p[i]; i++) {
-		char c = p[i] == '\\' ? '/' : p[i];
-		if (c == '/' && o > 0 && buf[o - 1] == '/') continue;
-		buf[o++] = c;
-	}
-	buf[o] = 0;
-	if (exists(buf)) return buf;
-	if (!marked) {
-		/* an absolute path: only when its top folder is missing */
-		char top[PATH_MAX];
-		slash = strchr(buf + 1, '/');
-		if (slash) { memcpy(top, buf, slash - buf); top[slash - buf] = 0; } else strcpy(top, buf);
-		if (exists(top)) return p;
-	}
-	/* resolve part by part, case-insensitively */
-	s = buf[0] == '/' ? buf + 1 : buf;
+	static DIR *(*real_opendir)(const char *);
+	char *s = path[0] == '/' ? path + 1 : path, *slash;
+	if (!real_opendir) real_opendir = dlsym(RTLD_NEXT, "opendir");
 	while (*s) {
 		char save;
 		slash = strchr(s, '/');
 		save = slash ? *slash : 0;
 		if (slash) *slash = 0;
-		if (!exists(buf)) {
+		if (!exists(path)) {
 			DIR *d;
 			struct dirent *e;
 			char parent[PATH_MAX];
 			int found = 0;
-			if (s == buf) strcpy(parent, ".");
-			else if (s == buf + 1) strcpy(parent, "/");
-			else { memcpy(parent, buf, s - buf - 1); parent[s - buf - 1] = 0; }
-			static DIR *(*real_opendir)(const char *);
-			if (!real_opendir) real_opendir = dlsym(RTLD_NEXT, "opendir");
+			if (s == path) strcpy(parent, ".");
+			else if (s == path + 1) strcpy(parent, "/");
+			else { memcpy(parent, path, s - path - 1); parent[s - path - 1] = 0; }
 			d = real_opendir(parent);
 			while (d && (e = readdir(d)) != NULL) {
 				if (strcasecmp(e->d_name, s) == 0 && strlen(e->d_name) == strlen(s)) {
@@ -100,7 +69,79 @@ static const char *map(const char *p, char *buf)
 		*slash = save;
 		s = slash + 1;
 	}
-	return (marked || exists(buf)) ? buf : p;
+	if (strlen(path) < n) return 0;
+	{
+		char top[PATH_MAX];
+		memcpy(top, path, n);
+		top[n] = 0;
+		return exists(top);
+	}
+}
+
+/* the path itself when it exists, else when its folder exists */
+static int usable(char *path)
+{
+	char *slash;
+	int ok;
+	if (exists(path)) return 1;
+	slash = strrchr(path, '/');
+	if (!slash || slash == path) return 0;
+	*slash = 0;
+	ok = exists(path);
+	*slash = '/';
+	return ok;
+}
+
+/* Returns p itself or buf holding the mapped path. */
+static const char *map(const char *p, char *buf)
+{
+	int marked, i, o;
+	size_t n;
+	const char *drive = NULL, *root;
+	char *slash;
+	if (!p) return p;
+	/* a drive letter at the start, or after the current folder that Mono put before it */
+	for (i = 0; p[i]; i++)
+		if ((i == 0 || p[i - 1] == '/') && ((p[i] | 32) >= 'a' && (p[i] | 32) <= 'z') && p[i + 1] == ':'
+			&& (p[i + 2] == '\\' || p[i + 2] == '/' || p[i + 2] == 0))
+			drive = p + i;
+	marked = strchr(p, '\\') != NULL || drive != NULL;
+	if (!marked && p[0] != '/') return p;
+	root = getenv("IOMAP_DRIVE");
+	if (!root) root = "";
+	if (strlen(p) + strlen(root) >= PATH_MAX - 2) return p;
+	o = 0;
+	if (drive) {
+		p = drive + 2;
+		o = sprintf(buf, "%s/", root);
+	}
+	for (i = 0; p[i]; i++) {
+		char c = p[i] == '\\' ? '/' : p[i];
+		if (c == '/' && o > 0 && buf[o - 1] == '/') continue;
+		buf[o++] = c;
+	}
+	buf[o] = 0;
+	if (exists(buf)) return buf;
+	if (marked) {
+		resolve(buf, 0);
+		return buf;
+	}
+	/* an absolute path that is missing, as Process.Start leaves a path on the drive once it has
+	 * stripped the letter: look for its top folder on the drive, then in the root */
+	slash = strchr(buf + 1, '/');
+	n = slash ? (size_t)(slash - buf) : strlen(buf);
+	if (*root) {
+		char on[PATH_MAX];
+		sprintf(on, "%s%s", root, buf);
+		if (resolve(on, strlen(root) + n) && usable(on)) { strcpy(buf, on); return buf; }
+	}
+	{
+		char top[PATH_MAX];
+		memcpy(top, buf, n);
+		top[n] = 0;
+		if (exists(top)) return p;
+	}
+	return resolve(buf, n) && usable(buf) ? buf : p;
 }
 
 static void make_parents(const char *path)
