@@ -304,7 +304,12 @@ public class LorlaViaServers : IDisposable
 
     public LorlaViaServers()
     {
-        Directory.CreateDirectory(D + "/MariaDB");
+        try { Start(); }
+        catch { Dispose(); throw; }
+    }
+
+    void Start()
+    {
         MariaDB("cloud", CloudDb);
         MariaDB("headoffice", HeadOfficeDb);
         Run(CloudDb, "create database lorla_cloud; create database unpointx;");
