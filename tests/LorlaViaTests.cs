@@ -11,8 +11,8 @@ using lorlaVia;
 using MySqlConnector;
 using Xunit;
 
-// lorlaVia's jobs through w_lorlavia's own handlers. D:\ is the file-system root under the path shim
-// (stubs/iomap, preloaded by lorlavia.runsettings) is the folder IOMAP_DRIVE, holding Jalmevik and MariaDB.
+// lorlaVia's jobs through w_lorlavia's own handlers. Under the path shim (stubs/iomap, preloaded by
+// lorlavia.runsettings) the drive D:\ is the folder IOMAP_DRIVE beside the tests: Jalmevik, MariaDB.
 // Each message box the setup shows is answered (Yes/OK) by a timer and its text kept in Shown.
 public class LorlaViaTests : IDisposable, IClassFixture<LorlaViaServers>
 {
