@@ -555,7 +555,7 @@ namespace Jalmevik.Forest.solriVia
                 row["tare_no"] = " ";
                 row["spell"] = row.GetString("spell").ToUpper();
 
-                ret = ForestJson.to_result(row, ls_fields);
+                ret = ForestJson.to_result(row, ls_fields, ",");
 
                 fildbuilder.Append(ret);
             }
@@ -585,7 +585,7 @@ namespace Jalmevik.Forest.solriVia
                 for (int i = 0; i < scales.Count; i++)
                 {
                     ls_type = scales[i].type;
-                    if (ls_type != "百伦斯AI")
+                    if (ls_type != "百伦斯AI" && ls_type != "佰伦斯AI")
                         continue;
                     ls_ip = scales[i].ipaddress;
                     ls_name = scales[i].name.Replace("[", "").Replace("]", "");
@@ -617,6 +617,7 @@ namespace Jalmevik.Forest.solriVia
                 return;
 
             objret = GetTrafficObject() as string;
+            Directory.CreateDirectory(Jalmevik.NoName.ApplicationPath + "\\logs");
 
             foreach(xdic r in scalelist)
             {
@@ -737,7 +738,7 @@ namespace Jalmevik.Forest.solriVia
             {
                 ls_data = "extra_no,deptid,groupid,text1,text2,text3,text4";
                 fildbuilder.AppendLine(ls_data);
-                ls_data = ForestJson.to_result(ltab, "extra_no,deptid,groupid,text1,text2,text3,text4");
+                ls_data = ForestJson.to_result(ltab, "extra_no,deptid,groupid,text1,text2,text3,text4", ",");
                 fildbuilder.AppendLine(ls_data);
             }
 

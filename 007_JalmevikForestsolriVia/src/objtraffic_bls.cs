@@ -86,7 +86,7 @@ namespace Jalmevik.Forest.solriVia
                 for (int i = 0; i < scales.Count; i++)
                 {
                     ls_type = scales[i].type;
-                    if (ls_type != "百伦斯") continue;
+                    if (ls_type != "百伦斯" && ls_type != "佰伦斯") continue;
 
                     ls_ip = scales[i].ipaddress; ls_name = scales[i].name.Replace("[", "").Replace("]", "");
                     xdic row = new xdic();

@@ -145,7 +145,7 @@ namespace Jalmevik.Forest.solriVia {
 			psi.FileName = NoName.ApplicationPath + "\\digicon\\digicon.exe";
 			// Only SM110 gets the ":sm110" suffix on the host, e.g. "ip:sm110"; SM120 passes the
 			// bare ip.
-			psi.Arguments = string.Format(" -P -s {0}{1} -i {2} -m plu_template.json", ip, aa, plupath);
+			psi.Arguments = string.Format(" -P -s {0}{1} -i \"{2}\" -m plu_template.json", ip, aa, plupath);
 			psi.WorkingDirectory = NoName.ApplicationPath + "\\digicon";
 			psi.UseShellExecute = false;
 			psi.CreateNoWindow = true;
