@@ -569,7 +569,7 @@ namespace Jalmevik.Forest.solriVia
             string ls_name = string.Empty;
             string ls_lastdate = "2099-12-31";
             string ls_return = string.Empty;
-            Object objret = null;
+            Object objret = null, objform = null;
             string pipefile1 = string.Empty;
             string ls_sql = string.Empty;
             string ls_nowdate = string.Empty;
@@ -661,14 +661,14 @@ namespace Jalmevik.Forest.solriVia
                     dicHeads["postman-token"] = ("2b86e240-be3b-b897-295c-6a3b123c20a5");
                     dicHeads["cache-control"] = ("no-cache");
                     pipefile1 = Jalmevik.NoName.ApplicationPath + "\\logs\\blsai-extra_text_" + r.GetString("code") + ".txt";
-                    objret = GetTrafficForm() as string;
+                    objform = GetTrafficForm() as string;
                     ls_ip = "http://" + r.GetString("ipaddress") + ":2405/table/extra_text";
                     ls_return = "";
                     // The extra-text post is skipped when the form payload is no longer than 10
                     // characters. In practice that means it is empty because no row had
                     // ingredients.
-                    if(objret.ToString().Length > 10)
-                        ls_return = n_httpobject.GetWebMethodResult(ls_ip, "POST", null, objret, dicHeads, "text/csv;charset=utf-8");
+                    if(objform.ToString().Length > 10)
+                        ls_return = n_httpobject.GetWebMethodResult(ls_ip, "POST", null, objform, dicHeads, "text/csv;charset=utf-8");
                 }
                 catch (Exception ex)
                 {
@@ -681,7 +681,7 @@ namespace Jalmevik.Forest.solriVia
                 {
                     // The extra-text log records the URL, the request and the response for each
                     // scale.
-                    File.WriteAllText(pipefile1, "url:\r\n"+ls_ip+ "\r\n\r\nReq:\r\n" + objret + "\r\n\r\n"
+                    File.WriteAllText(pipefile1, "url:\r\n"+ls_ip+ "\r\n\r\nReq:\r\n" + objform + "\r\n\r\n"
                                     + ls_return);
                 }
             }

@@ -90,6 +90,7 @@ namespace Jalmevik.Forest.solriVia
             if (sss == null || sss.Count <= 0)
                 return;
 
+            Nowdate = zg.GetSQLResult("select date_format(now(),'%Y-%m-%d %H:%i:%s')").Replace("\r\n", "").Replace("\n", "").Replace("\r", "");
             // Uses the earliest lastdate over all scales, so the one query covers every scale's
             // missed changes.
             lastdate = scales.Min(row => row.lastdate);
