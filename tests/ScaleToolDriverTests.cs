@@ -43,7 +43,7 @@ public class ScaleToolFixture : IDisposable
         foreach (string tool in new[] { "digicon/digicon.exe", "MUABLS.exe", "plu.exe", "link32.exe" })
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(NoName.ApplicationPath, tool)));
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, tool), Path.Combine(NoName.ApplicationPath, tool), true);
+            if (!File.Exists(Path.Combine(NoName.ApplicationPath, tool))) File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, tool), Path.Combine(NoName.ApplicationPath, tool), true);
         }
         if (Directory.Exists(HttpDir)) Directory.Delete(HttpDir, true);
         Directory.CreateDirectory(HttpDir);
