@@ -555,7 +555,7 @@ namespace Jalmevik.Forest.solriVia
                 row["tare_no"] = " ";
                 row["spell"] = row.GetString("spell").ToUpper();
 
-                ret = ForestJson.to_result(row, ls_fields);
+                ret = ForestJson.to_result(row, ls_fields, ",");
 
                 fildbuilder.Append(ret);
             }
@@ -569,7 +569,7 @@ namespace Jalmevik.Forest.solriVia
             string ls_name = string.Empty;
             string ls_lastdate = "2099-12-31";
             string ls_return = string.Empty;
-            Object objret = null;
+            Object objret = null, objform = null;
             string pipefile1 = string.Empty;
             string ls_sql = string.Empty;
             string ls_nowdate = string.Empty;
@@ -585,7 +585,7 @@ namespace Jalmevik.Forest.solriVia
                 for (int i = 0; i < scales.Count; i++)
                 {
                     ls_type = scales[i].type;
-                    if (ls_type != "百伦斯AI")
+                    if (ls_type != "百伦斯AI" && ls_type != "佰伦斯AI")
                         continue;
                     ls_ip = scales[i].ipaddress;
                     ls_name = scales[i].name.Replace("[", "").Replace("]", "");
@@ -617,6 +617,7 @@ namespace Jalmevik.Forest.solriVia
                 return;
 
             objret = GetTrafficObject() as string;
+            Directory.CreateDirectory(Jalmevik.NoName.ApplicationPath + "\\logs");
 
             foreach(xdic r in scalelist)
             {
@@ -660,14 +661,14 @@ namespace Jalmevik.Forest.solriVia
                     dicHeads["postman-token"] = ("2b86e240-be3b-b897-295c-6a3b123c20a5");
                     dicHeads["cache-control"] = ("no-cache");
                     pipefile1 = Jalmevik.NoName.ApplicationPath + "\\logs\\blsai-extra_text_" + r.GetString("code") + ".txt";
-                    objret = GetTrafficForm() as string;
+                    objform = GetTrafficForm() as string;
                     ls_ip = "http://" + r.GetString("ipaddress") + ":2405/table/extra_text";
                     ls_return = "";
                     // The extra-text post is skipped when the form payload is no longer than 10
                     // characters. In practice that means it is empty because no row had
                     // ingredients.
-                    if(objret.ToString().Length > 10)
-                        ls_return = n_httpobject.GetWebMethodResult(ls_ip, "POST", null, objret, dicHeads, "text/csv;charset=utf-8");
+                    if(objform.ToString().Length > 10)
+                        ls_return = n_httpobject.GetWebMethodResult(ls_ip, "POST", null, objform, dicHeads, "text/csv;charset=utf-8");
                 }
                 catch (Exception ex)
                 {
@@ -680,7 +681,7 @@ namespace Jalmevik.Forest.solriVia
                 {
                     // The extra-text log records the URL, the request and the response for each
                     // scale.
-                    File.WriteAllText(pipefile1, "url:\r\n"+ls_ip+ "\r\n\r\nReq:\r\n" + objret + "\r\n\r\n"
+                    File.WriteAllText(pipefile1, "url:\r\n"+ls_ip+ "\r\n\r\nReq:\r\n" + objform + "\r\n\r\n"
                                     + ls_return);
                 }
             }
@@ -737,7 +738,7 @@ namespace Jalmevik.Forest.solriVia
             {
                 ls_data = "extra_no,deptid,groupid,text1,text2,text3,text4";
                 fildbuilder.AppendLine(ls_data);
-                ls_data = ForestJson.to_result(ltab, "extra_no,deptid,groupid,text1,text2,text3,text4");
+                ls_data = ForestJson.to_result(ltab, "extra_no,deptid,groupid,text1,text2,text3,text4", ",");
                 fildbuilder.AppendLine(ls_data);
             }
 
