@@ -194,6 +194,13 @@ namespace Jalmevik.Forest.solriVia
             // Every scale of the current type is marked with status 1 (sending) in the grid and
             // added as an "IP<TAB>type" line to dhip.ini.
             List<str_scale> rowsScale = scales.FindAll(row => row.type == iScaleType);
+            Nowdate = zg.GetSQLResult("select date_format(now(),'%Y-%m-%d %H:%i:%s')").Replace("\r\n", "").Replace("\n", "").Replace("\r", "");
+            if (scalelist == null)
+            {
+                scalelist = new List<xdic>();
+                foreach (str_scale scale in rowsScale)
+                    scalelist.Add(new xdic() { { "code", scale.code }, { "name", scale.name }, { "ipaddress", scale.ipaddress }, { "lastdate", scale.lastdate } });
+            }
             for (int i = 0; i < rowsScale.Count; i++)
             {
                 sUpIP = rowsScale[i].ipaddress;
@@ -276,6 +283,9 @@ namespace Jalmevik.Forest.solriVia
                             item["Message"] = "传输失败！";
                             item["status"] = -1;
                         }
+                        str_scale scale = scales.Find(row => row.code == item.GetString("code"));
+                        scale.Result = item;
+                        scale.lastdate = item.GetString("lastdate");
                     }
                     break;
                 case -1:

@@ -245,8 +245,12 @@ namespace Jalmevik.Forest.solriVia
                 }
 
                 Thread.Sleep(il_sleep);
-                this.DialogResult = DialogResult.OK;
-                Close();
+                // The dialog belongs to the UI thread, so it is closed there.
+                this.Invoke(new Action(() =>
+                {
+                    this.DialogResult = DialogResult.OK;
+                    Close();
+                }));
             });
             thUpdate.IsBackground= true;
             thUpdate.Start();
