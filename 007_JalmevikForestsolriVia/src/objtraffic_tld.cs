@@ -35,7 +35,7 @@ namespace Jalmevik.Forest.solriVia
                 row["itemcode"] = hjtm_fs == "商品编号" ? ls_code.Substring(1, 6) : ls_code.Substring(ls_code.Length - 1) + li_plu.ToString().PadLeft(5, '0');
                 row["sale_price"] = ldb_price.ToString("0.00");
                 row["name"] = row.GetString("name").Replace("\t", "").Replace("\r", "").Replace("\n", "");
-                sb.AppendLine(ForestJson.to_result(row, "plu,itemcode,name,sale_price,jjfs,bzq,pz,bqh", "\t"));
+                sb.Append(ForestJson.to_result(row, "plu,itemcode,name,sale_price,jjfs,bzq,pz,bqh", "\t"));
             }
             return sb.ToString();
         }
