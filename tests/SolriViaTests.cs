@@ -15,11 +15,11 @@ using Xunit;
 
 /// <summary>
 /// A MariaDB store (databases solri_main, unpointx, dbsolri01, from lorlaVia's schema files) behind
-/// the Forest app-server stand-in on port 17295, with two 寺冈 scales on 127.0.0.2 and 127.0.0.3.
+/// the Forest app-server stand-in on a free port, with two 寺冈 scales on 127.0.0.2 and 127.0.0.3.
 /// </summary>
 public class SolriViaStore : IDisposable
 {
-    public const string Port = "17295";
+    public readonly string Port;
     public readonly string Dir = Path.Combine(Path.GetTempPath(), "solri-" + Guid.NewGuid().ToString("N"));
     private readonly Process server;
 
@@ -43,6 +43,10 @@ public class SolriViaStore : IDisposable
             insert into sh_tld(code,plu,zh,bqh) values('2301',101,3,17),('2302',102,3,17);");
         Directory.CreateDirectory(Dir);
         Environment.SetEnvironmentVariable("SMSCALEAPI_DIR", Dir);
+        System.Net.Sockets.TcpListener free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        free.Start();
+        Port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port.ToString();
+        free.Stop();
         server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ForestServer.exe") + "\" " + Port + " solri_main") { UseShellExecute = false, RedirectStandardOutput = true });
         server.StandardOutput.ReadLine();
     }
