@@ -286,7 +286,7 @@ namespace Jalmevik.Forest.solriVia
                 // jjfs 0 means priced by weight (KGM), anything else means per piece. A "斤" unit
                 // is doubled to a per-kilogram price, so 9.90 becomes 19.80. Rounding is to 2
                 // decimals, banker's style.
-                sb.Append(string.Format("<ItemPrices><ItemPrice Index=\"0\" UnitOfMeasureCode=\"{0}\" PriceOverrideFlag=\"true\" DiscountFlag=\"true\" Quantity=\"0\" Currency=\"CNY\">{1}</ItemPrice></ItemPrices>", (row.GetInt32("jjfs") == 0 ? "KGM" : "PCS"), Math.Round(row.GetString("unitx") == "斤" ? Math.Round((price * 2), 2, MidpointRounding.ToEven) : Math.Round(price, 2, MidpointRounding.ToEven), 2, MidpointRounding.ToEven) * 1));
+                sb.Append(string.Format("<ItemPrices><ItemPrice Index=\"0\" UnitOfMeasureCode=\"{0}\" PriceOverrideFlag=\"true\" DiscountFlag=\"true\" Quantity=\"0\" Currency=\"CNY\">{1}</ItemPrice></ItemPrices>", (row.GetInt32("jjfs") == 0 ? "KGM" : "PCS"), Math.Round(row.GetString("unit") == "斤" ? Math.Round((price * 2), 2, MidpointRounding.ToEven) : Math.Round(price, 2, MidpointRounding.ToEven), 2, MidpointRounding.ToEven) * 1));
                 // Best-before and sell-by both use the bzq shelf life in days. The packed date has
                 // an offset of 0.
                 sb.Append(string.Format("<Dates><Dateoffset Type=\"BestBefore\" UnitOfOffset=\"day\" PrintEnabled=\"True\" PrintFormat=\"Days\">{0}</Dateoffset><Dateoffset Type=\"SellBy\" UnitOfOffset=\"day\" PrintEnabled=\"True\" PrintFormat=\"Days\">{0}</Dateoffset><Dateoffset Type=\"PackedDate\" PrintEnabled=\"True\" PrintFormat=\"YYMMDD\">0</Dateoffset></Dates>", row.GetString("bzq")));
