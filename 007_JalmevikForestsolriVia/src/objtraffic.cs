@@ -456,6 +456,17 @@ namespace Jalmevik.Forest.solriVia
 
         public n_dwobject dw_list = null;
         public List<xdic> scalelist = null;
+        /// <summary>
+        /// Builds scalelist from the scales w_scale hands over, for the drivers that read their
+        /// scales from it. A list the driver already has is kept.
+        /// </summary>
+        public void SetScaleList(List<str_scale> as_scales)
+        {
+            if (scalelist != null) return;
+            scalelist = new List<xdic>();
+            foreach (str_scale scale in as_scales)
+                scalelist.Add(new xdic() { { "code", scale.code }, { "name", scale.name }, { "type", scale.type }, { "ipaddress", scale.ipaddress }, { "ip", scale.ipaddress }, { "lastdate", scale.lastdate } });
+        }
         public string Nowdate = string.Empty;
 
         public int Port = 0;

@@ -80,12 +80,7 @@ namespace Jalmevik.Forest.solriVia
 			}
             // With no scales, Task.xml has already been written but nothing is sent.
             if (scales == null || scales.Count <= 0) return;
-            if (scalelist == null)
-            {
-                scalelist = new List<xdic>();
-                foreach (str_scale scale in scales)
-                    scalelist.Add(new xdic() { { "code", scale.code }, { "name", scale.name }, { "lastdate", scale.lastdate } });
-            }
+            SetScaleList(scales);
             // The oldest scale date is used, so every scale receives at least the changes it has
             // not seen. Newer scales get some items again. An unparsable minimum falls back to
             // 2000-01-01, which sends everything.

@@ -195,12 +195,7 @@ namespace Jalmevik.Forest.solriVia
             // added as an "IP<TAB>type" line to dhip.ini.
             List<str_scale> rowsScale = scales.FindAll(row => row.type == iScaleType);
             Nowdate = zg.GetSQLResult("select date_format(now(),'%Y-%m-%d %H:%i:%s')").Replace("\r\n", "").Replace("\n", "").Replace("\r", "");
-            if (scalelist == null)
-            {
-                scalelist = new List<xdic>();
-                foreach (str_scale scale in rowsScale)
-                    scalelist.Add(new xdic() { { "code", scale.code }, { "name", scale.name }, { "ipaddress", scale.ipaddress }, { "lastdate", scale.lastdate } });
-            }
+            SetScaleList(rowsScale);
             for (int i = 0; i < rowsScale.Count; i++)
             {
                 sUpIP = rowsScale[i].ipaddress;

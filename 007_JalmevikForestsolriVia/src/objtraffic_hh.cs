@@ -54,12 +54,7 @@ namespace Jalmevik.Forest.solriVia
             // Taken from the database before sending so the success time stamped on each scale
             // matches the server clock, not the local PC.
             ls_nowdatetime = zg.GetString("select now()");
-            if (scalelist == null)
-            {
-                scalelist = new List<xdic>();
-                foreach (str_scale scale in scales)
-                    scalelist.Add(new xdic() { { "code", scale.code }, { "name", scale.name }, { "type", scale.type }, { "ipaddress", scale.ipaddress }, { "lastdate", scale.lastdate } });
-            }
+            SetScaleList(scales);
 
             foreach (g.xdic dic in scalelist)
             {

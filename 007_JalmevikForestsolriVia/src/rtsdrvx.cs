@@ -92,12 +92,7 @@ namespace Jalmevik.Forest.solriVia
 
             ls_nowdatetime = zg.GetSQLResult("select now()").Replace("\r\n","").Replace("\n","");
 
-            if (scalelist == null)
-            {
-                scalelist = new List<xdic>();
-                foreach (str_scale scale in scales)
-                    scalelist.Add(new xdic() { { "code", scale.code }, { "name", scale.name }, { "type", scale.type }, { "ip", scale.ipaddress }, { "lastdate", scale.lastdate } });
-            }
+            SetScaleList(scales);
             ScaleList = scalelist.FindAll(new Predicate<xdic>(row => row.GetString("type") == "容大"));
             // Min over an empty list throws, so this needs at least one "容大" scale in scalelist.
             ls_lastdate = ScaleList.Min(row => row.GetString("lastdate"));
