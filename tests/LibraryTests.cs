@@ -1,8 +1,12 @@
+using System;
 using System.IO;
+using System.Runtime.InteropServices;
+using System.Security.Cryptography;
 using System.Text;
 using g;
 using Jalmevik;
 using Jalmevik.Forest;
+using Json;
 using Xunit;
 
 public class LibraryTests
@@ -49,5 +53,41 @@ public class LibraryTests
         string list = base_function.GetLocalIPAddressList();
         Assert.StartsWith(",", list);
         Assert.Contains(",127.0.0.1,", list);
+    }
+
+    // zgcrypt's md5 (stubs/zgcrypt.c) hashes the bytes the marshaller hands it
+    [Theory]
+    [InlineData("abc")]
+    [InlineData("苹果 12.50元/kg")]
+    public void ComputeMd5HexIsTheMd5OfTheMarshalledText(string as_source)
+    {
+        IntPtr ansi = Marshal.StringToHGlobalAnsi(as_source);
+        var bytes = new MemoryStream();
+        for (int i = 0; Marshal.ReadByte(ansi, i) != 0; i++) bytes.WriteByte(Marshal.ReadByte(ansi, i));
+        Marshal.FreeHGlobal(ansi);
+        string hex = BitConverter.ToString(MD5.Create().ComputeHash(bytes.ToArray())).Replace("-", "").ToLower();
+        Assert.Equal(hex, base_function.ComputeMd5Hex(as_source));
+    }
+
+    // Open.Python.dll (stubs/OpenPython) is found in the working folder
+    [Fact]
+    public void PythonPrintsAndKeepsVariablesSetByAddvar()
+    {
+        Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+        Assert.Equal("42", xpython.exec("x = 6 * 7\nprint(x)").Trim());
+        ixpython py = xpython.create();
+        py.addvar("n", 7);
+        var writer = new StringWriter();
+        py.exec("x = 6 * n\nprint(x, '元')", writer);
+        Assert.Equal("42 元", writer.ToString().Trim());
+    }
+
+    [Fact]
+    public void DynamicJsonListIsSetByIndex()
+    {
+        dynamic ld_json = new DynamicJson();
+        ld_json.items[1] = "B";
+        Assert.Equal("B", (string)ld_json.items[1]);
+        Assert.Equal("", ld_json.items[0].ToString());
     }
 }

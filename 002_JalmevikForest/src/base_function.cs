@@ -138,7 +138,7 @@ namespace Jalmevik.Forest
         {
             StringBuilder WSource = new StringBuilder();
             WSource.Append(as_source);
-            StringBuilder Woutput = new StringBuilder();
+            StringBuilder Woutput = new StringBuilder(33);
             md5(WSource, Woutput);
             string as_md5 = Woutput.ToString().Substring(0, 32);
             return as_md5;

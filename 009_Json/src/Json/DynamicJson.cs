@@ -50,7 +50,7 @@ namespace Json {
             var index = (int)indexes[0];
             tryindex(index);
             __list[index] = value is DynamicJson ? value as DynamicJson : new DynamicJson(value);
-            return base.TrySetIndex(binder, indexes, value);
+            return true;
         }
 
         private void tryindex(int index) {
