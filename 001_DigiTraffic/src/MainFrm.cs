@@ -93,7 +93,9 @@ namespace DigiTraffic
 
             //启动发送线程
             th1 = new Thread(new ThreadStart(SendPlu));
-            th1.Start();
+            // Started from the message loop: Mono raises Load while it creates the handle, and until then
+            // Invoke runs on the calling thread
+            BeginInvoke(new Action(th1.Start));
         }
 
         //循环发送

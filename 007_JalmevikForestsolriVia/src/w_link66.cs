@@ -253,7 +253,9 @@ namespace Jalmevik.Forest.solriVia
                 }));
             });
             thUpdate.IsBackground= true;
-            thUpdate.Start();
+            // Started from the message loop: Mono raises OnLoad while it creates the handle, and until
+            // then InvokeRequired is false on every thread, so the thread's log would touch the form
+            BeginInvoke(new Action(thUpdate.Start));
 
         }
 
