@@ -107,6 +107,21 @@ public class GLibraryTests
             xlog.write(xloglevel.warn, "line for {0}", "netlogbox");
             Until(() => box.Text.Contains("line for netlogbox"));
             Assert.Contains(" WRN line for netlogbox", box.Text);
+
+            // a burst of lines: each frame arrives whole, once and in order
+            for (int i = 0; i < 300; ++i)
+                xlog.write(xloglevel.info, "burst line {0:D3} end", i);
+            Until(() => box.Text.Contains("burst line 299 end"));
+            int at = 0;
+            for (int i = 0; i < 300; ++i)
+            {
+                string line = string.Format(" INF burst line {0:D3} end\n", i);
+                int next = box.Text.IndexOf(line, at);
+                Assert.True(next >= at, "missing or out of order: " + line);
+                at = next + line.Length;
+            }
+            Assert.DoesNotContain("unknown type", box.Text);
+            Assert.Equal(300, box.Text.Split(new[] { "burst line" }, StringSplitOptions.None).Length - 1);
         }
         finally
         {

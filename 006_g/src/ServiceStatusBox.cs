@@ -305,6 +305,26 @@ namespace g
             stop(attr.ServiceName);
         }
 
+        private void StartAllMenuItem_Click(
+            object sender,
+            EventArgs e)
+        {
+            foreach (ListViewItem item in ServiceList.Items)
+            {
+                start((item.Tag as service_info).attr.ServiceName);
+            }
+        }
+
+        private void StopAllMenuItem_Click(
+            object sender,
+            EventArgs e)
+        {
+            foreach (ListViewItem item in ServiceList.Items)
+            {
+                stop((item.Tag as service_info).attr.ServiceName);
+            }
+        }
+
         private void TrayIcon_Click(
             object sender,
             EventArgs e)
@@ -942,12 +962,14 @@ namespace g
             StartAllMenuItem.Name = "StartAllMenuItem";
             StartAllMenuItem.Size = new System.Drawing.Size(349, 46);
             StartAllMenuItem.Text = "启动所有服务(&S)";
+            StartAllMenuItem.Click += new System.EventHandler(StartAllMenuItem_Click);
             // 
             // StopAllMenuItem
             // 
             StopAllMenuItem.Name = "StopAllMenuItem";
             StopAllMenuItem.Size = new System.Drawing.Size(349, 46);
             StopAllMenuItem.Text = "停止所有服务(&P)";
+            StopAllMenuItem.Click += new System.EventHandler(StopAllMenuItem_Click);
             // 
             // ExitMenuItem
             // 

@@ -269,7 +269,7 @@ namespace g {
                     si.ms.SetLength(0);
                     _msboardcast.Position = 0;
                     _msboardcast.CopyTo(si.ms);
-                    Byte[] buf = si.ms.GetBuffer();
+                    Byte[] buf = si.ms.ToArray();
 
                     try
                     {
