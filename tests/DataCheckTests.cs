@@ -138,7 +138,9 @@ public class DataCheckTests : IClassFixture<DataCheckServers>
             }
         };
         timer.Start();
-        Field<Button>(form, "cmbSend").PerformClick();
+        // through the grid's right-click 数据重传, which does what the form's 数据重传 button does
+        var grid = (DataGridView)typeof(Sybase.DataWindow.DataWindowControl).GetField("grid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Field<n_dwobject>(form, "dw_1"));
+        grid.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "数据重传").PerformClick();
         timer.Stop();
         form.Close();
         Assert.Equal("数据重传成功!", message);

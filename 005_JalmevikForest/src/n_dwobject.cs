@@ -17,7 +17,7 @@ namespace Jalmevik.Forest
         private string is_rightmenu = string.Empty;
 
         /// <summary>
-        /// 右键菜单项，逗号分隔，"-" 为分隔线；复制、查找、Excel导出由本控件处理，其余项没有处理
+        /// 右键菜单项，逗号分隔，"-" 为分隔线；复制、查找、Excel导出由本控件处理，其余项交给所在窗口上文字相同的按钮
         /// </summary>
         public string RightMenu
         {
@@ -36,7 +36,8 @@ namespace Jalmevik.Forest
         }
 
         /// <summary>
-        /// 复制: 选中的单元格放入剪贴板；查找: 从当前行的下一行起找含有输入文字的行；Excel导出: 全部行存为 CSV
+        /// 复制: 选中的单元格放入剪贴板；查找: 从当前行的下一行起找含有输入文字的行；Excel导出: 全部行存为 CSV；
+        /// 其余项: 点击所在窗口上文字相同的按钮 (如 数据重传)
         /// </summary>
         public void RightMenuClick(string as_item)
         {
@@ -67,7 +68,23 @@ namespace Jalmevik.Forest
                         sb.AppendLine(string.Join(",", dr.ItemArray.Select(o => CsvField(Convert.ToString(o)))));
                     File.WriteAllText(dlg.FileName, sb.ToString(), new UTF8Encoding(true));
                     break;
+                default:
+                    Button lb_button = FindButton(FindForm(), as_item);
+                    if (lb_button != null) lb_button.PerformClick();
+                    break;
             }
+        }
+
+        private static Button FindButton(Control ac_parent, string as_text)
+        {
+            if (ac_parent == null) return null;
+            foreach (Control lc_child in ac_parent.Controls)
+            {
+                if (lc_child is Button && lc_child.Text == as_text) return (Button)lc_child;
+                Button lb_button = FindButton(lc_child, as_text);
+                if (lb_button != null) return lb_button;
+            }
+            return null;
         }
 
         private static string CsvField(string as_value)
