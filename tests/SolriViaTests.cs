@@ -38,8 +38,8 @@ public class SolriViaStore : IDisposable
                 ('3','秤三','寺冈','127.0.0.4','s02','','正常','2020-01-01');
             insert into sys_depart(corpid,organ,code,name,nature,state) values('solri01','s01','d1','生鲜','M1','正常');
             insert into commodity(corpid,code,name,jjfs,price,memprice,keepday,state,sort) values
-                ('solri01','2301','苹果',0,12.50,12.00,7,'正常','01'),('solri01','2302','香蕉',0,6.80,6.50,5,'正常','01');
-            insert into sell_data(corpid,organ,depart,code,price,memprice,state) values('solri01','s01','d1','2301',12.50,12.00,'正常'),('solri01','s01','d1','2302',6.80,6.50,'正常');
+                ('solri01','2301','苹果',0,12.50,12.00,7,'正常','01'),('solri01','2302','香蕉',0,8.70,6.50,5,'正常','01');
+            insert into sell_data(corpid,organ,depart,code,price,memprice,state) values('solri01','s01','d1','2301',12.50,12.00,'正常'),('solri01','s01','d1','2302',8.70,6.50,'正常');
             insert into sh_tld(code,plu,zh,bqh) values('2301',101,3,17),('2302',102,3,17);");
         Directory.CreateDirectory(Dir);
         Environment.SetEnvironmentVariable("SMSCALEAPI_DIR", Dir);
@@ -160,7 +160,7 @@ public class SolriViaTests : IClassFixture<SolriViaStore>
         foreach (string ip in new[] { "127.0.0.2", "127.0.0.3" })
         {
             string[] lines = File.ReadAllLines(Path.Combine(store.Dir, "SMScale_" + ip + ".plu"));
-            Assert.Equal(new[] { "101,1250,0,1,7,17,0001010000,苹果", "102,680,0,1,5,17,0001020000,香蕉" }, lines);
+            Assert.Equal(new[] { "101,1250,0,1,7,17,0001010000,苹果", "102,870,0,1,5,17,0001020000,香蕉" }, lines);
         }
         Assert.Contains("1:传送成功!", w.textBox1.Text);
         Assert.Contains("2:传送成功!", w.textBox1.Text);

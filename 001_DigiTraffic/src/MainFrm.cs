@@ -210,9 +210,8 @@ namespace DigiTraffic
                     plustr.PLUNo = int.Parse(strField[0]);
                     plustr.WeightUnit = int.Parse(strField[9]);
                     plustr.UPriceOverride = 0;
-                    // The price is stored in hundredths and the fraction is cut off: "12.34"
-                    // becomes 1234.
-                    plustr.UPrice = (int)(double.Parse(strField[3]) * 100);
+                    // The price is stored in hundredths, rounded: "8.70" becomes 870.
+                    plustr.UPrice = (int)Math.Round(double.Parse(strField[3]) * 100);
 
                     plustr.LabelFormat1 = int.Parse(strField[13]);
                     plustr.BarFormat = 6;

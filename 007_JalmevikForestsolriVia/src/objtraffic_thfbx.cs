@@ -95,6 +95,7 @@ namespace Jalmevik.Forest.solriVia
             string fullfilename = string.Empty;
             string rcon = string.Empty;
             string msg = string.Empty;
+            string nowtime = string.Empty;
             int row = 0;
             int ichenhao = 0;
             g.xdic li_item = null;
@@ -111,6 +112,7 @@ namespace Jalmevik.Forest.solriVia
             object str_object = GetTrafficObject();
             str_data = str_object as string;
             if (str_data == string.Empty) return;
+            nowtime = zg.GetSQLResult("select now()").Replace("\r\n", "").Replace("\n", "");
 
             //生成大华秤文件
             fullfilename = NoName.ApplicationPath + "\\thfbx.txt";
@@ -149,6 +151,7 @@ namespace Jalmevik.Forest.solriVia
 
                     // 数据传输过程中返回的错误代码 
                     scales[i].Result["returncode"] = returncode >= 0 ? "00" : "01";
+                    if (returncode >= 0) scales[i].lastdate = nowtime;
 
                     msg = string.Empty;
                     switch (returncode)
