@@ -940,7 +940,7 @@ namespace g
             // 
             TrayIcon.ContextMenuStrip = NotifyIconMenuStrip;
             TrayIcon.Visible = true;
-            TrayIcon.Click += new System.EventHandler(TrayIcon_Click);
+            TrayIcon.MouseClick += new System.Windows.Forms.MouseEventHandler(TrayIcon_Click);
             // 
             // NotifyIconMenuStrip
             // 
