@@ -37,6 +37,33 @@ public class LibraryTests
     }
 
     [Fact]
+    public void ForestJsonReadsRowsQueryStringsAndXml()
+    {
+        Assert.Equal("1\t2\r\n", ForestJson.to_result(new xdic { { "a", "1" }, { "b", "2" } }, "all"));
+        var rows = ForestJson.to_xdiclist("[{\"code\":\"01\"},{\"code\":\"02\"}]");
+        Assert.Same(rows[1], rows.GetListItem("code", "02"));
+        var query = ForestJson.FromQueryString("a=1&b&a=2&") as xdic;
+        Assert.Equal("2", query.GetString("a"));
+        Assert.Equal("", query.GetString("b"));
+        var doc = new System.Xml.XmlDocument();
+        doc.LoadXml("<r><code>01</code><item><name>梨</name></item></r>");
+        xdic xml = doc.DocumentElement.ConvertXmlToJson();
+        Assert.Equal("01", xml.GetString("code"));
+        Assert.Equal("梨", (xml["item"] as xdic).GetString("name"));
+    }
+
+    [Fact]
+    public void ForestJsonBuildsSqlForShortRowsAndNestedValues()
+    {
+        Assert.Equal("insert into t(id) select 1 where not exists(select 1 from t where 1=1  and id=1 );",
+            ForestJson.to_insertsql(new xdic { { "id", 1 } }, "t", "id", "", "", ";"));
+        Assert.Equal("update t set n=5 where 1=1  and id=1 ;\r\n", ForestJson.to_updatesql(new xdic { { "id", 1 }, { "n", 5 } }, "t", "id", "", "", ";"));
+        var row = new xdic { { "id", "1" }, { "data", new xdic { { "name", "it's" } } } };
+        Assert.Equal("insert into t(id,data) values('1','{\"name\":\"it''s\"}');", ForestJson.to_sql(row, "t", "insert", "", "", ";").Trim());
+        Assert.Equal("insert into t(id,data) values('1','{\"name\":\"it''s\"}');", ForestJson.to_sql(row, "t", "insert", "id,data", "", ";").Trim());
+    }
+
+    [Fact]
     public void GetTypeTellsUtf8FromLegacyText()
     {
         string file = Path.GetTempFileName();

@@ -177,7 +177,7 @@ namespace Jalmevik.Forest
                 if (!(v is xdic)) continue;
                 ki = 0;
                 xdic vx = v as xdic;
-                if (ExportColumn != "ALL")
+                if (ExportColumn.ToUpper() != "ALL")
                 {
                     foreach (string sz in cs)
                     {
@@ -262,7 +262,7 @@ namespace Jalmevik.Forest
         {
             foreach (xdic d in req)
             {
-                if (d[key] == value) return d;
+                if (Equals(d[key], value)) return d;
             }
             return null;
         }
@@ -404,7 +404,13 @@ namespace Jalmevik.Forest
 
                 while (colname.IndexOf("&&") >= 0) colname = colname.Replace("&&", "&");
 
-                Dictionary<string, string> dic1 = colname.Split('&').ToDictionary(y => y.Split('=')[0], y => y.Split('=')[1]);
+                // An empty piece (a trailing '&') is skipped, a key without '=' gets an empty value,
+                // and a repeated key keeps its last value.
+                Dictionary<string, string> dic1 = new Dictionary<string, string>();
+                foreach (string y in colname.Split('&'))
+                {
+                    if (y != string.Empty) dic1[y.Split('=')[0]] = (y + "=").Split('=')[1];
+                }
                 foreach (KeyValuePair<string, string> d in dic1)
                 {
                     res[d.Key] = d.Value;
@@ -681,7 +687,7 @@ namespace Jalmevik.Forest
                         }
                         else if (v[ssz] is xdic || v[ssz] is List<xdic> || v[ssz] is xdic[] || v[ssz] is List<object> || v[ssz] is object[])
                         {
-                            value = value + "'" + xjson.to_string(v[ssz]).Replace("'", "\\'") + "',";
+                            value = value + "'" + xjson.to_string(v[ssz]).Replace("'", "''") + "',";
                         }
                         else
                         {
@@ -716,7 +722,7 @@ namespace Jalmevik.Forest
                         }
                         else if (c.Value is xdic || c.Value is List<xdic> || c.Value is xdic[] || c.Value is List<object> || c.Value is object[])
                         {
-                            value = value + "'" + xjson.to_string(c.Value).Replace("'", "\\'") + "',";
+                            value = value + "'" + xjson.to_string(c.Value).Replace("'", "''") + "',";
                         }
                         else
                         {
@@ -838,7 +844,7 @@ namespace Jalmevik.Forest
                     }
                 }
 
-                if (sql.Length < 5) continue;
+                if (sql == string.Empty) continue;
                 if (mkeyvalue.Length < 5) continue;
                 mkeyvalue = " where 1=1 " + mkeyvalue;
                 sql = sql.Substring(0, sql.Length - 1);
@@ -937,8 +943,8 @@ namespace Jalmevik.Forest
                     }
                 }
 
-                if (cols.Length < 5) continue;
-                if (values.Length < 5) continue;
+                if (cols == string.Empty) continue;
+                if (values == string.Empty) continue;
                 cols = cols.Substring(0, cols.Length - 1);
                 values = values.Substring(0, values.Length - 1);
 
@@ -1243,7 +1249,9 @@ namespace Jalmevik.Forest
                 if (node.ChildNodes != null && node.ChildNodes.Count > 0)
                 {
                     xdic rs2 = ConvertXmlToJson(node);
-                    o[node.Name] = rs2[node.Name];
+                    // A node with child elements keeps its whole dictionary; a text-only node
+                    // keeps its text, which its own call stored under its name.
+                    o[node.Name] = node.SelectSingleNode("*") == null ? rs2[node.Name] : rs2;
                 }
                 else
                 {
