@@ -116,7 +116,8 @@ namespace Jalmevik.QueueTimer
         /// <summary>
         /// Adds this timer's actions unless any one of them is already pending. If another tick is
         /// already draining, the actions are left for it. Otherwise this tick runs the queue in
-        /// order until it is empty.
+        /// order until it is empty. The running flag is read and set under the queue's lock, so
+        /// only one tick drains at a time and an action added before the drain ends is run by it.
         /// </summary>
         private void callback(object state)
         {
@@ -147,17 +148,18 @@ namespace Jalmevik.QueueTimer
                     // afterwards, so the duplicate check also covers the action that is running.
                     __actions.AddRange(actions);
                 }
+
+                if (__running)
+                {
+                    log(actionName, "定时执行加入队列");
+                    return;
+                }
+
+                __running = true;
             }
 
-            if (__running)
-            {
-                log(actionName, "定时执行加入队列");
-                return;
-            }
-
-            __running = true;
             log(actionName, "定时执行开始...");
-            while (__actions.Count > 0)
+            while (true)
             {
                 log(actionName, string.Format("当前队列数量 {0}", __actions.Count));
                 Action action;
@@ -165,6 +167,7 @@ namespace Jalmevik.QueueTimer
                 {
                     if (__actions.Count == 0)
                     {
+                        __running = false;
                         break;
                     }
 
@@ -202,8 +205,6 @@ namespace Jalmevik.QueueTimer
                     log(name, "结束执行: " + (errorInfo ?? "SUCCESS"));
                 }
             }
-
-            __running = false;
 
             log(actionName, "定时执行完毕" + Environment.NewLine);
         }

@@ -59,15 +59,22 @@ namespace Jalmevik.QueueTimer {
 
         /// <summary>
         /// Messages are queued and sent in order to all connections. A call made while another send
-        /// is already draining only enqueues, and the running drain delivers it.
+        /// is already draining only enqueues, and the running drain delivers it. The running flag
+        /// is read and set under the list's lock, so only one call drains at a time.
         /// </summary>
         public void send(xdic dic) {
-            lock (__sent_list) { __sent_list.Add(dic); }
-            if (__running) return;
+            lock (__sent_list) {
+                __sent_list.Add(dic);
+                if (__running) return;
+                __running = true;
+            }
 
-            __running = true;
-            while (__sent_list.Count > 0) {
-                xdic d = __sent_list[0];
+            while (true) {
+                xdic d;
+                lock (__sent_list) {
+                    if (__sent_list.Count == 0) { __running = false; break; }
+                    d = __sent_list[0];
+                }
                 foreach (var cnn in Connections) {
                     try {
                         // Only messages of type "text" carry a "text" key, so other types log an
@@ -81,7 +88,6 @@ namespace Jalmevik.QueueTimer {
                 }
                 lock (__sent_list) { __sent_list.RemoveAt(0); }
             }
-            __running = false;
         }
 
         public void start(int port = 0) {
