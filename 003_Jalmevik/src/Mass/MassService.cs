@@ -74,8 +74,8 @@ namespace Jalmevik.Mass
             _server.start(ListenPort);
 
             string guid = "check-alive-" + Process.GetCurrentProcess().Id;
-            // The watchdog writes its restart batch files into this folder, so it must exist
-            // before the timer first fires.
+            // The watchdog writes its restart batch files into this folder. The background cleanup
+            // removes it when it is empty, so the watchdog makes it again before it writes.
             string folderpath = NoName.ApplicationPath + "\\logs";
             if (!Directory.Exists(folderpath)) { Directory.CreateDirectory(folderpath); }
             // Holds the text "True" or "False" (running as a service), prefixed to every notice.
@@ -126,6 +126,7 @@ namespace Jalmevik.Mass
                         // failed probe is reported and nothing else.
                         if (xapi.app_run_type == global::g.app_run_type_enum.service)
                         {
+                            Directory.CreateDirectory(folderpath);
                             var filepath = folderpath + "\\restart-" + DateTime.Now.Ticks + ".bat";
                             var sb = new StringBuilder();
                             // The batch repeats stop, force-kills the exe by image name (which
@@ -396,10 +397,13 @@ namespace Jalmevik.Mass
 
         private void TimerRouterWrapper(object state)
         {
-            // Skips a tick while the previous run is still going. The flag check is not atomic, so
-            // two threads that fire at the same moment can both get past it.
-            if (isRunning) return;
-            isRunning = true;
+            // Skips a tick while the previous run is still going. The flag is read and set under a
+            // lock, so two threads that fire at the same moment cannot both get past it.
+            lock (this)
+            {
+                if (isRunning) return;
+                isRunning = true;
+            }
             try { __Router(); }
             catch (Exception e) { global::g.xlog.write(xloglevel.error, "ERROR [Timer]\n{0}\n", e.get_ex_text()); }
             isRunning = false;
