@@ -41,10 +41,9 @@ namespace Jalmevik
                             using (Process p1 = new Process())
                             {
                                 p1.StartInfo.FileName = @"D:\MariaDB\bin\mysqldump.exe";
-                                // The whole argument string is wrapped in quotes, and the >
-                                // redirect sits inside the arguments. Process.Start does not go
-                                // through a shell, so the redirect is passed to mysqldump as text.
-                                p1.StartInfo.Arguments = string.Format(@""" -h{0} -P{1} -uroot -pYOUR_DB_PASSWORD {2} {3}>c:\{3}.sql""",
+                                // Process.Start does not go through a shell, so the arguments are
+                                // separate words and mysqldump writes the file itself.
+                                p1.StartInfo.Arguments = string.Format(@"-h{0} -P{1} -uroot -pYOUR_DB_PASSWORD {2} {3} --result-file=c:\{3}.sql",
                                                                            sqlra.ServerName, sqlra.ServerPort, dic.GetString("name"), dicTable.GetString("name"));
                                 
                                 // Start the process
@@ -61,6 +60,9 @@ namespace Jalmevik
 
                 catch (Exception)
                 {
+                    // A failed query, a missing result or a dump that cannot start reaches the
+                    // caller, which would otherwise take the backup as done.
+                    throw;
                 }
             }
         }
