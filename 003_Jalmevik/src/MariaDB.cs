@@ -3,6 +3,7 @@ using System.Text;
 using MySql.Data.MySqlClient;
 using System.Data.Common;
 using System.Data;
+using System.Globalization;
 using Gob.Opens;
 using System.IO;
 using System.Web;
@@ -228,9 +229,10 @@ namespace Jalmevik
                             // 字符串前后加 ' 防止有不能直接导入的字符。
                             sw.Write('\'');
 
-                            // ToString uses the current culture, so dates and decimals come out in
-                            // that culture's format.
-                            string s = dr[i].ToString();
+                            // Dates are written as ISO text and other values in the invariant
+                            // culture, which LOAD DATA reads whatever this machine's culture is.
+                            object v = dr[i];
+                            string s = v is DateTime ? ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss.ffffff") : Convert.ToString(v, CultureInfo.InvariantCulture);
 
                             // MySQL 转义符是 \
                             s = s.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\n", "\\\n");
