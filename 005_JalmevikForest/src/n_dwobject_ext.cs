@@ -381,17 +381,16 @@ namespace Jalmevik.Forest
                 ConfigRow adw_key = new ConfigRow();
                 foreach (string ls_col in ls_column.Split(','))
                 {
-                    // A list shorter than seven characters counts as not given. Even a wrapped
-                    // single name like ",abc," is only 5 or 6 characters, so a filter naming one
-                    // short column is ignored.
-                    if (ls_export.Length > 6 )
+                    // A list of two characters or fewer (",," when the option leaves it out)
+                    // counts as not given; a wrapped single name like ",abc," is longer.
+                    if (ls_export.Length > 2 )
                     {
                         if (ls_export.IndexOf("," + ls_col + ",") < 0)
                         {
                             continue;
                         }
                     }
-                    if(ls_drop.Length > 6 && ls_drop.IndexOf("," + ls_col + ",") >= 0)
+                    if(ls_drop.Length > 2 && ls_drop.IndexOf("," + ls_col + ",") >= 0)
                     {
                         continue;
                     }
@@ -411,7 +410,7 @@ namespace Jalmevik.Forest
                     // Null char cells still export as an empty string. Other nulls are omitted
                     // unless the option contains "exportnull=yes", in which case they are exported
                     // as null.
-                    if (idwc_child.IsItemNull(li_row,ls_col) && ls_coltype!= "char")
+                    if (idwc_child.IsItemNull(li_row,ls_col) && !ls_coltype.StartsWith("char"))
                     {
                         if(lb_export_null) adw_key[ls_col] = null;
                     }else
