@@ -97,13 +97,14 @@ public class DataCheckTests : IClassFixture<DataCheckServers>
 {
     static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 
-    // Both sides hold 2026-03-01 alike; 2026-03-02 holds 3 locally and 2 at head office.
-    w_data_check CheckedForm()
+    // Both sides hold 2026-03-01 alike; 2026-03-02 holds 3 locally and 2 at head office; then each
+    // side's own further rows.
+    w_data_check CheckedForm(string local = "", string remote = "")
     {
         string rows = "delete from account; insert into account(busdate,organ,code,amount,sum_cost,sum_price,moditime) values"
-            + "('2026-03-01','S01','A',5,10,15,'2020-01-01'),('2026-03-02','S01','A',{0},6,9,'2020-01-01');";
-        DataCheckServers.Execute(DataCheckServers.Local, "use dbchkt;" + string.Format(rows, 3));
-        DataCheckServers.Execute(DataCheckServers.Remote, "use dbchkt;" + string.Format(rows, 2));
+            + "('2026-03-01','S01','A',5,10,15,'2020-01-01'),('2026-03-02','S01','A',{0},6,9,'2020-01-01'){1};";
+        DataCheckServers.Execute(DataCheckServers.Local, "use dbchkt;" + string.Format(rows, 3, local));
+        DataCheckServers.Execute(DataCheckServers.Remote, "use dbchkt;" + string.Format(rows, 2, remote));
         Program.ad_startdate = new DateTime(2026, 3, 1);
         Program.ad_enddate = new DateTime(2026, 3, 31);
         var form = new w_data_check { is_corpid = "chkt", Organ = "S01" };
@@ -124,9 +125,19 @@ public class DataCheckTests : IClassFixture<DataCheckServers>
     }
 
     [Fact]
-    public void ResendDeletesRemoteRowsAndStampsLocalOnes()
+    public void CheckMarksADayFoundOnOneSideOnly()
     {
-        var form = CheckedForm();
+        var form = CheckedForm(",('2026-03-03','S01','A',1,2,3,'2020-01-01')", ",('2026-03-04','S01','A',1,2,3,'2020-01-01')");
+        var dw = Field<n_dwobject>(form, "dw_1");
+        Assert.Equal(4, dw.RowCount);
+        Assert.Equal(3, dw.FindRow("busdate='2026-03-03' and ifchoosed=1", 1, 4));
+        Assert.Equal(4, dw.FindRow("busdate='2026-03-04' and ifchoosed=1", 1, 4));
+        form.Close();
+    }
+
+    // the text of the message box that the click shows, which is closed
+    static string Shown(Action click)
+    {
         var timer = new System.Windows.Forms.Timer { Interval = 300 };
         string message = null;
         timer.Tick += (s, e) =>
@@ -138,15 +149,45 @@ public class DataCheckTests : IClassFixture<DataCheckServers>
             }
         };
         timer.Start();
+        click();
+        timer.Stop();
+        return message;
+    }
+
+    [Fact]
+    public void ResendDeletesRemoteRowsAndStampsLocalOnes()
+    {
+        var form = CheckedForm();
         // through the grid's right-click 数据重传, which does what the form's 数据重传 button does
         var grid = (DataGridView)typeof(Sybase.DataWindow.DataWindowControl).GetField("grid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Field<n_dwobject>(form, "dw_1"));
-        grid.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "数据重传").PerformClick();
-        timer.Stop();
+        string message = Shown(() => grid.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "数据重传").PerformClick());
         form.Close();
         Assert.Equal("数据重传成功!", message);
         Assert.Equal(0L, DataCheckServers.Scalar(DataCheckServers.Remote, "select count(*) from account where busdate='2026-03-02'"));
         Assert.Equal(1L, DataCheckServers.Scalar(DataCheckServers.Remote, "select count(*) from account where busdate='2026-03-01'"));
         Assert.Equal(1L, DataCheckServers.Scalar(DataCheckServers.Local, "select count(*) from account where busdate='2026-03-02' and moditime>'2020-01-01'"));
         Assert.Equal(1L, DataCheckServers.Scalar(DataCheckServers.Local, "select count(*) from account where busdate='2026-03-01' and moditime='2020-01-01'"));
+    }
+
+    [Fact]
+    public void ResendStopsAtAFailingHeadOffice()
+    {
+        var form = CheckedForm();
+        form.sqlra.ServerPort = "1";
+        string message = Shown(() => Field<Button>(form, "cmbSend").PerformClick());
+        form.Close();
+        Assert.NotNull(message);
+        Assert.NotEqual("数据重传成功!", message);
+        Assert.Equal(1L, DataCheckServers.Scalar(DataCheckServers.Remote, "select count(*) from account where busdate='2026-03-02'"));
+        Assert.Equal(0L, DataCheckServers.Scalar(DataCheckServers.Local, "select count(*) from account where moditime>'2020-01-01'"));
+    }
+
+    [Fact]
+    public void ResendBeforeAnyCheckDoesNothing()
+    {
+        var form = new w_data_check { is_corpid = "chkt", Organ = "S01" };
+        form.Show();
+        Field<Button>(form, "cmbSend").PerformClick();
+        form.Close();
     }
 }

@@ -159,7 +159,11 @@ namespace Jalmevik.Forest.Elritec
                     case "OLEDB":
                     case "ODBC":
                         zglocal = new SQLDbConnection();
+                        zgremote = new SQLDbConnection();
                         break;
+                    default:
+                        Errmsg = "系统配置文件配置错误ConnectionType";
+                        return false;
                 }
                 zglocal.IsBackground = true;
                 zglocal.ConnectionType = zb_conntype.ToUpper();

@@ -344,8 +344,9 @@ namespace Jalmevik.Forest.Elritec
                     dw_1.UpdateOrImportFromJson(ld_list, "organ,busdate");
                 }
 
-                // A row is marked when any of the three totals differs between the two sides.
-                string ls_find = "amou_fd<>amou_zb or cost_fd<>cost_zb or price_fd<>price_zb";
+                // A row is marked when any of the three totals differs between the two sides, or
+                // when its key is found on one side only.
+                string ls_find = "amou_fd<>amou_zb or cost_fd<>cost_zb or price_fd<>price_zb or amou_fd is null or amou_zb is null";
                 ll_row = dw_1.FindRow(ls_find, ll_index, dw_1.RowCount);
                 // The search resumes one row past each hit. FindRow returns 0 when nothing more is
                 // found and a negative value on error, and either one ends the loop.
@@ -367,7 +368,7 @@ namespace Jalmevik.Forest.Elritec
         /// <summary>
         /// Builds one script for the remote side (deletes) and one for the local side (moditime =
         /// now()) so that the touched local rows are uploaded again. The remote script runs first,
-        /// and if it throws, the local script is not run.
+        /// and if it fails, the local script is not run.
         /// </summary>
         private void cmbSend_Click(object sender, EventArgs e)
         {
@@ -381,10 +382,12 @@ namespace Jalmevik.Forest.Elritec
             StringBuilder ls_sqlra = new StringBuilder();
             string ls_organ = String.Empty;
 
-            if (ls_type == String.Empty) return;
+            // Without a check there are no connections and no rows to resend.
+            if (ls_type == String.Empty || sqlca == null) return;
             // Normally filled by a previous check.
             if (sys_organ == null || sys_organ.Count <= 0)
             {
+                ls_organcode = EscapeSql(sqlca.GetString(String.Format("select message from {0}.system_config where code='MS'", sqlca.Database)));
                 ls_sql = String.Format("select * from sys_organ where code in (select organ from sys_depart where organ_code='{0}')", ls_organcode);
                 sys_organ = sqlca.GetSQLJSon(ls_sql) as List<g.xdic>;
             }
@@ -469,11 +472,20 @@ namespace Jalmevik.Forest.Elritec
             }
 
             // Any single statement is longer than 10 characters, so this only skips an empty
-            // script. The message appears only when the local script ran.
-            if (ls_sqlra.Length > 10) sqlra.ExecuteSQLTransaction(ls_sqlra.ToString());
+            // script. A script that fails shows the server's error and ends the resend, so the
+            // message appears only when both scripts ran.
+            if (ls_sqlra.Length > 10 && !sqlra.ExecuteSQLTransaction(ls_sqlra.ToString()))
+            {
+                MsgBox.ShowError(sqlra.ErrorMessage);
+                return;
+            }
             if (ls_sqlca.Length > 10)
             {
-                sqlca.ExecuteSQLTransaction(ls_sqlca.ToString());
+                if (!sqlca.ExecuteSQLTransaction(ls_sqlca.ToString()))
+                {
+                    MsgBox.ShowError(sqlca.ErrorMessage);
+                    return;
+                }
                 MsgBox.Show("数据重传成功!");
             }
         }

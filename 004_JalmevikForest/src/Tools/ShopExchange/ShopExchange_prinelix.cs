@@ -400,13 +400,14 @@ group by sell_waste_day.code", organ, as_lastdate);
                     return sb.ToString();
                 case "PROVIDER_PASS":
                     ls_result = string.Format("select * from provider_pass where moditime>='{1}'", organ, as_lastdate);
-                    break;
+                    sb.AppendLine(ls_result);
+                    return sb.ToString();
                 case "扎帐信息":
                 case "扎账信息":
                 case "ACCDATE":
                     ls_result = string.Format("select * from accdate where moditime>='{1}'", organ, as_lastdate);
-
-                    break;
+                    sb.AppendLine(ls_result);
+                    return sb.ToString();
                 default:
                     return string.Empty;
             }
@@ -2393,7 +2394,7 @@ order by commodity.code asc", sys_config["organ"]);
                         ls_code = ls_code.StartsWith("#") ? ls_code.Substring(1) : ls_code;
                         ls_code = ls_code.EndsWith("#") ? ls_code.Substring(0, ls_code.Length - 1) : ls_code;
                         ls_code = ls_code.ToLower().StartsWith("provider=") ? ls_code.Substring(9) : ls_code;
-                        ls_code = ls_code.StartsWith("供应商=") ? ls_code.Substring(5) : ls_code;
+                        ls_code = ls_code.StartsWith("供应商=") ? ls_code.Substring(4) : ls_code;
                         ln_be = string.Format(" and (commodity.provider='{0}' or exists(select 1 from provider_price where provider_price.provider='{0}' and provider_price.code=commodity.code)) ", ls_code);
                         ln_num = 10000;
                     }
