@@ -119,6 +119,15 @@ public class LorlaViaTests : IDisposable, IClassFixture<LorlaViaServers>
         Assert.StartsWith(@"D:\Jalmevik\mariadb-10.1.", Get<TextBox>("txtMariadb").Text);
     }
 
+    [Fact]
+    public void DownloadThatFailsGivesTheButtonsBack()
+    {
+        Open();
+        Call("cmbStart_Click");
+        Assert.False(Get<Button>("cmbStart").Enabled);
+        Assert.True(WaitFor(() => Shown.Count > 0 && Get<Button>("cmbStart").Enabled && Get<Button>("cmbSetup").Enabled && Get<Button>("cmbExit").Enabled, 20));
+    }
+
     static Process Downloads()
     {
         string root = Path.Combine(Path.GetTempPath(), "lorla-downloads");
@@ -229,6 +238,27 @@ public class LorlaViaTests : IDisposable, IClassFixture<LorlaViaServers>
     }
 
     [Fact]
+    public void SetupStopsAtATableScriptThatFails()
+    {
+        servers.Shop("577004", "01", "脚本出错");
+        Installed();
+        string zip = Path.Combine(Path.GetTempPath(), "lorla-zgSQL.zip");
+        using (var pack = Ionic.Zip.ZipFile.Read(Build("zgSQL.zip")))
+        {
+            pack.Password = "ZIP_PASSWORD_PLACEHOLDER";
+            pack.AddEntry("db500001/table/zz_note.sql", "CREATE TABLE IF NOT EXISTS zz_note (code varchar(20) NOT NULL,);");
+            pack.Save(zip);
+        }
+        Open();
+        Get<TextBox>("txtSQL").Text = zip;
+        Setup("577004", "01");
+
+        Assert.Contains(Shown, m => m.StartsWith("数据库脚本执行失败") && m.Contains("zz_note.sql"));
+        Assert.DoesNotContain("服务器安装配置完成！", Shown);
+        Assert.Equal("0", servers.Cloud("select IsCompleted from sys_shop where corpid='577004' and code='01'"));
+    }
+
+    [Fact]
     public void SetupOfABranchOfAnExistingCustomer()
     {
         servers.Shop("577002", "01", "老客户总店", completed: true);
@@ -247,6 +277,22 @@ public class LorlaViaTests : IDisposable, IClassFixture<LorlaViaServers>
         Assert.Equal("02", LorlaViaServers.Scalar(LorlaViaServers.Local, "select posid from db577002.poslist"));
         Assert.Equal("127.0.0.1:" + LorlaViaServers.HeadOfficePort, Ini("Maxmis", "01", "Server"));
         Assert.Equal(LorlaViaServers.HeadOfficePort.ToString(), Ini("Elritec", "Remote", "Port"));
+    }
+
+    // a POS branch (nature 9) is registered in the head office's poslist, which this head office lacks
+    [Fact]
+    public void SetupOfAPosBranchStopsWhenHeadOfficeRefusesIt()
+    {
+        servers.Shop("577005", "01", "总店", completed: true);
+        servers.Shop("577005", "02", "收银分店");
+        servers.HeadOffice("577005", "01");
+        LorlaViaServers.Run(LorlaViaServers.HeadOfficeDb + ";Database=db577005", "insert into sys_organ(corpid,code,name,branch_id,centerid,nature,state) values('577005','02','收银分店','02','01','9','正常');");
+        Installed();
+        try { Setup("577005", "02", branch: true, center: "127.0.0.1:" + LorlaViaServers.HeadOfficePort); }
+        finally { LorlaViaServers.Run(LorlaViaServers.Local, "drop database if exists maxpos;"); }
+
+        Assert.DoesNotContain("服务器安装配置完成！", Shown);
+        Assert.Equal("0", servers.Cloud("select IsCompleted from sys_shop where corpid='577005' and code='02'"));
     }
 
     [Fact]
@@ -323,7 +369,7 @@ public class LorlaViaServers : IDisposable
         Run(HeadOfficeDb + ";Database=unpointx", Script("public/table/system_config"));
         started.Add(Mono("ForestServer.exe", $"7299 lorla_cloud \"{CloudDb}\""));
         started.Add(Mono("ForestServer.exe", $"{HeadOfficePort} unpointx \"{HeadOfficeDb}\""));
-        foreach (string db in new[] { "db577001", "db577002", "db577003" }) Run(Local, $"drop database if exists {db};");
+        foreach (string db in new[] { "db577001", "db577002", "db577003", "db577004" }) Run(Local, $"drop database if exists {db};");
         Thread.Sleep(2000);
     }
 

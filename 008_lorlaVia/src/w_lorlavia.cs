@@ -538,7 +538,7 @@ namespace lorlaVia {
 				if(ls_nature != "9"){
 					//创建数据库Table与intialize资料
 					MsgBox.Show("数据库创建完成,开始创建表......");
-					ExecuteSQLScript(sqlca,sqlFile);
+					if(!ExecuteSQLScript(sqlca,sqlFile)) return;
 				}
 				
 				MsgBox.Show(ls_nature+"数据库表结构创建完成,开始写入系统配置.....");
@@ -558,7 +558,10 @@ select '{0}' as corpid, '{1}' as posid, '{2}' as ipaddress, '{3}' as mac, '{4}' 
 				if(ls_nature=="9"){
 					sqlStr +=string.Format(@"replace INTO db{0}.poslist (CORPID, POSID, IPADDRESS, MAC, GUID, CODE, SERVERID,TYPE) 
 	select '{0}' as corpid, '{1}' as posid, '{2}' as ipaddress, '{3}' as mac, '{4}' as guid, '','{5}', 'Maxpos' from system_config where code = 'MS';",corpid,databaseList,ls_ipaddress,databaseList,databaseList,organCode);
-					remote.ExecuteSQLTransaction(sqlStr);
+					if(!remote.ExecuteSQLTransaction(sqlStr)){
+						MsgBox.Show(remote.ErrorMessage);
+						return;
+					}
 				}else{
 					sqlStr +=string.Format(@"insert into unpointx.system_config(corpid, code, message, type)
     select 'SYSTEM', 'CORPID', '{0}', 'HIDE' from sysobjects 
@@ -706,7 +709,7 @@ select '{0}' as corpid, '{1}' as posid, '{2}' as ipaddress, '{3}' as mac, '{4}' 
 			MsgBox.Show("配置文件配置成功，请手工确认！");
 		}
 		
-		private void ExecuteSQLScript(SQLDbConnection sqlca, string ls_zipfile){
+		private bool ExecuteSQLScript(SQLDbConnection sqlca, string ls_zipfile){
 			List<string> hsal_failfiles = new List<string>();
 			List<string> lsal_srcpath = new List<string>();
 			
@@ -783,6 +786,11 @@ select '{0}' as corpid, '{1}' as posid, '{2}' as ipaddress, '{3}' as mac, '{4}' 
 			}
 			
 			base_function.DeleteDirectory(Jalmevik.NoName.ApplicationPath +@"\Temp");
+			if(hsal_failfiles.Count>0){
+				MsgBox.ShowError("数据库脚本执行失败:\r\n"+string.Join("\r\n",hsal_failfiles));
+				return false;
+			}
+			return true;
 		}
 		#endregion
 		
@@ -1107,6 +1115,7 @@ select '{0}' as corpid, '{1}' as posid, '{2}' as ipaddress, '{3}' as mac, '{4}' 
 				}
 				TaskTip= string.Empty;
 			}).ContinueWith((task) => {
+			        TaskTip = string.Empty;
 			        if (task.Status == TaskStatus.RanToCompletion) {
 			            MsgBox.Show("安装文件下载成功,可以开始安装了!");
 			        }else {
