@@ -187,13 +187,15 @@ namespace Jalmevik.Forest.solriVia
                 }
 
 
-                // A background thread polls the log every 800 ms until "Send PLU" appears. The
-                // wait gives up after 120 s, and the thread may keep running after that.
+                // A background thread polls the log every 800 ms until "Send PLU" appears. It
+                // gives up after 120 s and signals either way, so the event is closed only after
+                // the thread is done with it.
                 AutoResetEvent signal = new AutoResetEvent(false);
+                DateTime ldt_end = DateTime.Now.AddSeconds(120);
                 new Thread(delegate()
                 {
                     Thread.CurrentThread.IsBackground = true;
-                    while (true)
+                    while (DateTime.Now < ldt_end)
                     {
                         try
                         {
@@ -213,7 +215,7 @@ namespace Jalmevik.Forest.solriVia
                     }
                     signal.Set();
                 }).Start();
-                signal.WaitOne(120000);
+                signal.WaitOne();
                 signal.Close();
                 signal = null;
 
