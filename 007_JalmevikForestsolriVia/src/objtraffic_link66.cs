@@ -71,6 +71,8 @@ namespace Jalmevik.Forest.solriVia
             foreach (var row in scalelist)
             {
                 ls_lastdate = ForestJson.GetItem(row, "lastdate");
+                // A scale without a valid date of its own gets every fetched row.
+                if (!base_function.IsDateTime(ls_lastdate)) ls_lastdate = "2000-01-01";
                 ReTable = temp3.FindAll(row1 => row1.GetDateTime("moditime") >= DateTime.Parse(ls_lastdate)); 
                 if (ReTable == null || ReTable.Count == 0)
                 {
