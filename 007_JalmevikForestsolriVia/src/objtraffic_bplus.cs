@@ -149,8 +149,9 @@ namespace Jalmevik.Forest.solriVia
 			}
 			bool retValue = false;
 			// The call is synchronous (bSynch true). Its bool return is not checked; the result
-			// file is the only thing examined. If the file is missing, or ReturnCode is not OK,
-			// the method stops.
+			// file, removed first so only this task's counts, is the only thing examined. If the
+			// file is missing, or ReturnCode is not OK, the method stops.
+			File.Delete(destPath3);
 			retValue = ExecuteTaskInFile(taskId, sourcePath, destPath3, true);
             if (!File.Exists(destPath3)) return;
             xmlDoc.Load(destPath3);
@@ -213,6 +214,7 @@ namespace Jalmevik.Forest.solriVia
                         sw.Flush();
                     }
                 }
+                File.Delete(destPath4);
                 retValue = ExecuteTaskInFile(taskId, sourcePath, destPath4, true);
                 if (!File.Exists(destPath4)) return;
                 xmlDoc.Load(destPath4);
