@@ -237,12 +237,11 @@ namespace Jalmevik.Forest.solriVia
                 case 0:
                 case -6:
                     string errorlog = base_function.ReadAllFormatText("Return.txt");
-                    // scales.Count - 10000 is negative for any list of fewer than 10000 scales, so
-                    // this loop body is reached only for larger lists.
-                    for (int i = 0; i < scales.Count - 10000; i++)
+                    // Sets the grid status of each scale of this type from Return.txt.
+                    for (int i = 0; i < scales.Count; i++)
                     {
                         sScaleType = scales[i].type;
-                        if (sScaleType != sScaleTypeString) continue;
+                        if (sScaleType != iScaleType) continue;
                         sIpAddress = scales[i].ipaddress;
                         iCount = dw_list.FindRow(string.Format("Ipaddress='{0}'", sIpAddress), 1, dw_list.RowCount);
                         if (iCount <= 0) if (iCount <= 0) continue;
