@@ -172,9 +172,10 @@ namespace Jalmevik.Forest.solriVia
                     row["PluFile"] = ls_file;
                     row["RetCode"] = -1;
                     row["lastdate"] = scales[i].lastdate;
-                    // The in-memory lastdate moves to now here, before any transfer, while the row
-                    // keeps the old date that decides which items are sent.
-                    scales[i].lastdate = thisdate;
+                    // The in-memory lastdate is cleared, so the caller writes none; the row keeps
+                    // the old date that decides which items are sent, and only a success below
+                    // moves the scale's date forward.
+                    scales[i].lastdate = string.Empty;
                     scalelist.Add(row);
                 }
             }
@@ -183,6 +184,8 @@ namespace Jalmevik.Forest.solriVia
             foreach (xdic row in scalelist)
             {
                 // Each scale gets only the items changed since its own last successful update.
+                // A result from an earlier call does not count for this one.
+                row["RetCode"] = -1;
                 ls_date = ForestJson.GetItem(row, "lastdate");
                 ReTable = GetReTable(ls_date) as List<xdic>;
                 if (ReTable == null || ReTable.Count == 0)
