@@ -124,8 +124,7 @@ namespace Jalmevik.Forest.solriVia
                 ls_rsdate = zg.GetSQLResult(ls_sql).Replace("\r\n", "").Replace("\n", "").Replace("\r", "");
 
                 // Built only on the first call. The item keeps the old lastdate, and the scale's
-                // lastdate is moved to the database time before any send, so the scale's own date
-                // is moved forward even if the send fails.
+                // lastdate is cleared until the result file shows the send succeeded.
                 if (scalelist == null)
                 {
                     scalelist = new List<g.xdic>();
@@ -143,7 +142,7 @@ namespace Jalmevik.Forest.solriVia
                         li_item["PluFile"] = ls_PluFile;
                         li_item["RetCode"] = -1;
                         li_item["lastdate"] = scales[i].lastdate;
-                        scales[i].lastdate = ls_rsdate;
+                        scales[i].lastdate = string.Empty;
                         scalelist.Add(li_item);
                     }
                 }
@@ -187,9 +186,18 @@ namespace Jalmevik.Forest.solriVia
 
                 //dll调用
                 DB3DownloadPLUBatchSimple(ShDefinepath, ShResultPath);
-                // Waits 3 s after the DLL call returns. Its return value and the result file are
-                // not read here.
+                // Waits 3 s after the DLL call returns, then reads each scale's "ip=0" (sent) line
+                // from the result file.
                 Thread.Sleep(3000);
+                string[] ls_results = File.Exists(ShResultPath) ? File.ReadAllLines(ShResultPath, Encoding.Default) : new string[0];
+                foreach (g.xdic li_item1 in scalelist)
+                {
+                    str_scale scale = scales.Find(row => row.code == li_item1.GetString("code"));
+                    bool lb_sent = Array.IndexOf(ls_results, li_item1.GetString("ip") + "=0") >= 0;
+                    li_item1["RetCode"] = lb_sent ? 0 : -1;
+                    scale.Result["Message"] = lb_sent ? "传输成功！" : "传输失败！";
+                    if (lb_sent) scale.lastdate = ls_rsdate;
+                }
             }
         }
     }
