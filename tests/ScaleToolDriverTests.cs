@@ -123,6 +123,7 @@ public class ScaleToolDriverTests : IClassFixture<ScaleToolFixture>
         Assert.Contains("11:传送成功!", w.textBox1.Text);
         Assert.Contains("12:传送成功!", w.textBox1.Text);
         Assert.Contains("13:传送失败:no error", w.textBox1.Text);
+        Assert.Equal("", Lastdate("13"));
         Assert.Equal("1", Fresh("11"));
         Assert.Equal("1", Fresh("12"));
     }

@@ -138,7 +138,7 @@ namespace Jalmevik.Forest.solriVia
             ls_rsdate = zg.GetSQLResult(ls_sql).Replace("\r\n", "").Replace("\n", "").Replace("\r", "");
 
             // The scale list is built only on the first call. Each scale's lastdate is saved into
-            // the item before it is moved forward to the database time.
+            // the item and cleared; only a success in the log below moves it to the database time.
             if (scalelist == null)
             {
                 scalelist = new List<g.xdic>();
@@ -158,7 +158,7 @@ namespace Jalmevik.Forest.solriVia
                     li_item["RetCode"] = -1;
                     li_item["lastdate"] = scales[i].lastdate;
                     li_item["type"] = ls_type;
-                    scales[i].lastdate = ls_rsdate;
+                    scales[i].lastdate = string.Empty;
                     scalelist.Add(li_item);
                 }
             }
