@@ -143,7 +143,7 @@ namespace Jalmevik.Forest.solriVia
         }
 
         /// <summary>
-        /// ip is always empty here, so lAddr is 0 and the SDK is asked about address 0.
+        /// Each configured scale is asked about at its own address and sent PLU.txt.
         /// </summary>
         public override void StartTraffic()
         {
@@ -152,16 +152,20 @@ namespace Jalmevik.Forest.solriVia
             UInt32 iport = Convert.ToUInt32(0);
             string ip = string.Empty;
             lTransType = Convert.ToUInt32(iport);
-            lAddr = MakeHostToDWord(ip);
 
             string PluFile = NoName.ApplicationPath + "\\PLU.txt";
 
-            TASSDKDeviceInfo DeviceInfo = new TASSDKDeviceInfo();
-            if (SDK_GetDevicesInfo(lAddr, ref DeviceInfo))
+            foreach (str_scale scale in scales)
             {
-                TASSDKOnProgressEvent OnProgress = new TASSDKOnProgressEvent(OnProgressEvent);
-                // The delegate is held only in a local variable for the length of this call.
-                IntPtr retcode = SDK_ExecTaskA(DeviceInfo.Addr, lProType, lTransType, PluFile, OnProgress, null);
+                ip = scale.ipaddress;
+                lAddr = MakeHostToDWord(ip);
+                TASSDKDeviceInfo DeviceInfo = new TASSDKDeviceInfo();
+                if (SDK_GetDevicesInfo(lAddr, ref DeviceInfo))
+                {
+                    TASSDKOnProgressEvent OnProgress = new TASSDKOnProgressEvent(OnProgressEvent);
+                    // The delegate is held only in a local variable for the length of this call.
+                    IntPtr retcode = SDK_ExecTaskA(DeviceInfo.Addr, lProType, lTransType, PluFile, OnProgress, null);
+                }
             }
         }
     }
