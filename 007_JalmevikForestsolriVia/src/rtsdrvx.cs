@@ -100,7 +100,7 @@ namespace Jalmevik.Forest.solriVia
             if (!base_function.IsDateTime(ls_lastdate)) ls_lastdate = "2000-01-01";
 
             ReTable = GetReTable(ls_lastdate) as List<xdic>;
-            if (!(ReTable.Count > 0)) return;
+            if (ReTable != null && !(ReTable.Count > 0)) return;
 
             if (ReTable != null)
             {
