@@ -287,7 +287,7 @@ namespace Jalmevik.Forest.solriVia
 			and sys_depart.code=sell_data.depart
 			and sell_data.state not in ('禁用','撤柜')
 			and commodity.state not in ('禁用','删除')
-			and (',{2},' like concat('%',cast(sh_tld.zh as char),'%') or '{2}'='' or '{2}'=',,')
+			and (',{2},' like concat('%,',cast(sh_tld.zh as char),',%') or '{2}'='' or '{2}'=',,')
 		  order by sh_tld.plu,(case when sys_depart.nature ='S2' then 0 when sys_depart.nature in ('M1','M2','M4') then 9 else 1 end)",
                SqlText(as_lastdate),
                SqlText(OrganCode),
