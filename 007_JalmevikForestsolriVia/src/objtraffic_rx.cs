@@ -137,6 +137,8 @@ namespace Jalmevik.Forest.solriVia
                                 xdic dict = new xdic(new object[] { "plulist", send_obj });
                                 string body = global::g.xjson.to_string(dict);
                                 ls_result = n_httpobject.GetWebMethodResult(ls_url, "POST", null, body);
+                                // Only an answer with code 0 means the scale took the batch.
+                                if ((global::g.xjson.to_object(ls_result) as xdic)?.GetString("code") != "0") throw new Exception(ls_result);
 
                                 // Advances by rowcount even when the last batch was smaller, which
                                 // is harmless because the next Skip then returns nothing.
