@@ -92,7 +92,7 @@ namespace Jalmevik.Forest.solriVia
                     break;
                 case "BPLUS":
                 case "bplus":
-                case "bpro":
+                case "BPRO":
                     ls_classname = "objtraffic_bplus";
                     break;
                 case "BCOM":
@@ -100,7 +100,7 @@ namespace Jalmevik.Forest.solriVia
                     ls_classname = "objtraffic_bcom";
                     break;
                 case "石田":
-                case "石田Astra":
+                case "石田ASTRA":
                     ls_classname = "objtraffic_st";
                     // Only the 石田 drivers get a port. The Astra uses 50021, while the AC4000 and
                     // 8000 use 7061.
