@@ -8,6 +8,7 @@ using System.Data;
 using System.Text; 
 using System.Linq; 
 using System.Runtime.InteropServices;
+using System.Security;
 using Jalmevik.Forest;
 namespace Jalmevik.Forest.solriVia
 { 
@@ -278,7 +279,7 @@ namespace Jalmevik.Forest.solriVia
                 sb.Append("<DepartmentID>0</DepartmentID>");
                 sb.Append("<AlternativeItemIDs><AlternativeItemID>" + hjtm + "</AlternativeItemID></AlternativeItemIDs>");
                 sb.Append("<Descriptions>");
-                sb.Append(string.Format("<Description ID=\"0\" Language=\"zho\" Type=\"ItemName\" Index=\"0\">{0}</Description>", row.GetString("name")));
+                sb.Append(string.Format("<Description ID=\"0\" Language=\"zho\" Type=\"ItemName\" Index=\"0\">{0}</Description>", SecurityElement.Escape(row.GetString("name"))));
                 sb.Append("</Descriptions>");
                 // jjfs 0 means priced by weight (KGM), anything else means per piece. A "斤" unit
                 // is doubled to a per-kilogram price, so 9.90 becomes 19.80. Rounding is to 2
@@ -316,14 +317,14 @@ namespace Jalmevik.Forest.solriVia
                 // length at 0 when nothing is produced.
                 if(sb.Length == 0) sb.Append("<Data>");
                 sb.Append("<ExtraText><ID>").Append(plu.ToString()).Append("</ID>")
-                .Append("<Name>").Append(row.GetString("name")).Append("</Name>")
+                .Append("<Name>").Append(SecurityElement.Escape(row.GetString("name"))).Append("</Name>")
                 .Append("<DepartmentID>0</DepartmentID>").Append("<Language>zho</Language>").Append("<ETTexts>");
                 i = 1;
                 foreach (var row1 in temp1)
                 {
                     str = string.Format("{0}:{1}", row1["item"], row1["message"]);
                     // Index numbering restarts at 1 for each product.
-                    sb.Append("<ETText Index=\"" + i.ToString() + "\" FontSize=\"1\">" + str + "</ETText>");
+                    sb.Append("<ETText Index=\"" + i.ToString() + "\" FontSize=\"1\">" + SecurityElement.Escape(str) + "</ETText>");
                     i++;
                 }
                 sb.Append("</ETTexts></ExtraText>");
