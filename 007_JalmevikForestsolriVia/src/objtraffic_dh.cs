@@ -129,8 +129,7 @@ namespace Jalmevik.Forest.solriVia
                         plu += (price * 100).ToString().PadLeft(6, '0');
                     }
                     plu += jjfs.ToString();
-                    // PadLeft(0) never pads, so the shelf-life field has a variable width.
-                    plu += bzq.ToString().PadLeft(0);
+                    plu += bzq.ToString().PadLeft(3, '0');
                     plu += code.Substring(0, 1) + code.Substring(0, 1);
                     plu += pz.ToString().PadLeft(5, '0');
                     plu += "0";
