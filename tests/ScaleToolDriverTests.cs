@@ -148,6 +148,27 @@ public class ScaleToolDriverTests : IClassFixture<ScaleToolFixture>
         Assert.Equal("127.0.0.21", File.ReadAllText(ls_link).Trim());
     }
 
+    // With 商品编号, a code shorter than 7 characters is taken left-padded with zeros.
+    [Fact]
+    public void DjexeTakesAShortCodeByProductCode()
+    {
+        ForestServerFixture.RootExecute(@"insert into tool_scales.commodity(corpid,code,name,unit,spell,sort,provider,jjfs,price,memprice,keepday,state) values('C1','20044','梨','斤','l','01','P1',0,3.00,0,2,'正常');
+            insert into tool_scales.sell_data(corpid,organ,depart,code,price) values('C1','T01','D1','20044',3.00); insert into tool_scales.sh_tld(code,plu,zh) values('20044',4,1);");
+        try
+        {
+            string ls_plu = Path.Combine(NoName.ApplicationPath, "dj_short.txt");
+            var traffic = new objtraffic_djexe() { zg = new HttpConnection(), OrganCode = "T01", hjtm_fs = "商品编号", PluFile = ls_plu };
+            Assert.True(traffic.zg.Connect("127.0.0.1", fixture.Port));
+            traffic.scales.Add(new str_scale() { code = "21", type = "顶尖(旧)", ipaddress = "127.0.0.21" });
+            traffic.StartTraffic();
+            Assert.Contains("0\t梨\t4\t020044\t22\t300\t", File.ReadAllText(ls_plu));
+        }
+        finally
+        {
+            ForestServerFixture.RootExecute("delete from tool_scales.commodity where code='20044'; delete from tool_scales.sell_data where code='20044'; delete from tool_scales.sh_tld where code='20044';");
+        }
+    }
+
     [Fact]
     public void BlsScalesGetThePluFileThroughMuabls()
     {

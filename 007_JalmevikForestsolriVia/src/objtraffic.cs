@@ -542,10 +542,10 @@ namespace Jalmevik.Forest.solriVia
                 // ignored.
                 if(lpSpec_Price > 0 && lpSpec_Price < lpPrice)
                     lpPrice = lpSpec_Price;
-                // With 商品编号, item_no is characters 1 to 6 of the product code, so the code must be
-                // at least 7 characters long.
+                // With 商品编号, item_no is characters 1 to 6 of the product code, left-padded with
+                // zeros to 7 characters.
                 if(hjtm_fs == "商品编号")
-                    sql= sql.Substring(1,6);
+                    sql= sql.PadLeft(7, '0').Substring(1, 6);
                 else
                     sql = sql.Substring(sql.Length - 1) + plu.ToString().PadLeft(5, '0');
                 row["goodsid"] = row["plu"];

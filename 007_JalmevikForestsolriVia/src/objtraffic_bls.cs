@@ -38,10 +38,10 @@ namespace Jalmevik.Forest.solriVia
                 ldbprice = row.GetDecimal(objtraffic.PriceColumn);
                 ldb_hysj = row.GetDecimal("spec_price");
                 if (ldb_hysj > 0 && ldb_hysj < ldbprice) ldbprice = ldb_hysj;
-                // Same code rule as the other brands: with 商品编号 the code needs at least 7
-                // characters, otherwise it is the last code character plus the PLU padded to 5
-                // digits.
-                code_sj = hjtm_fs == "商品编号" ? code_sj.Substring(1, 6) : code_sj.Substring(code_sj.Length - 1) + plu.ToString().PadLeft(5, '0');
+                // Same code rule as the other brands: with 商品编号 characters 1 to 6 of the code
+                // left-padded with zeros to 7, otherwise the last code character plus the PLU
+                // padded to 5 digits.
+                code_sj = hjtm_fs == "商品编号" ? code_sj.PadLeft(7, '0').Substring(1, 6) : code_sj.Substring(code_sj.Length - 1) + plu.ToString().PadLeft(5, '0');
                 row["商品编号"] = code_sj;
                 row["sale_price"] = ldbprice;
                 row["depart"] = "2";

@@ -270,10 +270,10 @@ namespace Jalmevik.Forest.solriVia
                 price = row.GetDecimal(PriceColumn);
                 spec = row.GetDecimal("spec_price");
                 if (spec > 0 && spec < price) price = spec;
-                // For "商品编号", the code must have at least 7 characters, otherwise Substring
-                // throws. Otherwise the last character of the code is followed by the PLU padded
-                // to 5 digits: code "123456", PLU 42 gives "600042".
-                hjtm = hjtm_fs == "商品编号" ? hjtm.Substring(1, 6) : hjtm.Substring(hjtm.Length - 1) + plu.ToString().PadLeft(5, '0');
+                // For "商品编号", characters 1 to 6 of the code left-padded with zeros to 7.
+                // Otherwise the last character of the code is followed by the PLU padded to 5
+                // digits: code "123456", PLU 42 gives "600042".
+                hjtm = hjtm_fs == "商品编号" ? hjtm.PadLeft(7, '0').Substring(1, 6) : hjtm.Substring(hjtm.Length - 1) + plu.ToString().PadLeft(5, '0');
                 sb.Append("<Item>");
                 sb.Append(string.Format("<PLU>{0}</PLU>", row.GetString("plu")));
                 sb.Append("<DepartmentID>0</DepartmentID>");

@@ -47,7 +47,7 @@ namespace Jalmevik.Forest.solriVia
                 if (ldb_hysj > 0 && ldb_hysj < ldb_price) ldb_price = ldb_hysj;
                 li_pz = ReTable[i].GetInt32("pz");
                 li_plu = ReTable[i].GetInt32("plu");
-                lstr_plu = hjtm_fs == "商品编号" ? ls_code.Substring(1, 6) : ls_code.Substring(ls_code.Length - 1) + li_plu.ToString().PadLeft(5, '0');
+                lstr_plu = hjtm_fs == "商品编号" ? ls_code.PadLeft(7, '0').Substring(1, 6) : ls_code.Substring(ls_code.Length - 1) + li_plu.ToString().PadLeft(5, '0');
                 li_bzq = ReTable[i].GetInt32("bzq");
                 li_tjq = ReTable[i].GetInt32("tjq");
                 ldb_gdzl = DictionaryExtensions.GetDouble(ReTable[i], "gdzl");

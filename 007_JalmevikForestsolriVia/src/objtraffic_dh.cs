@@ -67,11 +67,11 @@ namespace Jalmevik.Forest.solriVia
                 if (hy_price > 0 && hy_price < price) price = hy_price;
                 pz = shd.GetInt32("pz");
                 plu_id = shd.GetInt32("plu");
-                // In "商品编号" mode the code is "2" plus characters 2–7 of the item code, so the item
-                // code needs at least 7 characters. Otherwise it is "2", the last character of the
+                // In "商品编号" mode the code is "2" plus characters 2–7 of the item code left-padded
+                // with zeros to 7. Otherwise it is "2", the last character of the
                 // item code, and the plu number padded to five digits, e.g. code "1234567" with
                 // plu 42 gives "2700042".
-                code = (hjtm_fs == "商品编号" ? "2" + code.Substring(1, 6) : "2" + code.Substring(code.Length - 1) + plu_id.ToString().PadLeft(5, '0'));
+                code = (hjtm_fs == "商品编号" ? "2" + code.PadLeft(7, '0').Substring(1, 6) : "2" + code.Substring(code.Length - 1) + plu_id.ToString().PadLeft(5, '0'));
                 bzq = shd.GetInt32("bzq");
                 tjq = shd.GetInt32("tjq");
                 weight = shd.GetDouble("gdzl");

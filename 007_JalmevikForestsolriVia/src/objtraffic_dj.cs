@@ -29,7 +29,7 @@ namespace Jalmevik.Forest.solriVia
                 ldb_spec = row.GetDecimal("spec_price");
                 if (ldb_spec > 0 && ldb_spec < ldb_price) ldb_price = ldb_spec;
                 row["ID"] = li_plu;
-                row["ItemCode"] = hjtm_fs == "商品编号" ? ls_code.Substring(1, 6) : ls_code.Substring(ls_code.Length - 1) + li_plu.ToString().PadLeft(5, '0');
+                row["ItemCode"] = hjtm_fs == "商品编号" ? ls_code.PadLeft(7, '0').Substring(1, 6) : ls_code.Substring(ls_code.Length - 1) + li_plu.ToString().PadLeft(5, '0');
                 row["Name1"] = row.GetString("name").Replace("\t", "").Replace("\r", "").Replace("\n", "");
                 row["Price"] = ldb_price.ToString("0.00");
                 // 计价方式 0 is by weight (unit 4, kg), anything else by count (unit 10).

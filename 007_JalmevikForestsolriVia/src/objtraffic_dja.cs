@@ -49,12 +49,12 @@ namespace Jalmevik.Forest.solriVia
                 if (ldb_hysj > 0 && ldb_hysj < ldb_price) ldb_price = ldb_hysj;
                 li_pz = ReTable[i].GetInt32("pz");
                 li_plu = ReTable[i].GetInt32("plu");
-                lstr_plu = hjtm_fs == "商品编号" ? ls_code.Substring(1, 6) : (li_plu.ToString() ?? "").PadLeft(5, '0');
+                lstr_plu = hjtm_fs == "商品编号" ? ls_code.PadLeft(7, '0').Substring(1, 6) : (li_plu.ToString() ?? "").PadLeft(5, '0');
                 // This assignment replaces the one above it. With 商品编号 it takes characters 1 to 6
-                // of the code, so the code needs at least 7 characters; otherwise it takes the
+                // of the code left-padded with zeros to 7; otherwise it takes the
                 // last character of the code plus the PLU padded to 5 digits, e.g. code "A1234567"
-                // with plu 12 gives "700012". An empty code throws here.
-                lstr_plu = hjtm_fs == "商品编号" ? ls_code.Substring(1, 6) : ls_code.Substring(ls_code.Length - 1) + li_plu.ToString().PadLeft(5, '0');
+                // with plu 12 gives "700012". There an empty code throws.
+                lstr_plu = hjtm_fs == "商品编号" ? ls_code.PadLeft(7, '0').Substring(1, 6) : ls_code.Substring(ls_code.Length - 1) + li_plu.ToString().PadLeft(5, '0');
                 li_bzq = ReTable[i].GetInt32("bzq");
                 li_bzq = ReTable[i].GetInt32("bzq");
                 li_tjq = ReTable[i].GetInt32("tjq");

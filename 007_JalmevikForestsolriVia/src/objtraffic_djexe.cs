@@ -57,7 +57,7 @@ namespace Jalmevik.Forest.solriVia
 
 					tjq = ReTable[i].GetInt32("pz");
 					plu = ReTable[i].GetInt32("plu");
-                    hjtm = hjtm_fs == "商品编号" ? hjtm.Substring(1, 6) : hjtm.Substring(hjtm.Length - 1) + plu.ToString().PadLeft(5, '0');
+                    hjtm = hjtm_fs == "商品编号" ? hjtm.PadLeft(7, '0').Substring(1, 6) : hjtm.Substring(hjtm.Length - 1) + plu.ToString().PadLeft(5, '0');
 					bzq = ReTable[i].GetInt32("bzq");
 					tjq = ReTable[i].GetInt32("tjq");
 					gdzl = DictionaryExtensions.GetDouble(ReTable[i], "gdzl");

@@ -154,7 +154,7 @@ namespace Jalmevik.Forest.solriVia
                 // With hjtm_fs "商品编号" takes 6 characters from index 1 of code (needs length 7 or
                 // more); otherwise last character of code plus plu padded to 5, e.g. code
                 // "2001237", plu 42 gives "700042".
-                hh = hjtm_fs == "商品编号" ? hh.Substring(1, 6) : hh.Substring(hh.Length - 1) + plu.ToString().PadLeft(5, '0');
+                hh = hjtm_fs == "商品编号" ? hh.PadLeft(7, '0').Substring(1, 6) : hh.Substring(hh.Length - 1) + plu.ToString().PadLeft(5, '0');
 
                 price = dic.GetDouble(objtraffic.PriceColumn);
                 spec_price = dic.GetDouble("spec_price");

@@ -38,9 +38,8 @@ namespace Jalmevik.Forest.solriVia
 
                 if (hjtm_fs == "商品编号")
                 {
-                    // Requires "code" to be at least seven characters long, otherwise Substring
-                    // throws.
-                    barcode = barcode.Substring(1, 6);
+                    // Characters 1 to 6 of "code" left-padded with zeros to seven characters.
+                    barcode = barcode.PadLeft(7, '0').Substring(1, 6);
                 }
 
                 else

@@ -31,7 +31,7 @@ namespace Jalmevik.Forest.solriVia
                 ldb_price = row.GetDouble(PriceColumn);
                 ldb_spec = row.GetDouble("spec_price");
                 if (ldb_spec > 0 && ldb_spec < ldb_price) ldb_price = ldb_spec;
-                ls_code = hjtm_fs == "商品编号" ? ls_code.Substring(1, 6) : ls_code.Substring(ls_code.Length - 1) + li_plu.ToString().PadLeft(5, '0');
+                ls_code = hjtm_fs == "商品编号" ? ls_code.PadLeft(7, '0').Substring(1, 6) : ls_code.Substring(ls_code.Length - 1) + li_plu.ToString().PadLeft(5, '0');
                 // A comma or line break in the name would change the field count of the line.
                 ls_name = row.GetString("name").Replace(",", "").Replace("\r", "").Replace("\n", "");
                 sb.Append(li_plu.ToString() + "," + ls_code + "," + row.GetInt32("sort").ToString() + "," + ldb_price.ToString("0.00") + ",");

@@ -71,7 +71,7 @@ namespace Jalmevik.Forest.solriVia
                 li_pno = ReTable[i].GetInt32("plu");
                 // By product code, the barcode is characters 1 to 6 of the code. Otherwise it is
                 // the last code character plus the PLU padded to five digits.
-                ls_bcode = hjtm_fs == "商品编号" ? ls_bcode.Substring(1, 6) : ls_bcode.Substring(ls_bcode.Length - 1) + li_pno.ToString().PadLeft(5, '0');
+                ls_bcode = hjtm_fs == "商品编号" ? ls_bcode.PadLeft(7, '0').Substring(1, 6) : ls_bcode.Substring(ls_bcode.Length - 1) + li_pno.ToString().PadLeft(5, '0');
                 li_bzq = ReTable[i].GetInt32("bzq");
                 li_tjq = ReTable[i].GetInt32("tjq");
                 lm_aprice = ReTable[i].GetDouble("gdzl");

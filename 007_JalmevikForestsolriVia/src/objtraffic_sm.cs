@@ -58,10 +58,10 @@ namespace Jalmevik.Forest.solriVia
                 if (lm_specprice > 0 && lm_specprice < lm_price) lm_price = lm_specprice;
                 li_pz = ReTable[i].GetInt32("pz");
                 li_pno = ReTable[i].GetInt32("plu");
-                // By product code, the barcode is characters 1 to 6 of the code, which throws if
-                // the code is shorter than 7. Otherwise it is the last character of the code
+                // By product code, the barcode is characters 1 to 6 of the code left-padded with
+                // zeros to 7. Otherwise it is the last character of the code
                 // followed by the PLU padded to five digits: code "2301", PLU 42 gives "100042".
-                ls_bcode = hjtm_fs == "商品编号" ? ls_bcode.Substring(1, 6) : ls_bcode.Substring(ls_bcode.Length - 1) + li_pno.ToString().PadLeft(5, '0');
+                ls_bcode = hjtm_fs == "商品编号" ? ls_bcode.PadLeft(7, '0').Substring(1, 6) : ls_bcode.Substring(ls_bcode.Length - 1) + li_pno.ToString().PadLeft(5, '0');
                 li_bzq = ReTable[i].GetInt32("bzq");
                 li_tjq = ReTable[i].GetInt32("tjq");
                 lm_aprice = ReTable[i].GetDouble("gdzl");

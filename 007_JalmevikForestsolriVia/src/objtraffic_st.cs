@@ -88,7 +88,7 @@ namespace Jalmevik.Forest.solriVia
                 if (lm_specprice > 0 && lm_specprice < lm_price) lm_price = lm_specprice;
                 li_pz = ReTable[i].GetInt32("pz");
                 li_pno = ReTable[i].GetInt32("plu");
-                ls_bcode = hjtm_fs == "商品编号" ? ls_bcode.Substring(1, 6) : ls_bcode.Substring(ls_bcode.Length - 1) + li_pno.ToString().PadLeft(5, '0');
+                ls_bcode = hjtm_fs == "商品编号" ? ls_bcode.PadLeft(7, '0').Substring(1, 6) : ls_bcode.Substring(ls_bcode.Length - 1) + li_pno.ToString().PadLeft(5, '0');
                 li_bzq = ReTable[i].GetInt32("bzq");
                 li_tjq = ReTable[i].GetInt32("tjq");
                 lm_aprice = ReTable[i].GetDouble("gdzl");

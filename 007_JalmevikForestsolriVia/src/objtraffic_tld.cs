@@ -32,7 +32,7 @@ namespace Jalmevik.Forest.solriVia
                 ldb_price = row.GetDecimal(objtraffic.PriceColumn);
                 ldb_spec = row.GetDecimal("spec_price");
                 if (ldb_spec > 0 && ldb_spec < ldb_price) ldb_price = ldb_spec;
-                row["itemcode"] = hjtm_fs == "商品编号" ? ls_code.Substring(1, 6) : ls_code.Substring(ls_code.Length - 1) + li_plu.ToString().PadLeft(5, '0');
+                row["itemcode"] = hjtm_fs == "商品编号" ? ls_code.PadLeft(7, '0').Substring(1, 6) : ls_code.Substring(ls_code.Length - 1) + li_plu.ToString().PadLeft(5, '0');
                 row["sale_price"] = ldb_price.ToString("0.00");
                 row["name"] = row.GetString("name").Replace("\t", "").Replace("\r", "").Replace("\n", "");
                 sb.Append(ForestJson.to_result(row, "plu,itemcode,name,sale_price,jjfs,bzq,pz,bqh", "\t"));

@@ -184,7 +184,7 @@ namespace Jalmevik.Forest.solriVia
 
                                     bqh = ReTable[i].GetInt32("pz");
                                     plu = ReTable[i].GetInt32("plu");
-                                    code = hjtm_fs == "商品编号" ? code.Substring(1, 6) : code.Substring(code.Length - 1) + plu.ToString().PadLeft(5, '0');
+                                    code = hjtm_fs == "商品编号" ? code.PadLeft(7, '0').Substring(1, 6) : code.Substring(code.Length - 1) + plu.ToString().PadLeft(5, '0');
                                     shelfLifeDays = ReTable[i].GetInt32("bzq");
                                     deadlineDays = ReTable[i].GetInt32("tjq");
                                     weight = (double)ReTable[i].GetDecimal("gdzl");
@@ -365,7 +365,7 @@ namespace Jalmevik.Forest.solriVia
                             bqh = newsclist[retcode].GetInt32("pz");
                             plu = newsclist[retcode].GetInt32("plu");
                           
-                            code = hjtm_fs == "商品编号" ? code.Substring(1, 6) : code.Substring(code.Length - 1) + plu.ToString().PadLeft(5, '0');
+                            code = hjtm_fs == "商品编号" ? code.PadLeft(7, '0').Substring(1, 6) : code.Substring(code.Length - 1) + plu.ToString().PadLeft(5, '0');
                             shelfLifeDays = newsclist[retcode].GetInt32("bzq");
                             deadlineDays = newsclist[retcode].GetInt32("tjq");
                             weight = newsclist[retcode].GetDecimal("gdzl");
@@ -574,7 +574,7 @@ namespace Jalmevik.Forest.solriVia
                             bqh = ReTable[i].GetInt32("pz");
                             plu = ReTable[i].GetInt32("plu");
                           
-                            code = hjtm_fs=="商品编号" ? code.Substring(1,6) : code.Substring(code.Length - 1) + plu.ToString().PadLeft(5, '0');
+                            code = hjtm_fs=="商品编号" ? code.PadLeft(7, '0').Substring(1, 6) : code.Substring(code.Length - 1) + plu.ToString().PadLeft(5, '0');
                             shelfLifeDays = ReTable[i].GetInt32("bzq");
                             deadlineDays = ReTable[i].GetInt32("tjq");
                             weight = ReTable[i].GetDecimal("gdzl");
