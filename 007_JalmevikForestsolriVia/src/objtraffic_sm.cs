@@ -235,8 +235,9 @@ namespace Jalmevik.Forest.solriVia
                     foreach (str_scale li_scale in scales)
                     {
                         string ls_stmp = li_scale.ipaddress + " Successfully";
-                        // A match at position 0 of the log is not counted. Every scale in scales
-                        // is checked, including ones of other types that share the log.
+                        // A match at position 0 of the log is not counted. Only the scales sent
+                        // to in the dialog are checked.
+                        if (!li_arrdic.Exists(row => row.GetString("code") == li_scale.code)) continue;
                         if (rcon.IndexOf(ls_stmp) > 0)
                         {
                             li_scale.Result["retmsg"] = "传送成功!";
