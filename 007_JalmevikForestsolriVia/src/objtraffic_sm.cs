@@ -202,11 +202,11 @@ namespace Jalmevik.Forest.solriVia
                 {
                     // SM110 needs the ":sm110" suffix on the address. SM120 passes the address
                     // alone.
-                    filepath = string.Format("digicon -P -s {0}:sm110 -i {1} -m plu_template.json", li_item.GetString("ip"), ls_PluFile);
+                    filepath = string.Format("digicon -P -s {0}:sm110 -i \"{1}\" -m plu_template.json", li_item.GetString("ip"), ls_PluFile);
                 }
                 else if (li_item.GetString("type") == "寺冈SM120")
                 {
-                    filepath = string.Format("digicon -P -s {0} -i {1} -m plu_template.json", li_item.GetString("ip"), ls_PluFile);
+                    filepath = string.Format("digicon -P -s {0} -i \"{1}\" -m plu_template.json", li_item.GetString("ip"), ls_PluFile);
                 }
                 stb_sh.AppendLine(filepath);
             }
