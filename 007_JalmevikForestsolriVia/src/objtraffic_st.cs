@@ -191,6 +191,7 @@ namespace Jalmevik.Forest.solriVia
                 // gives up after 120 s and signals either way, so the event is closed only after
                 // the thread is done with it.
                 AutoResetEvent signal = new AutoResetEvent(false);
+                ls_result = string.Empty;
                 DateTime ldt_end = DateTime.Now.AddSeconds(120);
                 new Thread(delegate()
                 {
@@ -219,9 +220,9 @@ namespace Jalmevik.Forest.solriVia
                 signal.Close();
                 signal = null;
 
-                // A "failed" match at position 0, or a timeout with no log, is counted as success
-                // and lastdate is moved forward.
-                if (ls_result.IndexOf("Send PLU failed") > 0)
+                // Only a log of this scale that shows "Send PLU" without "failed" counts as
+                // success and moves lastdate forward.
+                if (ls_result.IndexOf("Send PLU") < 0 || ls_result.IndexOf("Send PLU failed") >= 0)
                 {
                     scales[i].Result["returncode"] = "01";
                 }
