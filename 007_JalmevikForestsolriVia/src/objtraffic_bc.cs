@@ -124,9 +124,8 @@ namespace Jalmevik.Forest.solriVia
             {
                 foreach (var ls in lss)
                 {
-                    // Only the first line holding the scale's IP is used. IP matching is by
-                    // substring, so one IP can match a line for a longer IP that contains it.
-                    if (ls.IndexOf(row.ipaddress) >= 0)
+                    // Only the first line that starts with the scale's IP and a comma is used.
+                    if (ls.StartsWith(row.ipaddress + ","))
                     {
                         row.Result["retmsg"] = ls;
                         row.Result["returncode"] = "01";
