@@ -188,7 +188,7 @@ public class ScaleToolDriverTests : IClassFixture<ScaleToolFixture>
     public void BlsaiPostsGoodsAndExtraTextAsCsv()
     {
         foreach (string file in Directory.GetFiles(ScaleToolFixture.HttpDir)) File.Delete(file);
-        Transfer("", "41", "百伦斯AI", "127.0.0.21", "42", "百伦斯AI", "127.0.0.22");
+        Transfer("", "41", "百伦斯AI", "127.0.0.21", "42", "百伦斯AI", "127.0.0.22", "43", "百伦斯AI", "127.0.0.29");
         string[] goods = File.ReadAllLines(Path.Combine(ScaleToolFixture.HttpDir, "127.0.0.22_2405_table_goods.txt"));
         Assert.Equal(4, goods.Length);
         Assert.StartsWith("goodsid,goodsname,unit,spell,", goods[0]);
@@ -199,6 +199,7 @@ public class ScaleToolDriverTests : IClassFixture<ScaleToolFixture>
         Assert.Contains("extra_no,deptid,groupid,text1,text2,text3,text4" + Environment.NewLine + "1,0,0,产地:山东,等级:一级.特,,\r\n", extra);
         Assert.Equal("1", Fresh("41"));
         Assert.Equal("1", Fresh("42"));
+        Assert.Equal("", Lastdate("43"));
     }
 
     [Fact]

@@ -607,10 +607,9 @@ namespace Jalmevik.Forest.solriVia
                     dicscale["ipaddress"] = ls_ip;
                     dicscale["RetCode"] = -1;
                     dicscale["lastdate"] = scales[i].lastdate;
-                    // Each scale's lastdate is moved forward to the server's current time before
-                    // any data is sent. The old value is kept in dicscale for choosing the change
-                    // window.
-                    scales[i].lastdate = ls_nowdate;
+                    // Each scale's lastdate is cleared until its goods post succeeds. The old
+                    // value is kept in dicscale for choosing the change window.
+                    scales[i].lastdate = string.Empty;
                     scalelist.Add(dicscale);
                 }
             }
@@ -642,6 +641,9 @@ namespace Jalmevik.Forest.solriVia
                     pipefile1 = Jalmevik.NoName.ApplicationPath + "\\logs\\blsai-"+r.GetString("code")+".txt";
                     ls_return = n_httpobject.GetWebMethodResult(ls_ip, "POST", null, objret, dicHeads,"text/csv;charset=utf-8");
                     System.Console.WriteLine(ls_ip + "\r\n" + ls_return);
+                    // Only an answer with code 0 means the scale took the goods.
+                    if ((global::g.xjson.to_object(ls_return) as xdic)?.GetString("code") != "0") throw new Exception(ls_return);
+                    scales.Find(scale => scale.code == r.GetString("code")).lastdate = ls_nowdate;
                     r["ReturnCode"] = "OK";
                     r["nowdate"] = ls_nowdate;
                     r["message"] = "传输成功";
