@@ -123,6 +123,7 @@ public class ScaleToolDriverTests : IClassFixture<ScaleToolFixture>
         Assert.Contains("11:传送成功!", w.textBox1.Text);
         Assert.Contains("12:传送成功!", w.textBox1.Text);
         Assert.Contains("13:传送失败:no error", w.textBox1.Text);
+        Assert.Equal("", Lastdate("13"));
         Assert.Equal("1", Fresh("11"));
         Assert.Equal("1", Fresh("12"));
     }
@@ -147,6 +148,27 @@ public class ScaleToolDriverTests : IClassFixture<ScaleToolFixture>
         Assert.Equal("127.0.0.21", File.ReadAllText(ls_link).Trim());
     }
 
+    // With 商品编号, a code shorter than 7 characters is taken left-padded with zeros.
+    [Fact]
+    public void DjexeTakesAShortCodeByProductCode()
+    {
+        ForestServerFixture.RootExecute(@"insert into tool_scales.commodity(corpid,code,name,unit,spell,sort,provider,jjfs,price,memprice,keepday,state) values('C1','20044','梨','斤','l','01','P1',0,3.00,0,2,'正常');
+            insert into tool_scales.sell_data(corpid,organ,depart,code,price) values('C1','T01','D1','20044',3.00); insert into tool_scales.sh_tld(code,plu,zh) values('20044',4,1);");
+        try
+        {
+            string ls_plu = Path.Combine(NoName.ApplicationPath, "dj_short.txt");
+            var traffic = new objtraffic_djexe() { zg = new HttpConnection(), OrganCode = "T01", hjtm_fs = "商品编号", PluFile = ls_plu };
+            Assert.True(traffic.zg.Connect("127.0.0.1", fixture.Port));
+            traffic.scales.Add(new str_scale() { code = "21", type = "顶尖(旧)", ipaddress = "127.0.0.21" });
+            traffic.StartTraffic();
+            Assert.Contains("0\t梨\t4\t020044\t22\t300\t", File.ReadAllText(ls_plu));
+        }
+        finally
+        {
+            ForestServerFixture.RootExecute("delete from tool_scales.commodity where code='20044'; delete from tool_scales.sell_data where code='20044'; delete from tool_scales.sh_tld where code='20044';");
+        }
+    }
+
     [Fact]
     public void BlsScalesGetThePluFileThroughMuabls()
     {
@@ -166,7 +188,7 @@ public class ScaleToolDriverTests : IClassFixture<ScaleToolFixture>
     public void BlsaiPostsGoodsAndExtraTextAsCsv()
     {
         foreach (string file in Directory.GetFiles(ScaleToolFixture.HttpDir)) File.Delete(file);
-        Transfer("", "41", "百伦斯AI", "127.0.0.21", "42", "百伦斯AI", "127.0.0.22");
+        Transfer("", "41", "百伦斯AI", "127.0.0.21", "42", "百伦斯AI", "127.0.0.22", "43", "百伦斯AI", "127.0.0.29");
         string[] goods = File.ReadAllLines(Path.Combine(ScaleToolFixture.HttpDir, "127.0.0.22_2405_table_goods.txt"));
         Assert.Equal(4, goods.Length);
         Assert.StartsWith("goodsid,goodsname,unit,spell,", goods[0]);
@@ -177,6 +199,7 @@ public class ScaleToolDriverTests : IClassFixture<ScaleToolFixture>
         Assert.Contains("extra_no,deptid,groupid,text1,text2,text3,text4" + Environment.NewLine + "1,0,0,产地:山东,等级:一级.特,,\r\n", extra);
         Assert.Equal("1", Fresh("41"));
         Assert.Equal("1", Fresh("42"));
+        Assert.Equal("", Lastdate("43"));
     }
 
     [Fact]

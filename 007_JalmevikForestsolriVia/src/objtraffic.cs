@@ -92,7 +92,7 @@ namespace Jalmevik.Forest.solriVia
                     break;
                 case "BPLUS":
                 case "bplus":
-                case "bpro":
+                case "BPRO":
                     ls_classname = "objtraffic_bplus";
                     break;
                 case "BCOM":
@@ -100,7 +100,7 @@ namespace Jalmevik.Forest.solriVia
                     ls_classname = "objtraffic_bcom";
                     break;
                 case "石田":
-                case "石田Astra":
+                case "石田ASTRA":
                     ls_classname = "objtraffic_st";
                     // Only the 石田 drivers get a port. The Astra uses 50021, while the AC4000 and
                     // 8000 use 7061.
@@ -287,7 +287,7 @@ namespace Jalmevik.Forest.solriVia
 			and sys_depart.code=sell_data.depart
 			and sell_data.state not in ('禁用','撤柜')
 			and commodity.state not in ('禁用','删除')
-			and (',{2},' like concat('%',cast(sh_tld.zh as char),'%') or '{2}'='' or '{2}'=',,')
+			and (',{2},' like concat('%,',cast(sh_tld.zh as char),',%') or '{2}'='' or '{2}'=',,')
 		  order by sh_tld.plu,(case when sys_depart.nature ='S2' then 0 when sys_depart.nature in ('M1','M2','M4') then 9 else 1 end)",
                SqlText(as_lastdate),
                SqlText(OrganCode),
@@ -542,10 +542,10 @@ namespace Jalmevik.Forest.solriVia
                 // ignored.
                 if(lpSpec_Price > 0 && lpSpec_Price < lpPrice)
                     lpPrice = lpSpec_Price;
-                // With 商品编号, item_no is characters 1 to 6 of the product code, so the code must be
-                // at least 7 characters long.
+                // With 商品编号, item_no is characters 1 to 6 of the product code, left-padded with
+                // zeros to 7 characters.
                 if(hjtm_fs == "商品编号")
-                    sql= sql.Substring(1,6);
+                    sql= sql.PadLeft(7, '0').Substring(1, 6);
                 else
                     sql = sql.Substring(sql.Length - 1) + plu.ToString().PadLeft(5, '0');
                 row["goodsid"] = row["plu"];
@@ -607,10 +607,9 @@ namespace Jalmevik.Forest.solriVia
                     dicscale["ipaddress"] = ls_ip;
                     dicscale["RetCode"] = -1;
                     dicscale["lastdate"] = scales[i].lastdate;
-                    // Each scale's lastdate is moved forward to the server's current time before
-                    // any data is sent. The old value is kept in dicscale for choosing the change
-                    // window.
-                    scales[i].lastdate = ls_nowdate;
+                    // Each scale's lastdate is cleared until its goods post succeeds. The old
+                    // value is kept in dicscale for choosing the change window.
+                    scales[i].lastdate = string.Empty;
                     scalelist.Add(dicscale);
                 }
             }
@@ -642,6 +641,9 @@ namespace Jalmevik.Forest.solriVia
                     pipefile1 = Jalmevik.NoName.ApplicationPath + "\\logs\\blsai-"+r.GetString("code")+".txt";
                     ls_return = n_httpobject.GetWebMethodResult(ls_ip, "POST", null, objret, dicHeads,"text/csv;charset=utf-8");
                     System.Console.WriteLine(ls_ip + "\r\n" + ls_return);
+                    // Only an answer with code 0 means the scale took the goods.
+                    if ((global::g.xjson.to_object(ls_return) as xdic)?.GetString("code") != "0") throw new Exception(ls_return);
+                    scales.Find(scale => scale.code == r.GetString("code")).lastdate = ls_nowdate;
                     r["ReturnCode"] = "OK";
                     r["nowdate"] = ls_nowdate;
                     r["message"] = "传输成功";

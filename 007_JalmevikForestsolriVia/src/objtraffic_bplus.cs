@@ -8,6 +8,7 @@ using System.Data;
 using System.Text; 
 using System.Linq; 
 using System.Runtime.InteropServices;
+using System.Security;
 using Jalmevik.Forest;
 namespace Jalmevik.Forest.solriVia
 { 
@@ -149,8 +150,9 @@ namespace Jalmevik.Forest.solriVia
 			}
 			bool retValue = false;
 			// The call is synchronous (bSynch true). Its bool return is not checked; the result
-			// file is the only thing examined. If the file is missing, or ReturnCode is not OK,
-			// the method stops.
+			// file, removed first so only this task's counts, is the only thing examined. If the
+			// file is missing, or ReturnCode is not OK, the method stops.
+			File.Delete(destPath3);
 			retValue = ExecuteTaskInFile(taskId, sourcePath, destPath3, true);
             if (!File.Exists(destPath3)) return;
             xmlDoc.Load(destPath3);
@@ -213,6 +215,7 @@ namespace Jalmevik.Forest.solriVia
                         sw.Flush();
                     }
                 }
+                File.Delete(destPath4);
                 retValue = ExecuteTaskInFile(taskId, sourcePath, destPath4, true);
                 if (!File.Exists(destPath4)) return;
                 xmlDoc.Load(destPath4);
@@ -267,16 +270,16 @@ namespace Jalmevik.Forest.solriVia
                 price = row.GetDecimal(PriceColumn);
                 spec = row.GetDecimal("spec_price");
                 if (spec > 0 && spec < price) price = spec;
-                // For "商品编号", the code must have at least 7 characters, otherwise Substring
-                // throws. Otherwise the last character of the code is followed by the PLU padded
-                // to 5 digits: code "123456", PLU 42 gives "600042".
-                hjtm = hjtm_fs == "商品编号" ? hjtm.Substring(1, 6) : hjtm.Substring(hjtm.Length - 1) + plu.ToString().PadLeft(5, '0');
+                // For "商品编号", characters 1 to 6 of the code left-padded with zeros to 7.
+                // Otherwise the last character of the code is followed by the PLU padded to 5
+                // digits: code "123456", PLU 42 gives "600042".
+                hjtm = hjtm_fs == "商品编号" ? hjtm.PadLeft(7, '0').Substring(1, 6) : hjtm.Substring(hjtm.Length - 1) + plu.ToString().PadLeft(5, '0');
                 sb.Append("<Item>");
                 sb.Append(string.Format("<PLU>{0}</PLU>", row.GetString("plu")));
                 sb.Append("<DepartmentID>0</DepartmentID>");
                 sb.Append("<AlternativeItemIDs><AlternativeItemID>" + hjtm + "</AlternativeItemID></AlternativeItemIDs>");
                 sb.Append("<Descriptions>");
-                sb.Append(string.Format("<Description ID=\"0\" Language=\"zho\" Type=\"ItemName\" Index=\"0\">{0}</Description>", row.GetString("name")));
+                sb.Append(string.Format("<Description ID=\"0\" Language=\"zho\" Type=\"ItemName\" Index=\"0\">{0}</Description>", SecurityElement.Escape(row.GetString("name"))));
                 sb.Append("</Descriptions>");
                 // jjfs 0 means priced by weight (KGM), anything else means per piece. A "斤" unit
                 // is doubled to a per-kilogram price, so 9.90 becomes 19.80. Rounding is to 2
@@ -314,14 +317,14 @@ namespace Jalmevik.Forest.solriVia
                 // length at 0 when nothing is produced.
                 if(sb.Length == 0) sb.Append("<Data>");
                 sb.Append("<ExtraText><ID>").Append(plu.ToString()).Append("</ID>")
-                .Append("<Name>").Append(row.GetString("name")).Append("</Name>")
+                .Append("<Name>").Append(SecurityElement.Escape(row.GetString("name"))).Append("</Name>")
                 .Append("<DepartmentID>0</DepartmentID>").Append("<Language>zho</Language>").Append("<ETTexts>");
                 i = 1;
                 foreach (var row1 in temp1)
                 {
                     str = string.Format("{0}:{1}", row1["item"], row1["message"]);
                     // Index numbering restarts at 1 for each product.
-                    sb.Append("<ETText Index=\"" + i.ToString() + "\" FontSize=\"1\">" + str + "</ETText>");
+                    sb.Append("<ETText Index=\"" + i.ToString() + "\" FontSize=\"1\">" + SecurityElement.Escape(str) + "</ETText>");
                     i++;
                 }
                 sb.Append("</ETTexts></ExtraText>");

@@ -67,11 +67,11 @@ namespace Jalmevik.Forest.solriVia
                 if (hy_price > 0 && hy_price < price) price = hy_price;
                 pz = shd.GetInt32("pz");
                 plu_id = shd.GetInt32("plu");
-                // In "商品编号" mode the code is "2" plus characters 2–7 of the item code, so the item
-                // code needs at least 7 characters. Otherwise it is "2", the last character of the
+                // In "商品编号" mode the code is "2" plus characters 2–7 of the item code left-padded
+                // with zeros to 7. Otherwise it is "2", the last character of the
                 // item code, and the plu number padded to five digits, e.g. code "1234567" with
                 // plu 42 gives "2700042".
-                code = (hjtm_fs == "商品编号" ? "2" + code.Substring(1, 6) : "2" + code.Substring(code.Length - 1) + plu_id.ToString().PadLeft(5, '0'));
+                code = (hjtm_fs == "商品编号" ? "2" + code.PadLeft(7, '0').Substring(1, 6) : "2" + code.Substring(code.Length - 1) + plu_id.ToString().PadLeft(5, '0'));
                 bzq = shd.GetInt32("bzq");
                 tjq = shd.GetInt32("tjq");
                 weight = shd.GetDouble("gdzl");
@@ -129,8 +129,7 @@ namespace Jalmevik.Forest.solriVia
                         plu += (price * 100).ToString().PadLeft(6, '0');
                     }
                     plu += jjfs.ToString();
-                    // PadLeft(0) never pads, so the shelf-life field has a variable width.
-                    plu += bzq.ToString().PadLeft(0);
+                    plu += bzq.ToString().PadLeft(3, '0');
                     plu += code.Substring(0, 1) + code.Substring(0, 1);
                     plu += pz.ToString().PadLeft(5, '0');
                     plu += "0";
@@ -237,12 +236,11 @@ namespace Jalmevik.Forest.solriVia
                 case 0:
                 case -6:
                     string errorlog = base_function.ReadAllFormatText("Return.txt");
-                    // scales.Count - 10000 is negative for any list of fewer than 10000 scales, so
-                    // this loop body is reached only for larger lists.
-                    for (int i = 0; i < scales.Count - 10000; i++)
+                    // Sets the grid status of each scale of this type from Return.txt.
+                    for (int i = 0; i < scales.Count; i++)
                     {
                         sScaleType = scales[i].type;
-                        if (sScaleType != sScaleTypeString) continue;
+                        if (sScaleType != iScaleType) continue;
                         sIpAddress = scales[i].ipaddress;
                         iCount = dw_list.FindRow(string.Format("Ipaddress='{0}'", sIpAddress), 1, dw_list.RowCount);
                         if (iCount <= 0) if (iCount <= 0) continue;

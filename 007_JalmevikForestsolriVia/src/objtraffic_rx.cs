@@ -38,9 +38,8 @@ namespace Jalmevik.Forest.solriVia
 
                 if (hjtm_fs == "商品编号")
                 {
-                    // Requires "code" to be at least seven characters long, otherwise Substring
-                    // throws.
-                    barcode = barcode.Substring(1, 6);
+                    // Characters 1 to 6 of "code" left-padded with zeros to seven characters.
+                    barcode = barcode.PadLeft(7, '0').Substring(1, 6);
                 }
 
                 else
@@ -137,6 +136,8 @@ namespace Jalmevik.Forest.solriVia
                                 xdic dict = new xdic(new object[] { "plulist", send_obj });
                                 string body = global::g.xjson.to_string(dict);
                                 ls_result = n_httpobject.GetWebMethodResult(ls_url, "POST", null, body);
+                                // Only an answer with code 0 means the scale took the batch.
+                                if ((global::g.xjson.to_object(ls_result) as xdic)?.GetString("code") != "0") throw new Exception(ls_result);
 
                                 // Advances by rowcount even when the last batch was smaller, which
                                 // is harmless because the next Skip then returns nothing.

@@ -58,10 +58,10 @@ namespace Jalmevik.Forest.solriVia
                 if (lm_specprice > 0 && lm_specprice < lm_price) lm_price = lm_specprice;
                 li_pz = ReTable[i].GetInt32("pz");
                 li_pno = ReTable[i].GetInt32("plu");
-                // By product code, the barcode is characters 1 to 6 of the code, which throws if
-                // the code is shorter than 7. Otherwise it is the last character of the code
+                // By product code, the barcode is characters 1 to 6 of the code left-padded with
+                // zeros to 7. Otherwise it is the last character of the code
                 // followed by the PLU padded to five digits: code "2301", PLU 42 gives "100042".
-                ls_bcode = hjtm_fs == "商品编号" ? ls_bcode.Substring(1, 6) : ls_bcode.Substring(ls_bcode.Length - 1) + li_pno.ToString().PadLeft(5, '0');
+                ls_bcode = hjtm_fs == "商品编号" ? ls_bcode.PadLeft(7, '0').Substring(1, 6) : ls_bcode.Substring(ls_bcode.Length - 1) + li_pno.ToString().PadLeft(5, '0');
                 li_bzq = ReTable[i].GetInt32("bzq");
                 li_tjq = ReTable[i].GetInt32("tjq");
                 lm_aprice = ReTable[i].GetDouble("gdzl");
@@ -138,7 +138,7 @@ namespace Jalmevik.Forest.solriVia
             ls_rsdate = zg.GetSQLResult(ls_sql).Replace("\r\n", "").Replace("\n", "").Replace("\r", "");
 
             // The scale list is built only on the first call. Each scale's lastdate is saved into
-            // the item before it is moved forward to the database time.
+            // the item and cleared; only a success in the log below moves it to the database time.
             if (scalelist == null)
             {
                 scalelist = new List<g.xdic>();
@@ -158,7 +158,7 @@ namespace Jalmevik.Forest.solriVia
                     li_item["RetCode"] = -1;
                     li_item["lastdate"] = scales[i].lastdate;
                     li_item["type"] = ls_type;
-                    scales[i].lastdate = ls_rsdate;
+                    scales[i].lastdate = string.Empty;
                     scalelist.Add(li_item);
                 }
             }
@@ -202,11 +202,11 @@ namespace Jalmevik.Forest.solriVia
                 {
                     // SM110 needs the ":sm110" suffix on the address. SM120 passes the address
                     // alone.
-                    filepath = string.Format("digicon -P -s {0}:sm110 -i {1} -m plu_template.json", li_item.GetString("ip"), ls_PluFile);
+                    filepath = string.Format("digicon -P -s {0}:sm110 -i \"{1}\" -m plu_template.json", li_item.GetString("ip"), ls_PluFile);
                 }
                 else if (li_item.GetString("type") == "寺冈SM120")
                 {
-                    filepath = string.Format("digicon -P -s {0} -i {1} -m plu_template.json", li_item.GetString("ip"), ls_PluFile);
+                    filepath = string.Format("digicon -P -s {0} -i \"{1}\" -m plu_template.json", li_item.GetString("ip"), ls_PluFile);
                 }
                 stb_sh.AppendLine(filepath);
             }
@@ -235,8 +235,9 @@ namespace Jalmevik.Forest.solriVia
                     foreach (str_scale li_scale in scales)
                     {
                         string ls_stmp = li_scale.ipaddress + " Successfully";
-                        // A match at position 0 of the log is not counted. Every scale in scales
-                        // is checked, including ones of other types that share the log.
+                        // A match at position 0 of the log is not counted. Only the scales sent
+                        // to in the dialog are checked.
+                        if (!li_arrdic.Exists(row => row.GetString("code") == li_scale.code)) continue;
                         if (rcon.IndexOf(ls_stmp) > 0)
                         {
                             li_scale.Result["retmsg"] = "传送成功!";

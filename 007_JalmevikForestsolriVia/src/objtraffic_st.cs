@@ -88,7 +88,7 @@ namespace Jalmevik.Forest.solriVia
                 if (lm_specprice > 0 && lm_specprice < lm_price) lm_price = lm_specprice;
                 li_pz = ReTable[i].GetInt32("pz");
                 li_pno = ReTable[i].GetInt32("plu");
-                ls_bcode = hjtm_fs == "商品编号" ? ls_bcode.Substring(1, 6) : ls_bcode.Substring(ls_bcode.Length - 1) + li_pno.ToString().PadLeft(5, '0');
+                ls_bcode = hjtm_fs == "商品编号" ? ls_bcode.PadLeft(7, '0').Substring(1, 6) : ls_bcode.Substring(ls_bcode.Length - 1) + li_pno.ToString().PadLeft(5, '0');
                 li_bzq = ReTable[i].GetInt32("bzq");
                 li_tjq = ReTable[i].GetInt32("tjq");
                 lm_aprice = ReTable[i].GetDouble("gdzl");
@@ -187,13 +187,16 @@ namespace Jalmevik.Forest.solriVia
                 }
 
 
-                // A background thread polls the log every 800 ms until "Send PLU" appears. The
-                // wait gives up after 120 s, and the thread may keep running after that.
+                // A background thread polls the log every 800 ms until "Send PLU" appears. It
+                // gives up after 120 s and signals either way, so the event is closed only after
+                // the thread is done with it.
                 AutoResetEvent signal = new AutoResetEvent(false);
+                ls_result = string.Empty;
+                DateTime ldt_end = DateTime.Now.AddSeconds(120);
                 new Thread(delegate()
                 {
                     Thread.CurrentThread.IsBackground = true;
-                    while (true)
+                    while (DateTime.Now < ldt_end)
                     {
                         try
                         {
@@ -213,13 +216,13 @@ namespace Jalmevik.Forest.solriVia
                     }
                     signal.Set();
                 }).Start();
-                signal.WaitOne(120000);
+                signal.WaitOne();
                 signal.Close();
                 signal = null;
 
-                // A "failed" match at position 0, or a timeout with no log, is counted as success
-                // and lastdate is moved forward.
-                if (ls_result.IndexOf("Send PLU failed") > 0)
+                // Only a log of this scale that shows "Send PLU" without "failed" counts as
+                // success and moves lastdate forward.
+                if (ls_result.IndexOf("Send PLU") < 0 || ls_result.IndexOf("Send PLU failed") >= 0)
                 {
                     scales[i].Result["returncode"] = "01";
                 }
