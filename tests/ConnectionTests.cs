@@ -88,6 +88,67 @@ public class ConnectionTests : IClassFixture<ForestServerFixture>
         sqlca.Close();
     }
 
+    static SQLDbConnection OpenSqlDb()
+    {
+        ForestServerFixture.RootExecute(@"create database if not exists conn_sqldb;
+            create or replace user 'conn_user'@'127.0.0.1' identified by 'conn_pass'; grant all on conn_sqldb.* to 'conn_user'@'127.0.0.1';");
+        var sqlca = new SQLDbConnection { DBMS = "MariaDB", ServerName = "127.0.0.1", Database = "conn_sqldb", Logid = "conn_user", LogPass = "conn_pass" };
+        sqlca.Open();
+        sqlca.Execute("drop table if exists rows_f;\r\ncreate table rows_f(code varchar(10) primary key, name varchar(40), price decimal(10,2));");
+        sqlca.Execute("insert into rows_f values('01','Bob''s',1.00),('02','Pear',2.00)");
+        return sqlca;
+    }
+
+    [Fact]
+    public void SqlDbConnectionRunsBracesAndRollsBackFailedImports()
+    {
+        var sqlca = OpenSqlDb();
+        sqlca.Execute("update rows_f set name='{\"a\":1}' where code='02'");
+        Assert.True(sqlca.Exists("select 1 from rows_f where name='{\"a\":1}'"));
+        var table = new System.Data.DataTable();
+        table.Columns.Add("code");
+        table.Columns.Add("name");
+        table.Rows.Add("03", "Plum");
+        table.Rows.Add("01", "Apple");
+        Assert.ThrowsAny<Exception>(() => sqlca.DataReaderInsertToTable(table.CreateDataReader(), "rows_f"));
+        Assert.False(sqlca.Exists("select 1 from rows_f where code='03'"));
+        string file = Path.GetTempFileName();
+        File.WriteAllText(file, "insert into rows_f(code) values('04')\ninsert into rows_f(code) values('01')\n");
+        Assert.ThrowsAny<Exception>(() => sqlca.ExecuteSQLFile(file));
+        Assert.False(sqlca.Exists("select 1 from rows_f where code='04'"));
+        sqlca.Close();
+    }
+
+    [Fact]
+    public void SqlDbConnectionExportsAndImportsTextAndBuildsSql()
+    {
+        var sqlca = OpenSqlDb();
+        string text;
+        using (var dr = sqlca.GetReader("select code,name,price from rows_f where code='01'"))
+            text = sqlca.ConvertToText(dr, "withheader");
+        Assert.Equal("code\tname\tprice\n01\tBob's\t1.00\n", text);
+        string file = Path.GetTempFileName();
+        File.WriteAllText(file, sqlca.TextGenerateSQL(text.Replace("1.00", "1.50"), "rows_f", "update", "code")
+            + sqlca.TextGenerateSQL("code\tname\tprice\n03\tPlum\t3.00\n", "rows_f", "update"));
+        Assert.True(sqlca.ExecuteSQLFile(file));
+        Assert.True(sqlca.Exists("select 1 from rows_f where code='01' and name='Bob''s' and price=1.50"));
+        Assert.True(sqlca.Exists("select 1 from rows_f where code='02'"));
+        Assert.True(sqlca.Exists("select 1 from rows_f where code='03'"));
+        string ls_sql;
+        using (var dr = sqlca.GetReader("select code,'Ann' as name from rows_f where code='02'"))
+            ls_sql = sqlca.DataReaderToUpdateSQL(dr, "rows_f", "CODE");
+        sqlca.Execute(ls_sql);
+        Assert.True(sqlca.Exists("select 1 from rows_f where code='02' and name='Ann'"));
+        Assert.Equal("insert into rows_f(code,name) values('04','Bob''s Apple')",
+            sqlca.FormatSQLSyntax("INSERT INTO rows_f(code,name) VALUES('04','Bob''s Apple')", "MariaDB"));
+        sqlca.Execute("drop table if exists commodity;\r\ncreate table commodity(corpid varchar(10), code varchar(10), spell varchar(20), name varchar(40));\r\n"
+            + "drop table if exists comm_barcode;\r\ncreate table comm_barcode(corpid varchar(10), code varchar(10), barcode varchar(20));\r\n"
+            + "insert into commodity values('C1','01','PG','Apple');");
+        Assert.False(sqlca.Exists("select 1 from commodity where 1=1" + sqlca.GetQuickQueryString("commodity", "zz")));
+        sqlca.Execute("drop table commodity;\r\ndrop table comm_barcode;\r\ndrop table rows_f;");
+        sqlca.Close();
+    }
+
     [Fact]
     public void GetSQLJSonAndGetSQLResultReturnRows()
     {

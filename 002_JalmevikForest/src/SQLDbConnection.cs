@@ -237,7 +237,7 @@ namespace Jalmevik.Forest
 						case ("SYBASE"):
 						case("SYC"):
 						case("ASE"):
-							ServerPort = "3306";
+							ServerPort = "5000";
 							break;
 						default:
 							break;
@@ -568,6 +568,8 @@ namespace Jalmevik.Forest
 				}
 				catch
 				{
+					idbTran.Rollback();
+					dr.Close();
 				    throw new Exception("语法错误:"+sql.ToString());
 				}
 				rowcount++;
@@ -606,7 +608,7 @@ namespace Jalmevik.Forest
 		
 		public virtual int DataReaderInsertToSQLiteTable(IDataReader dr, string tbname)
 		{
-			return DataReaderInsertToTable(dr,tbname,"SQLITE"," or replace ");
+			return DataReaderInsertToTable(dr,tbname,"SQLITE","UPDATE");
 		}
 		
 		public string DataReaderToUpdateSQL(IDataReader dr, string tbname, string keycolumn)
@@ -616,7 +618,7 @@ namespace Jalmevik.Forest
 			string strv="";
 			StringBuilder sql = new StringBuilder(20480000);
 			
-			keycolumn = "," + keycolumn.Trim()+",";
+			keycolumn = "," + keycolumn.Trim().ToLower()+",";
 			if (tbname == "") return "";
 			while(dr.Read())
 			{
@@ -723,7 +725,11 @@ namespace Jalmevik.Forest
 			string ls_tmp="";
 			
 			//判断dateadd函数
-			ls_sql = ls_sql.Trim().ToLower();
+			//小写只用于引号外的关键字与名称, 文本值保持原样
+			res = ls_sql.Trim().Split('\'');
+			for (int i=0;i<res.Length;i+=2)
+				res[i] = res[i].ToLower();
+			ls_sql = string.Join("'", res);
 			res = ls_sql.Split(split, StringSplitOptions.None); 
 			
 			while ((start=ls_sql.LastIndexOf("dateadd("))>=0)
@@ -1076,7 +1082,7 @@ namespace Jalmevik.Forest
 			IDataReader dr = null;
 			StringBuilder sb = new StringBuilder();
 			as_type = as_type.ToLower();
-			as_key = as_key.ToLower();
+			as_key = "," + as_key.ToLower() + ",";
 			if (tbname.ToLower() == "provider")
 				tbname = "shop_provider";
 			if (formatter.Length > 0)
@@ -1090,7 +1096,7 @@ namespace Jalmevik.Forest
 				{
 					if (as_type.ToLower() == "update")
 					{
-						ls_update = "delete "+tbname+" where 1=1 ";
+						ls_update = "";
 					}
 					if (formatter[i]==string.Empty)
 					{
@@ -1132,7 +1138,7 @@ namespace Jalmevik.Forest
 							    else 
 								    ls_sql +=  "null";
 						    	
-					        	if (as_type == "update" && as_key.IndexOf(dr.GetName(j).ToLower()) >0)
+					        	if (as_type == "update" && as_key.IndexOf("," + dr.GetName(j).ToLower() + ",") >= 0)
 						    	{
 						        	if (values[j] == string.Empty || values[j] == null )
 						        	{
@@ -1146,7 +1152,7 @@ namespace Jalmevik.Forest
 						    	break;
 						    default:
 							    ls_sql += "'" + base_function.EscapeSqlQuote(values[j]) + "'";
-						    	if (as_type == "update" && as_key.IndexOf(dr.GetName(j).ToLower()) >0)//as_key = corpid,depart,code	
+						    	if (as_type == "update" && as_key.IndexOf("," + dr.GetName(j).ToLower() + ",") >= 0)//as_key = corpid,depart,code	
 						    	{
 							    	ls_update += " and "+dr.GetName(j)+" = '" + base_function.EscapeSqlQuote(values[j])+ "'";
 						    	}
@@ -1160,9 +1166,10 @@ namespace Jalmevik.Forest
 				    
 				    ls_sql = ls_sql+")\r\n";
 				    ls_sql = "insert into "+tbname+"("+formatter[0].Replace("\t",",")+") "+ls_sql+"\r\n";
-					if (as_type == "update")
+					//没有主键条件时不删除, 以免清空整个表
+					if (as_type == "update" && ls_update != "")
 					{
-						sb.Append(ls_update+"\r\n");
+						sb.Append("delete from "+tbname+" where 1=1 "+ls_update+"\r\n");
 					}
 					sb.Append(ls_sql);
 			    }    
@@ -1294,12 +1301,12 @@ namespace Jalmevik.Forest
 				default:
 					break;
 			}
-			return "1<>1";
+			return " and 1<>1";
 		}
 
 		public override int Execute(string sql)
 		{
-			return Execute(sql,"");
+			return Execute("{0}",sql);
 		}
 		
 		public override int Execute(string format, params object[] args)
@@ -1552,7 +1559,7 @@ namespace Jalmevik.Forest
 					    ls_value += dr[i].ToString();
 						string this_value=string.Empty;
 					    if (!dr.IsDBNull(i))
-							this_value = base_function.EscapeSqlQuote(dr[i].ToString()); 
+							this_value = dr[i].ToString(); 
 							    
 					    
 					    result.Append(this_value.Trim().Replace('\r',' ').Replace('\n',' '));
@@ -1621,6 +1628,7 @@ namespace Jalmevik.Forest
 				catch(Exception e)
 				{
 					readFile.Close();
+					idbTran.Rollback();
 					throw new Exception("错误:"+e.Message+"\r\n"+ls_do);
 				}
 			}
