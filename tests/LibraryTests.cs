@@ -27,6 +27,14 @@ public class LibraryTests
     }
 
     [Fact]
+    public void OdbcConnectionStringFromIniKeepsServerIpAndPort()
+    {
+        string file = Path.GetTempFileName();
+        File.WriteAllText(file, "[Main]\nDBMS=ASA\nServer=shop\nDatabase=db1\nServerIP=10.0.0.5\nServerPort=2638\n");
+        Assert.Contains("LINKS=tcpip(host=10.0.0.5;port=2638);", base_function.GenarateConnectionString(file, "Main", "ODBC"));
+    }
+
+    [Fact]
     public void JsonParsesIntoXdicAndWritesBack()
     {
         var dic = xjson.to_object("{\"code\":\"01\",\"price\":\"2.5\"}") as xdic;
@@ -48,11 +56,48 @@ public class LibraryTests
     }
 
     [Fact]
+    public void AddWhereKeepsTheQueryAndFiltersTheOuterQuery()
+    {
+        Assert.Equal("SELECT code FROM t  where  ( code='A1' )  and  name='Bob'",
+            base_function.gf_add_where("SELECT code FROM t WHERE name='Bob'", " AND code='A1' "));
+        Assert.Equal("select a from (select b from t group by b) x  where  ( a=1 ) group by a",
+            base_function.gf_add_where("select a from (select b from t group by b) x group by a", "a=1"));
+        Assert.Equal("select a from (select b from t order by b) x  where  ( a=1 ) order by a",
+            base_function.gf_add_where("select a from (select b from t order by b) x order  by a", "a=1"));
+        Assert.Equal("select a from t where  ( a=1 ) \r\nunion all\r\nselect a from u where  ( a=1 ) ",
+            base_function.gf_add_where_union("select a from t union all select a from u", "a=1", 0));
+    }
+
+    [Fact]
     public void LocalAddressListIsCommaFramed()
     {
         string list = base_function.GetLocalIPAddressList();
         Assert.StartsWith(",", list);
         Assert.Contains(",127.0.0.1,", list);
+    }
+
+    [Fact]
+    public void DownloadFileWithProgressTakesAReplyWithoutLength()
+    {
+        var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        port.Start();
+        string url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)port.LocalEndpoint).Port + "/";
+        port.Stop();
+        var listener = new System.Net.HttpListener();
+        listener.Prefixes.Add(url);
+        listener.Start();
+        listener.BeginGetContext(ar =>
+        {
+            var response = listener.EndGetContext(ar).Response;
+            response.SendChunked = true;
+            byte[] body = Encoding.ASCII.GetBytes("PLU 01");
+            response.OutputStream.Write(body, 0, body.Length);
+            response.Close();
+        }, null);
+        string file = Path.GetTempFileName();
+        Assert.True(base_function.DownloadFile(url + "plu.txt", file, new System.Windows.Forms.ProgressBar()));
+        Assert.Equal("PLU 01", File.ReadAllText(file));
+        listener.Stop();
     }
 
     // zgcrypt's md5 (stubs/zgcrypt.c) hashes the bytes the marshaller hands it

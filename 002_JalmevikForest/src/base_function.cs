@@ -40,8 +40,8 @@ namespace Jalmevik.Forest
         public static extern void keybd_event(
             uint bVk, //虚拟键值
             uint bScan,// 一般为0
-            long dwFlags, //这里是整数类型 0 为按下，2为释放
-            long dwExtraInfo // 这里是整数类型 一般情况下设成为 0
+            uint dwFlags, //这里是整数类型 0 为按下，2为释放
+            uint dwExtraInfo // 这里是整数类型 一般情况下设成为 0
         );
         #endregion
 
@@ -454,7 +454,7 @@ namespace Jalmevik.Forest
                 case "OLEDB":
                     return GenarateOleDbConnectionString(DBMS, ServerName, Database, Logid, LogPass, DBParm, ServerIP, ServerPort);
             }
-            return GenarateConnectionString(DBMS, ServerName, Database, Logid, LogPass, DBParm);
+            return GenarateConnectionString(DBMS, ServerName, Database, Logid, LogPass, DBParm, ServerIP, ServerPort);
         }
 
         /// <summary>
@@ -743,6 +743,7 @@ namespace Jalmevik.Forest
                 Int32 DestAddr = inet_addr(ip);
                 Int32 TheLength = 6;
                 Int32 ARP = SendARP(DestAddr, 0, MacAddr, ref TheLength);
+                if (ARP != 0) return string.Empty;
                 return BitConverter.ToString(MacAddr, 0, 6);
             }
             catch
@@ -896,10 +897,12 @@ namespace Jalmevik.Forest
         {
             string ls_tmp = string.Empty;
             string[] as_arr, as_sql_arr;
+            string ls_union = "union all";
             int i;
             as_arr = as_sql.Split(new string[] { "union all" }, StringSplitOptions.None);
             if (as_arr.Length == 1)
             {
+                ls_union = "union";
                 as_arr = as_sql.Split(new string[] { "union" }, StringSplitOptions.None);
             }
 
@@ -919,7 +922,7 @@ namespace Jalmevik.Forest
 
                     if (i < as_arr.Length - 1)
                     {
-                        as_sql = as_sql + ls_tmp + "\r\nunion\r\n";
+                        as_sql = as_sql + ls_tmp + "\r\n" + ls_union + "\r\n";
                     }
                     else
                     {
@@ -946,14 +949,15 @@ namespace Jalmevik.Forest
             int li_pos, li_pos1, li_pos2;
             string as_sqlnew = "";
 
-            as_sql = as_sql.Trim().ToLower();
-            as_where = as_where.Trim().ToLower();
+            //关键字按小写查找, 语句与条件本身保持原样
+            as_sql = as_sql.Trim();
+            as_where = as_where.Trim();
             if (as_where == "" || as_where == string.Empty)
             {
                 return as_sql;
             }
 
-            as_sql = as_sql.Replace("union", "\r\nunion\r\n");
+            as_sql = System.Text.RegularExpressions.Regex.Replace(as_sql, "union", "\r\nunion\r\n", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
             li_pos = as_sql.ToLower().IndexOf("union");
             if (li_pos >= 0)
@@ -963,20 +967,20 @@ namespace Jalmevik.Forest
             }
 
             as_where = as_where.Trim();
-            if (as_where.Substring(0, 3) == "and")
+            if (as_where.Substring(0, 3).ToLower() == "and")
             {
                 as_where = as_where.Substring(3, as_where.Length - 3);
             }
 
             as_where = as_where.Trim();
-            if (as_where.Substring(as_where.Length - 3, 3) == "and")
+            if (as_where.Substring(as_where.Length - 3, 3).ToLower() == "and")
             {
                 as_where = as_where.Substring(0, as_where.Length - 3);
             }
 
             as_where = " ( " + as_where + " ) ";
 
-            li_pos = as_sql.IndexOf("where");
+            li_pos = as_sql.ToLower().IndexOf("where");
             while (li_pos >= 0)
             {
                 li_pos1 = gf_posdegree(as_sql.Substring(li_pos, as_sql.Length - li_pos), ")");
@@ -987,10 +991,10 @@ namespace Jalmevik.Forest
                     as_sqlnew = as_sql.Substring(0, li_pos) + " where " + as_where + " and " + as_sql.Substring(li_pos + 5, as_sql.Length - li_pos - 5);
                     return as_sqlnew;
                 }
-                li_pos = as_sql.IndexOf("where", li_pos + 4);
+                li_pos = as_sql.ToLower().IndexOf("where", li_pos + 4);
             }
 
-            li_pos = as_sql.IndexOf("group");
+            li_pos = as_sql.ToLower().IndexOf("group");
             while (li_pos >= 0)
             {
                 li_pos1 = gf_posdegree(as_sql.Substring(li_pos, as_sql.Length - li_pos), ")");
@@ -1000,16 +1004,16 @@ namespace Jalmevik.Forest
                     as_sqlnew = as_sql.Substring(0, li_pos) + " where " + as_where + as_sql.Substring(li_pos, as_sql.Length - li_pos);
                     return as_sqlnew;
                 }
-                li_pos = as_sql.IndexOf("where", li_pos + 4);
+                li_pos = as_sql.ToLower().IndexOf("group", li_pos + 4);
             }
-            li_pos = as_sql.IndexOf("order  ");
+            li_pos = as_sql.ToLower().IndexOf("order  ");
             while (li_pos >= 0)
             {
-                as_sql = as_sql.Replace("order  ", "order ");
-                li_pos = as_sql.IndexOf("order  ");
+                as_sql = as_sql.Remove(li_pos + 5, 1);
+                li_pos = as_sql.ToLower().IndexOf("order  ");
             }
 
-            li_pos = as_sql.IndexOf("order by");
+            li_pos = as_sql.ToLower().IndexOf("order by");
             while (li_pos >= 0)
             {
                 li_pos1 = gf_posdegree(as_sql.Substring(li_pos, as_sql.Length - li_pos), ")");
@@ -1019,7 +1023,7 @@ namespace Jalmevik.Forest
                     as_sqlnew = as_sql.Substring(0, li_pos) + " where " + as_where + as_sql.Substring(li_pos, as_sql.Length - li_pos);
                     return as_sqlnew;
                 }
-                li_pos = as_sql.IndexOf("where", li_pos + 4);
+                li_pos = as_sql.ToLower().IndexOf("order by", li_pos + 4);
             }
 
             as_sqlnew = as_sql + " where " + as_where;
@@ -1393,6 +1397,8 @@ namespace Jalmevik.Forest
                 HttpWebRequest httpReq = (HttpWebRequest)WebRequest.Create(URL);
                 HttpWebResponse httpRes = (HttpWebResponse)httpReq.GetResponse();
                 long length = httpRes.ContentLength;
+                //服务器未给出长度(-1)时不显示进度
+                if (length < 0) prog = null;
                 if (prog != null)
                 {
                     prog.Maximum = (int)length;
