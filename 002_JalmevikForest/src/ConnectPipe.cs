@@ -499,8 +499,16 @@ namespace Jalmevik.Forest {
                 Writer.Write(reallength);
                 if(!CheckStatus(ref Errmsg))
                     throw new MassException("文件下载失败(获取内容):"+Errmsg);
-                int lenget=Reader.Read(buffer,0,reallength);
-                // Advances by the bytes actually read, not by the requested length.
+                // The network may hand over a chunk in parts, so reading goes on until the whole chunk
+                // is in; a closed connection (0 bytes) ends the download with an error.
+                int lenget=0;
+                while(lenget<reallength)
+                {
+                    int li_read=Reader.Read(buffer,lenget,reallength-lenget);
+                    if(li_read<=0)
+                        throw new MassException("文件下载失败(获取内容):连接已断开");
+                    lenget=lenget+li_read;
+                }
                 pos=pos+lenget;
                 _s.Write(buffer,0,lenget);
             }
@@ -736,7 +744,12 @@ namespace Jalmevik.Forest {
             Writer.Write(as_password);
             try
             {
-                status=0;
+                if(!CheckStatus(ref Errmsg))
+                {
+                    status=-1;
+                    return string.Empty;
+                }
+                ls_result=Reader.ReadString();
             }
             catch(Exception e)
             {
@@ -767,7 +780,7 @@ namespace Jalmevik.Forest {
         public bool GetUpdatePackage(string ls_Program_File,string ls_SaveFile)
         {
             zgFile zgfileinfo= base_function.GetFileInfo(ls_Program_File);
-            return GetUpdatePackage(ls_Program_File,zgfileinfo.Version,zgfileinfo.moditime.ToString("yyyy-MM-dd HH:mm:s")+"0",ls_SaveFile);
+            return GetUpdatePackage(ls_Program_File,zgfileinfo.Version,zgfileinfo.moditime.ToString("yyyy-MM-dd HH:mm:ss"),ls_SaveFile);
 
         }
 
@@ -802,6 +815,8 @@ namespace Jalmevik.Forest {
 
             status=0;
             if (File.Exists(TargetFile)) File.Delete(TargetFile);
+            // The server's reply is the package, stored as TargetFile.
+            Reader.ReadFile(TargetFile);
             return true;
         }
 
