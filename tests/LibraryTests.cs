@@ -36,6 +36,53 @@ public class LibraryTests
         Assert.Equal("01", (xjson.to_object(xjson.to_string(dic)) as xdic).GetString("code"));
     }
 
+    // formatted text and exponents, in a culture whose decimal separator is a comma
+    [Fact]
+    public void JsonReadsFormattedTextAndWritesNumbersInAnyCulture()
+    {
+        var lc_culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            var dic = xjson.to_object("{\n\t\"price\" : 2.5 ,\n\t\"list\" : [ 1E3 , -2.5e-1 ]\n}") as xdic;
+            Assert.Equal(2.5m, (decimal)dic["price"]);
+            Assert.Equal(new object[] { 1000m, -0.25m }, (object[])dic["list"]);
+            Assert.Equal("{\"price\":2.5,\"list\":[1000,-0.25]}", xjson.to_string(dic));
+            dic = JsonParser.ParseDictionary("{\"a\": 2.5, \"b\": 1e3, \"c\": -2.5E+1}");
+            Assert.Equal(new object[] { 2.5m, 1000m, -25m }, new[] { dic["a"], dic["b"], dic["c"] });
+        }
+        finally
+        {
+            System.Threading.Thread.CurrentThread.CurrentCulture = lc_culture;
+        }
+    }
+
+    [Fact]
+    public void JsonEscapesKeysAndKeepsEscapedQuotesInStrings()
+    {
+        var dic = new xdic();
+        dic["a\"b"] = "x";
+        Assert.Equal("x", (xjson.to_object(xjson.to_string(dic)) as xdic).GetString("a\"b"));
+        Assert.Equal("[\r\n  \"say \\\"hi\\\", [ok]\"\r\n]", xjson.pretty(new object[] { "say \"hi\", [ok]" }));
+        Assert.Equal("C:\\new\tdir", xjson.decode_string(xjson.encode_string("C:\\new\tdir")));
+    }
+
+    [Fact]
+    public void JsonParserKeepsCallsOnSeveralThreadsApart()
+    {
+        var tasks = new System.Threading.Tasks.Task[4];
+        for (int n = 0; n < tasks.Length; n++)
+        {
+            string ls_value = "v" + n;
+            tasks[n] = System.Threading.Tasks.Task.Run(() =>
+            {
+                for (int i = 0; i < 2000; i++)
+                    Assert.Equal(ls_value, JsonParser.ParseDictionary("{\"k\": \"" + ls_value + "\", \"n\": [1, 2, 3]}").GetString("k"));
+            });
+        }
+        System.Threading.Tasks.Task.WaitAll(tasks);
+    }
+
     [Fact]
     public void GetTypeTellsUtf8FromLegacyText()
     {

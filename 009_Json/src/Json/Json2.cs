@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.IO;
+using System.Globalization;
 using g;
 
 namespace g
@@ -41,8 +42,9 @@ namespace g
             }
             else if (obj is ValueType)
             {
-                // Other value types append their ToString, which follows the current culture.
-                sb.Append(obj);
+                // Other value types append their ToString in the invariant culture, so a number
+                // keeps its decimal point.
+                sb.Append(Convert.ToString(obj, CultureInfo.InvariantCulture));
             }
             else if (obj == null || obj is DBNull)
             {
@@ -119,20 +121,21 @@ namespace g
         /// </summary>
         public static string decode_string(string text)
         {
-            StringBuilder sb = new StringBuilder(text);
-            // Sequences are replaced in order; "\\\\" goes last so an escaped backslash is not
-            // reinterpreted by the earlier steps.
-            sb.Replace("\\t", "\t");
-            sb.Replace("\\r", "\r");
-            sb.Replace("\\n", "\n");
-            sb.Replace("\\\"", "\"");
-            sb.Replace("\\\\", "\\");
+            StringBuilder sb = new StringBuilder(text.Length);
+            // One pass from the left: the character after a backslash is never read again, so an
+            // escaped backslash followed by n stays a backslash and an n.
+            for (int i = 0; i < text.Length; i++)
+            {
+                int k = text[i] == '\\' && i + 1 < text.Length ? "trn\"\\".IndexOf(text[i + 1]) : -1;
+                if (k == -1) { sb.Append(text[i]); }
+                else { sb.Append("\t\r\n\"\\"[k]); i++; }
+            }
             return sb.ToString();
         }
 
         private static object _read_object(StringReader reader, StringBuilder sbhelper)
         {
-            // Only spaces are skipped as whitespace; tabs or newlines between tokens throw.
+            // Whitespace (space, tab, CR, LF) is skipped before a value.
             int ch = reader.Peek();
 
             if (ch == '"')
@@ -159,7 +162,7 @@ namespace g
             {
                 if (_reader_token(reader, sbhelper) == "null") return null;
             }
-            else if (ch == ' ')
+            else if (ch == ' ' || ch == '\t' || ch == '\r' || ch == '\n')
             {
                 reader.Read();
                 return _read_object(reader, sbhelper);
@@ -168,8 +171,8 @@ namespace g
             {
                 string str = _reader_token(reader, sbhelper);
                 decimal num;
-                // Numbers become decimal, parsed with the current culture.
-                if (decimal.TryParse(str, out num)) return num;
+                // Numbers become decimal, read the same in every culture.
+                if (decimal.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out num)) return num;
             }
 
             throw new ArgumentException();
@@ -244,9 +247,9 @@ namespace g
             while (true)
             {
                 int ch = reader.Peek();
-                // A '-' is allowed only as the first character of a token.
-                if (ch == '-' && sbhelper.Length > 0) throw new ArgumentException();
-                if ((ch >= 'a' && ch <= 'z') || (ch >= '0' && ch <= '9') || ch == '.' || ch == '-')
+                // A '-' is allowed only as the first character of a token or of an exponent.
+                if (ch == '-' && sbhelper.Length > 0 && char.ToLower(sbhelper[sbhelper.Length - 1]) != 'e') throw new ArgumentException();
+                if ((ch >= 'a' && ch <= 'z') || (ch >= '0' && ch <= '9') || ch == '.' || ch == '-' || ch == 'E' || ch == '+')
                 {
                     reader.Read();
                     sbhelper.Append((char)ch);
@@ -273,18 +276,18 @@ namespace g
             while (true)
             {
                 if (!_reader_dic_item(dic, reader, sbhelper)) { break; }
-                if (reader.Peek() != ',') break;
+                if (_white(reader).Peek() != ',') break;
                 reader.Read();
             }
             // Trailing commas are accepted only before a closing '}' when the next item is empty.
-            if (reader.Read() != '}') throw new ArgumentException();
+            if (_white(reader).Read() != '}') throw new ArgumentException();
         }
 
         private static bool _reader_dic_item(xdic dic, StringReader reader, StringBuilder sbhelper)
         {
-            if (reader.Peek() == '}') return false;
+            if (_white(reader).Peek() == '}') return false;
             string name = _read_string(reader, sbhelper);
-            if (reader.Read() != ':') throw new ArgumentException();
+            if (_white(reader).Read() != ':') throw new ArgumentException();
             object value = _read_object(reader, sbhelper);
             dic[name] = value;
             return true;
@@ -294,7 +297,7 @@ namespace g
         {
             reader.Read();
             List<object> list = new List<object>();
-            if (reader.Peek() == ']')
+            if (_white(reader).Peek() == ']')
             {
                 reader.Read();
             }
@@ -304,12 +307,21 @@ namespace g
                 {
                     object item = _read_object(reader, sbhelper);
                     list.Add(item);
-                    if (reader.Peek() != ',') break;
+                    if (_white(reader).Peek() != ',') break;
                     reader.Read();
                 }
-                if (reader.Read() != ']') throw new ArgumentException();
+                if (_white(reader).Read() != ']') throw new ArgumentException();
             }
             return list.ToArray();
+        }
+
+        /// <summary>
+        /// Skips whitespace (space, tab, CR, LF) around punctuation and returns the reader.
+        /// </summary>
+        private static StringReader _white(StringReader reader)
+        {
+            while (" \t\r\n".IndexOf((char)reader.Peek()) != -1) reader.Read();
+            return reader;
         }
 
         /// <summary>
@@ -337,8 +349,8 @@ namespace g
                     key = obj;
                     val = dic[obj];
                 }
-                // Keys are written with ToString and not escaped.
-                sb.Append('"').Append(key).Append("\":");
+                // Keys are written with ToString, escaped as strings are.
+                sb.Append('"').Append(encode_string(key.ToString())).Append("\":");
                 to_string(sb, val);
             }
             sb.Append('}');
@@ -379,6 +391,7 @@ namespace g
             StringBuilder sb = new StringBuilder(buffer.Length + 256);
 
             bool _in_string = false;
+            bool _escaped = false;
             string _indent = string.Empty;
 
             foreach (var ch in buffer)
@@ -386,8 +399,17 @@ namespace g
                 if (_in_string)
                 {
                     sb.Append(ch);
-                    // Escaped quotes end the string state early, because "\\\"" is not tracked.
-                    if (ch == '"')
+                    // The character after a backslash is escaped, so only an unescaped quote ends
+                    // the string.
+                    if (_escaped)
+                    {
+                        _escaped = false;
+                    }
+                    else if (ch == '\\')
+                    {
+                        _escaped = true;
+                    }
+                    else if (ch == '"')
                     {
                         _in_string = false;
                     }

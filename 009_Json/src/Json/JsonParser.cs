@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Diagnostics;
+using System.Globalization;
 using g;
 
 namespace Json
@@ -13,10 +14,8 @@ namespace Json
     {
         public static xdic ParseDictionary(string s)
         {
-            j2._s = s;
-            j2._pos = 0;
-            j2._len = s.Length;
-            return j2.readvalue() as xdic;
+            // Each call parses with its own parser, so calls on several threads keep apart.
+            return new JsonParser(s).readvalue() as xdic;
         }
 
         public static IEnumerable<T> ParseList<T>(string s) => (new JsonParser(s).readvalue() as List<object>).Cast<T>();
@@ -31,7 +30,6 @@ namespace Json
             _len = _s.Length;
             _pos = 0;
         }
-        private static JsonParser j2 = new JsonParser("");
 
         private void throweof()
         {
@@ -80,21 +78,22 @@ namespace Json
                 }
                 else
                 {
-                    if (s.IndexOf('.') == -1)
+                    // JSON numbers are read the same in every culture.
+                    if (s.IndexOfAny(new[] { '.', 'e', 'E' }) == -1)
                     {
                         int i32;
-                        if (int.TryParse(s, out i32))
+                        if (int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out i32))
                         {
                             val = i32;
                         }
                         else
                         {
-                            val = long.Parse(s);
+                            val = long.Parse(s, CultureInfo.InvariantCulture);
                         }
                     }
                     else
                     {
-                        val = decimal.Parse(s);
+                        val = decimal.Parse(s, NumberStyles.Float, CultureInfo.InvariantCulture);
                     }
                 }
             }
@@ -244,7 +243,7 @@ namespace Json
             while (_pos < _len && iswhitespace(_s[_pos])) ++_pos;
         }
 
-        private bool istoken(char c) => (c >= '0' && c <= '9') || (c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z') || c == '.' || c == '-';
+        private bool istoken(char c) => (c >= '0' && c <= '9') || (c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z') || c == '.' || c == '-' || c == '+';
 
 
         private char readunicode()
