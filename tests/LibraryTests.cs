@@ -83,6 +83,30 @@ public class LibraryTests
         System.Threading.Tasks.Task.WaitAll(tasks);
     }
 
+    // MySqlConnector refuses a command that lacks the connection's open transaction
+    class MariaAccess : SqlDataAccess
+    {
+        protected override System.Data.Common.DbConnection GetConnection() => new MySqlConnector.MySqlConnection();
+        protected override System.Data.Common.DbDataAdapter GetDataAdapter(System.Data.Common.DbCommand command) => new MySqlConnector.MySqlDataAdapter((MySqlConnector.MySqlCommand)command);
+    }
+
+    [Fact]
+    public void DataAccessRunsCommandsInItsTransactionAndReadsCounts()
+    {
+        using (var data = new MariaAccess())
+        {
+            data.Open("Server=/run/mysqld/mysqld.sock;Protocol=Unix;User ID=root");
+            data.trans(() =>
+            {
+                Assert.Equal(1, data.QueryInt32("SELECT 1"));
+                Assert.Equal("2", data.sql_to_dic("SELECT 2 AS n").GetString("n"));
+            });
+            Assert.Throws<ArithmeticException>(() => data.trans(() => throw new ArithmeticException()));
+            Assert.Equal(0, data.ExecuteSql("DO 1"));
+            Assert.Equal(3m, data.QueryDecimal("SELECT COUNT(*) FROM (SELECT 1 UNION SELECT 2 UNION SELECT 3) t"));
+        }
+    }
+
     [Fact]
     public void GetTypeTellsUtf8FromLegacyText()
     {

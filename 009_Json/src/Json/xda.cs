@@ -130,10 +130,10 @@ namespace Json
                 {
                     try
                     {
-                        ExecuteSql("SET autocommit=0");
+                        // Commands on the connection take the open transaction, from this first one on.
                         Transaction = trans;
+                        ExecuteSql("SET autocommit=0");
                         router();
-                        Transaction = null;
 
                         trans.Commit();
                     }
@@ -144,6 +144,7 @@ namespace Json
                     }
                     finally
                     {
+                        Transaction = null;
                         ExecuteSql("SET autocommit=1");
                     }
                 }
@@ -237,6 +238,7 @@ namespace Json
         {
             using (var cmd = BaseConnection.CreateCommand())
             {
+                cmd.Transaction = Transaction;
                 cmd.CommandType = type;
                 cmd.CommandText = sql;
                 cmd.CommandTimeout = CommandTimeout;
@@ -258,6 +260,7 @@ namespace Json
         {
             using (var cmd = BaseConnection.CreateCommand())
             {
+                cmd.Transaction = Transaction;
                 cmd.CommandType = type;
                 cmd.CommandText = sql;
                 cmd.CommandTimeout = CommandTimeout;
@@ -298,6 +301,7 @@ namespace Json
         {
             using (var cmd = BaseConnection.CreateCommand())
             {
+                cmd.Transaction = Transaction;
                 cmd.CommandType = type;
                 cmd.CommandText = sql;
                 cmd.CommandTimeout = CommandTimeout;
@@ -318,13 +322,13 @@ namespace Json
         {
             var o = get_object(sql, args);
             if (o is DBNull || o == null) return 0;
-            return (decimal)o;
+            return Convert.ToDecimal(o);
         }
         public decimal get_decimal(string sql, params object[] args)
         {
             var o = get_object(sql, args);
             if (o is DBNull || o == null) return 0;
-            return (decimal)o;
+            return Convert.ToDecimal(o);
         }
 
         public virtual DbCommand create_command(CommandType type, string format, params object[] args)
