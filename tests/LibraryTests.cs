@@ -83,6 +83,37 @@ public class LibraryTests
         System.Threading.Tasks.Task.WaitAll(tasks);
     }
 
+    [Fact]
+    public void ResourceNotFoundLeavesTargetFile()
+    {
+        string file = Path.GetTempFileName();
+        File.WriteAllText(file, "kept");
+        Assert.False(new ResourceLocator(typeof(LibraryTests).Assembly).ExtractToFile("none.txt", file));
+        Assert.Equal("kept", File.ReadAllText(file));
+    }
+
+    // a file named logs keeps the log folder from being made
+    [Fact]
+    public void FileLoggerWithoutItsFileDropsMessages()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(Path.Combine(dir, "logs"), "");
+        string cwd = Directory.GetCurrentDirectory();
+        Directory.SetCurrentDirectory(dir);
+        try
+        {
+            var logger = new Gob.Logging.FileLogger();
+            logger.Log(Gob.Logging.LogLevel.Error, "one");
+            logger.Log(Gob.Logging.LogLevel.Error, "two");
+            logger.Dispose();
+        }
+        finally
+        {
+            Directory.SetCurrentDirectory(cwd);
+        }
+    }
+
     // MySqlConnector refuses a command that lacks the connection's open transaction
     class MariaAccess : SqlDataAccess
     {

@@ -68,13 +68,13 @@ namespace Json
                 filepath = Path.Combine(filepath, resname);
             }
 
-            using (var output = File.Create(filepath))
+            using (var input = stream(resname))
             {
-                using (var input = stream(resname))
-                {
-                    if (input == null)
-                        return false;
+                if (input == null)
+                    return false;
 
+                using (var output = File.Create(filepath))
+                {
                     var buf = new byte[4096];
                     var bufsz = buf.Length;
                     int c;

@@ -116,7 +116,8 @@ namespace Gob.Logging
             {
                 open();
             }
-            _writer.WriteLine(text);
+            // Without a file (the folder or file could not be created) the message is dropped.
+            _writer?.WriteLine(text);
         }
 
         public void Dispose()
@@ -127,19 +128,19 @@ namespace Gob.Logging
 
         private void open()
         {
-            if (!Directory.Exists("logs"))
-            {
-                Directory.CreateDirectory("logs");
-            }
-            // Name like logs\20240105_130742_a1b2c3d4.logging: start time plus 8 hex digits from a
-            // new GUID to keep simultaneous starts apart.
-            _filename = string.Format(
-                @"logs\{0:yyyyMMdd_HHmmss}_{1}.logging",
-                DateTime.Now,
-                BitConverter.ToString(Guid.NewGuid().ToByteArray(), 0, 4).Replace("-", "").ToLower()
-                );
             try
             {
+                if (!Directory.Exists("logs"))
+                {
+                    Directory.CreateDirectory("logs");
+                }
+                // Name like logs\20240105_130742_a1b2c3d4.logging: start time plus 8 hex digits from a
+                // new GUID to keep simultaneous starts apart.
+                _filename = string.Format(
+                    @"logs\{0:yyyyMMdd_HHmmss}_{1}.logging",
+                    DateTime.Now,
+                    BitConverter.ToString(Guid.NewGuid().ToByteArray(), 0, 4).Replace("-", "").ToLower()
+                    );
                 // Synchronized because the flush timer and logging callers can use the writer from
                 // different threads.
                 _writer = TextWriter.Synchronized(new StreamWriter(_filename));
