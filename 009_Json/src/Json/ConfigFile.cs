@@ -121,8 +121,7 @@ namespace Json
             string txt = GetString(name, null);
             if (txt == null) return defval;
             int val;
-            // A parsed 0 is also replaced by defval, so a configured zero cannot be read back.
-            if (!int.TryParse(txt, out val) || val == 0) return defval;
+            if (!int.TryParse(txt, out val)) return defval;
             return val;
         }
 

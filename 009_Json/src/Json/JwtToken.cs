@@ -35,10 +35,19 @@ namespace Json
                 return null;
             if (secret != null)
             {
-                if (split[2] != jwsign(split[0] + '.' + split[1], secret))
+                if (!same_text(split[2], jwsign(split[0] + '.' + split[1], secret)))
                     return null;
             }
             return Json2.dictify(Helper.base64url_decode(split[1], Encoding.UTF8));
+        }
+
+        // Compares every character, so the time taken does not tell how much of a signature matches.
+        private static bool same_text(string a, string b)
+        {
+            int diff = a.Length ^ b.Length;
+            for (int i = 0; i < a.Length && i < b.Length; i++)
+                diff |= a[i] ^ b[i];
+            return diff == 0;
         }
 
         private static string jwsign(string token, string secret) => Helper.base64url_encode(Helper.hmacsha256(Encoding.UTF8.GetBytes(token), Encoding.UTF8.GetBytes(secret)));

@@ -25,14 +25,16 @@ namespace Json
                 var vec = e as object[];
                 var x = vec[0] as xtimer;
                 var s = vec[1];
+                // stop() may run on another thread meanwhile: the lock keeps Change off a timer it
+                // has disposed, and a stopped timer is null.
                 if (x._finish)
                 {
-                    x._timer.Change(-1, -1);
+                    lock (x) x._timer?.Change(-1, -1);
                 }
                 x._callback.Invoke(s);
                 if (x._finish)
                 {
-                    x._timer.Change(x._period * 1000, -1);
+                    lock (x) x._timer?.Change(x._period * 1000, -1);
                 }
             }, new object[] { o, state }, dueTime * 1000, period * 1000);
             return o;
@@ -40,11 +42,14 @@ namespace Json
 
         public void stop()
         {
-            if (_timer != null)
+            lock (this)
             {
-                _timer.Change(-1, -1);
-                _timer.Dispose();
-                _timer = null;
+                if (_timer != null)
+                {
+                    _timer.Change(-1, -1);
+                    _timer.Dispose();
+                    _timer = null;
+                }
             }
         }
 
