@@ -168,6 +168,56 @@ public class SolriViaTests : IClassFixture<SolriViaStore>
         Assert.Equal("2020-01-01 00:00:00", SolriViaStore.Mysql("select lastdate from dbsolri01.sh_scale where code='3';"));
     }
 
+    // DigiTraffic's dialog as objtraffic_sg shows it; returns DigiResult.txt. as_dir is where the scales keep what they get.
+    string DigiSend(string as_ips, string as_lines, string as_dir = null, Action<DigiTraffic.MainFrm> close = null)
+    {
+        string ls_file = Path.Combine(store.Dir, "digi_plu.txt");
+        File.WriteAllText(ls_file, as_lines);
+        File.Delete("DigiResult.txt");
+        Environment.SetEnvironmentVariable("SMSCALEAPI_DIR", as_dir ?? store.Dir);
+        System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+        try
+        {
+            using (DigiTraffic.MainFrm frm = new DigiTraffic.MainFrm { is_ipaddress = as_ips, filename = ls_file })
+            {
+                timer.Tick += (s, e) => close?.Invoke(frm);
+                timer.Start();
+                Assert.Equal(DialogResult.OK, frm.ShowDialog());
+                Assert.True(frm.th1.Join(5000));
+            }
+        }
+        finally
+        {
+            timer.Stop();
+            Environment.SetEnvironmentVariable("SMSCALEAPI_DIR", store.Dir);
+        }
+        return File.ReadAllText("DigiResult.txt");
+    }
+
+    [Fact]
+    public void DigiDialogFailsAScaleThatGetsABadLineAndStopsAfterTheScaleWhenClosed()
+    {
+        string ls_line = "101,0001010000,1,12.50,12.00,0,7,0,0.000,0,0,0,苹果,17\r\n";
+        // A price that is not a number, or a scale that does not acknowledge the PLU, fails that scale
+        Assert.StartsWith("127.0.0.5->False:", DigiSend("127.0.0.5", ls_line + "102,0001020000,1,8.7O,6.50,0,5,0,0.000,0,0,0,香蕉,17\r\n"));
+        Assert.Equal(new[] { "101,1250,0,1,7,17,0001010000,苹果" }, File.ReadAllLines(Path.Combine(store.Dir, "SMScale_127.0.0.5.plu")));
+        Assert.Equal("127.0.0.6->False:SendLabelPLU:-1", DigiSend("127.0.0.6", ls_line, Path.Combine(store.Dir, "missing")));
+        // Closed while the first scale is sent, the dialog ends after that scale, with its status label set on the UI thread
+        int li_thread = 0;
+        string ls_result = DigiSend("127.0.0.7,127.0.0.8", string.Concat(Enumerable.Repeat(ls_line, 2000)), null, frm =>
+        {
+            Label label = (Label)typeof(DigiTraffic.MainFrm).GetField("lbStatus", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(frm);
+            if (li_thread != 0 || !frm.listView1.Items[0].SubItems[2].Text.Contains(" / ")) return;
+            li_thread = -1;
+            label.TextChanged += (s, e) => li_thread = Thread.CurrentThread.ManagedThreadId;
+            frm.Close();
+        });
+        Assert.Equal("127.0.0.7->OK!", ls_result);
+        Assert.Equal(2000, File.ReadAllLines(Path.Combine(store.Dir, "SMScale_127.0.0.7.plu")).Length);
+        Assert.False(File.Exists(Path.Combine(store.Dir, "SMScale_127.0.0.8.plu")));
+        Assert.Equal(Thread.CurrentThread.ManagedThreadId, li_thread);
+    }
+
     [Fact]
     public void ScaleGridImportsCsvAndFindsRows()
     {

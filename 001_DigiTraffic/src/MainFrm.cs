@@ -25,9 +25,23 @@ namespace DigiTraffic
         public string is_msg = null;
         public string isResult = string.Empty;
         private int li_row = 0;
+        // Set when the window is closed while th1 sends: th1 stops after the current scale.
+        private volatile bool ib_stop = false;
+        // The kind of record the list shows, set by the receive buttons; each clear button deletes
+        // only its own kind, so row numbers or other records are never taken for record numbers.
+        private string is_records = string.Empty;
         public MainFrm()
         {
             InitializeComponent();
+
+            // While th1 sends, closing the window is put off: th1 stops after the current scale,
+            // writes DigiResult.txt and then closes the window with DialogResult OK.
+            FormClosing += (s1, e1) =>
+            {
+                if (th1 == null || !th1.IsAlive || DialogResult == DialogResult.OK) return;
+                ib_stop = true;
+                e1.Cancel = true;
+            };
         }
 
         //初始化数据
@@ -106,7 +120,7 @@ namespace DigiTraffic
             // This runs on the worker thread. Every display change goes through Invoke, which
             // waits for DisplaySendMessage to finish, so is_msg and il_index are read before they
             // are changed again.
-            for (int i = 0; i <= listView1.Items.Count - 1; i++)
+            for (int i = 0; i <= listView1.Items.Count - 1 && !ib_stop; i++)
             {
                 is_msg = "正在传输......";
                 il_index = i;
@@ -141,8 +155,8 @@ namespace DigiTraffic
             }
 
             base_function.ue_writeFile("DigiResult.txt", isResult);
-            // DialogResult is set only after DigiResult.txt has been written.
-            DialogResult = DialogResult.OK;
+            // DialogResult is set only after DigiResult.txt has been written, on the UI thread.
+            this.Invoke(new MethodInvoker(() => DialogResult = DialogResult.OK));
         }
 
         //显示发送的结果信息
@@ -180,97 +194,108 @@ namespace DigiTraffic
             //以换行为分隔符
             String[] strline = strdata.Split('\n');
 
-            // A true result means only that the connection opened. Skipped lines and the return
-            // codes of SendLabelPLU do not change it.
+            // A true result means that the connection opened and the scale acknowledged (6) every
+            // PLU sent; skipped lines do not change it. A number field that does not parse or a PLU
+            // not acknowledged ends the transfer to this scale: it is disconnected and false returned.
             if (len > 0)
             {
-                for (int i = 0; i < strline.Length; i++)
+                try
                 {
-                    // Lines are split on '\n' and any '\r' is removed, so both CRLF and LF files
-                    // work. A trailing empty line has one field and is skipped.
-                    string strdata1 = strline[i].Replace("\r", "");
-                    String[] strField = strdata1.Split(',');
-                    // A line is used only when it has exactly 14 comma-separated fields. Fields 0,
-                    // 2, 3, 6, 9, 12 and 13 are read below; the rest are ignored.
-                    if (strField.Length != 14)
+                    for (int i = 0; i < strline.Length; i++)
                     {
-                        continue;
+                        // Lines are split on '\n' and any '\r' is removed, so both CRLF and LF files
+                        // work. A trailing empty line has one field and is skipped.
+                        string strdata1 = strline[i].Replace("\r", "");
+                        String[] strField = strdata1.Split(',');
+                        // A line is used only when it has exactly 14 comma-separated fields. Fields 0,
+                        // 2, 3, 6, 9, 12 and 13 are read below; the rest are ignored.
+                        if (strField.Length != 14)
+                        {
+                            continue;
+                        }
+
+                        // Progress counts every line of the file, skipped ones included. For example,
+                        // the fourth line of a 101-line file shows "3 / 101".
+                        is_msg = i.ToString() + " / " + strline.Length.ToString();
+                        this.Invoke(new MethodInvoker(DisplaySendMessage));
+
+                        plustr = new PluFIle();
+                        plustr.Initialize();
+
+                        // int.Parse and double.Parse throw FormatException on a non-numeric field.
+                        plustr.PLUNo = int.Parse(strField[0]);
+                        plustr.WeightUnit = int.Parse(strField[9]);
+                        plustr.UPriceOverride = 0;
+                        // The price is stored in hundredths, rounded: "8.70" becomes 870.
+                        plustr.UPrice = (int)Math.Round(double.Parse(strField[3]) * 100);
+
+                        plustr.LabelFormat1 = int.Parse(strField[13]);
+                        plustr.BarFormat = 6;
+                        plustr.EANFlags = 2;
+
+                        // The item code is always 10 characters. The PLU number is left-padded with
+                        // zeros to 6 digits, then right-padded with zeros to 10. For example, 123
+                        // becomes "000123", then "0001230000". An int has at most 10 digits, so it
+                        // never gets longer.
+                        tempCode = plustr.PLUNo.ToString();
+                        if (tempCode.Length < 6)
+                        {
+                            tempCode = new string('0', 6 - tempCode.Length) + tempCode;  //前方加0         
+                        }
+                        if (tempCode.Length < 10)
+                        {
+                            tempCode = tempCode + new string('0', 10 - tempCode.Length);  //后方加0        
+                        }
+                        SetBytes(plustr.EAN_Data.ItemCode, tempCode);
+                        strEAN13 = string.Format("{0:3}", 9);
+
+                        plustr.EAN_Data.BarCodeType = 0;
+                        plustr.EAN_Data.BarRightData = 1;
+
+                        plustr.MG = int.Parse(strField[2]);
+                        plustr.SBDate = 0;
+                        plustr.UBDate = int.Parse(strField[6]);
+
+                        // The message and ingredient texts are the same fixed strings on every record,
+                        // whatever the file holds.
+                        plustr.SPMessage[0].TwsFontSize = 20;
+                        SetBytes(plustr.SPMessage[0].TxtValue, "苏州(南)");
+
+                        plustr.Ingredient[0].TwsFontSize = 20;
+                        SetBytes(plustr.Ingredient[0].TxtValue, "成份成1");
+
+
+
+                        plustr.Commodity[0].TwsFontSize = 21;
+                        //------------------------------------
+                        strField[12] = strField[12].Replace("（", "(").Replace("）", ")");
+
+                        // The name is cut to 16 in the units that base_function measures. SetBytes
+                        // then cuts it again to the size of TxtValue.
+                        if (base_function.GetChineseStringLength(strField[12]) > 16)
+                        {
+                            strField[12] = base_function.GetChineseSubstring(strField[12], 16);
+                        }
+
+                        SetBytes(plustr.Commodity[0].TxtValue, strField[12]);
+
+                        int size = Marshal.SizeOf(plustr);
+
+                        rslt = DllCall.SendLabelPLU(len, ref plustr);
+                        if (rslt != 6) throw new Exception("SendLabelPLU:" + rslt.ToString());
+
+                        Application.DoEvents();
                     }
-
-                    // Progress counts every line of the file, skipped ones included. For example,
-                    // the fourth line of a 101-line file shows "3 / 101".
-                    is_msg = i.ToString() + " / " + strline.Length.ToString();
-                    this.Invoke(new MethodInvoker(DisplaySendMessage));
-
-                    plustr = new PluFIle();
-                    plustr.Initialize();
-
-                    // int.Parse and double.Parse throw FormatException on a non-numeric field. No
-                    // code in this method catches it.
-                    plustr.PLUNo = int.Parse(strField[0]);
-                    plustr.WeightUnit = int.Parse(strField[9]);
-                    plustr.UPriceOverride = 0;
-                    // The price is stored in hundredths, rounded: "8.70" becomes 870.
-                    plustr.UPrice = (int)Math.Round(double.Parse(strField[3]) * 100);
-
-                    plustr.LabelFormat1 = int.Parse(strField[13]);
-                    plustr.BarFormat = 6;
-                    plustr.EANFlags = 2;
-
-                    // The item code is always 10 characters. The PLU number is left-padded with
-                    // zeros to 6 digits, then right-padded with zeros to 10. For example, 123
-                    // becomes "000123", then "0001230000". An int has at most 10 digits, so it
-                    // never gets longer.
-                    tempCode = plustr.PLUNo.ToString();
-                    if (tempCode.Length < 6)
-                    {
-                        tempCode = new string('0', 6 - tempCode.Length) + tempCode;  //前方加0         
-                    }
-                    if (tempCode.Length < 10)
-                    {
-                        tempCode = tempCode + new string('0', 10 - tempCode.Length);  //后方加0        
-                    }
-                    SetBytes(plustr.EAN_Data.ItemCode, tempCode);
-                    strEAN13 = string.Format("{0:3}", 9);
-
-                    plustr.EAN_Data.BarCodeType = 0;
-                    plustr.EAN_Data.BarRightData = 1;
-
-                    plustr.MG = int.Parse(strField[2]);
-                    plustr.SBDate = 0;
-                    plustr.UBDate = int.Parse(strField[6]);
-
-                    // The message and ingredient texts are the same fixed strings on every record,
-                    // whatever the file holds.
-                    plustr.SPMessage[0].TwsFontSize = 20;
-                    SetBytes(plustr.SPMessage[0].TxtValue, "苏州(南)");
-
-                    plustr.Ingredient[0].TwsFontSize = 20;
-                    SetBytes(plustr.Ingredient[0].TxtValue, "成份成1");
-
-
-
-                    plustr.Commodity[0].TwsFontSize = 21;
-                    //------------------------------------
-                    strField[12] = strField[12].Replace("（", "(").Replace("）", ")");
-
-                    // The name is cut to 16 in the units that base_function measures. SetBytes
-                    // then cuts it again to the size of TxtValue.
-                    if (base_function.GetChineseStringLength(strField[12]) > 16)
-                    {
-                        strField[12] = base_function.GetChineseSubstring(strField[12], 16);
-                    }
-
-                    SetBytes(plustr.Commodity[0].TxtValue, strField[12]);
-
-                    int size = Marshal.SizeOf(plustr);
-
-                    rslt = DllCall.SendLabelPLU(len, ref plustr);
-
-                    Application.DoEvents();
+                }
+                catch (Exception err)
+                {
+                    Errmsg = err.Message;
+                    DllCall.Disconnect(len);
+                    return false;
                 }
 
-                lbStatus.Text = "OK";
+                // This runs on the sending thread; the label belongs to the UI thread.
+                this.Invoke(new MethodInvoker(() => lbStatus.Text = "OK"));
                 Application.DoEvents();
 
                 DllCall.Disconnect(len);
@@ -412,6 +437,7 @@ namespace DigiTraffic
         {
             int len;
             int MrNo = 0;
+            int li_retry = 0;
             bool bcontinue = true;
 
             IPADDR = edt_ipaddr.Text;
@@ -435,9 +461,11 @@ namespace DigiTraffic
                             {
                                 FuncPLUTransDispData(itemtran);
                                 MrNo = itemtran.RecordNo;
+                                li_retry = 0;
                                 break;
                             }
-                        // 224 and 226 end the loop. 225 reads again with the same MrNo.
+                        // 224, 226 and codes not listed end the loop. 225 reads again with the same MrNo, at
+                        // most 10 times in a row.
                         case 224:
                             {
                                 bcontinue = false;
@@ -450,6 +478,12 @@ namespace DigiTraffic
                             }
                         case 225:
                             {
+                                bcontinue = ++li_retry < 10;
+                                break;
+                            }
+                        default:
+                            {
+                                bcontinue = false;
                                 break;
                             }
                     }
@@ -463,13 +497,14 @@ namespace DigiTraffic
 
         private void btn_clearplutrans_Click(object sender, EventArgs e)
         {
+            if (is_records != "PLUTrans") return;
             IPADDR = edt_ipaddr.Text;
             IPPORT = GetPortFromIP(IPADDR);
             int len = DllCall.Connect(IPADDR, IPPORT);
             if (len > 0)
             {
-                // Deletion uses the number in the first column of each row. After a receive, that
-                // column holds the record number. In the start-up view it holds the row number.
+                // Deletion uses the number in the first column of each row: the record number,
+                // since the list shows records of this kind (is_records).
                 // Only records shown in the list are deleted, and the list is emptied afterwards.
                 for (int i = 0; i < listView1.Items.Count; i++)
                 {
@@ -493,6 +528,7 @@ namespace DigiTraffic
         /// </summary>
         private void FuncDispPLUTransData_Init()
         {
+            is_records = "PLUTrans";
             listView1.Columns.Clear();
             listView1.Items.Clear();
             listView1.Columns.Add("No.");
@@ -512,6 +548,7 @@ namespace DigiTraffic
 
         private void FuncDispReceiptDetailData_Init()
         {
+            is_records = "ReceiptDetail";
             listView1.Columns.Clear();
             listView1.Items.Clear();
             listView1.Columns.Add("No.");
@@ -530,6 +567,7 @@ namespace DigiTraffic
 
         private void FuncDispReceiptTotalData_Init()
         {
+            is_records = "ReceiptTotal";
             listView1.Columns.Clear();
             listView1.Items.Clear();
             listView1.Columns.Add("No.");
@@ -540,6 +578,7 @@ namespace DigiTraffic
 
         private void FuncDispStockData_Init()
         {
+            is_records = "Stock";
             listView1.Columns.Clear();
             listView1.Items.Clear();
             listView1.Columns.Add("No.");
@@ -679,6 +718,7 @@ namespace DigiTraffic
         {
             int len;
             int MrNo = 0;
+            int li_retry = 0;
             bool bcontinue = true;
 
             IPADDR = edt_ipaddr.Text;
@@ -701,6 +741,7 @@ namespace DigiTraffic
                             {
                                 FuncReceiptDetailDispData(itemrpt);
                                 MrNo = itemrpt.RecordNo;
+                                li_retry = 0;
                                 break;
                             }
                         case 224:
@@ -715,6 +756,12 @@ namespace DigiTraffic
                             }
                         case 225:
                             {
+                                bcontinue = ++li_retry < 10;
+                                break;
+                            }
+                        default:
+                            {
+                                bcontinue = false;
                                 break;
                             }
                     }
@@ -728,6 +775,7 @@ namespace DigiTraffic
 
         private void btn_clear_rpt_Click(object sender, EventArgs e)
         {
+            if (is_records != "ReceiptDetail") return;
             IPADDR = edt_ipaddr.Text;
             IPPORT = GetPortFromIP(IPADDR);
             int len = DllCall.Connect(IPADDR, IPPORT);
@@ -753,6 +801,7 @@ namespace DigiTraffic
         {
             int len;
             int MrNo = 0;
+            int li_retry = 0;
             bool bcontinue = true;
 
             IPADDR = edt_ipaddr.Text;
@@ -775,6 +824,7 @@ namespace DigiTraffic
                             {
                                 FuncReceiptTotalDispData(itemrpt);
                                 MrNo = itemrpt.RecordNo;
+                                li_retry = 0;
                                 break;
                             }
                         case 224:
@@ -789,6 +839,12 @@ namespace DigiTraffic
                             }
                         case 225:
                             {
+                                bcontinue = ++li_retry < 10;
+                                break;
+                            }
+                        default:
+                            {
+                                bcontinue = false;
                                 break;
                             }
                     }
@@ -802,6 +858,7 @@ namespace DigiTraffic
 
         private void btn_clear_total_Click(object sender, EventArgs e)
         {
+            if (is_records != "ReceiptTotal") return;
             IPADDR = edt_ipaddr.Text;
             IPPORT = GetPortFromIP(IPADDR);
             int len = DllCall.Connect(IPADDR, IPPORT);
@@ -825,12 +882,13 @@ namespace DigiTraffic
 
         /// <summary>
         /// Stock records are read the same way as the other receive buttons: start at 0, advance by
-        /// RecordNo, and stop on 224 or 226.
+        /// RecordNo, and stop on 224, 226 or an unlisted code, or after 10 225s in a row.
         /// </summary>
         private void btn_receive_stock_Click(object sender, EventArgs e)
         {
             int len;
             int MrNo = 0;
+            int li_retry = 0;
             bool bcontinue = true;
 
             IPADDR = edt_ipaddr.Text;
@@ -853,6 +911,7 @@ namespace DigiTraffic
                             {
                                 FuncStockDispData(itemrpt);
                                 MrNo = itemrpt.RecordNo;
+                                li_retry = 0;
                                 break;
                             }
                         case 224:
@@ -867,6 +926,12 @@ namespace DigiTraffic
                             }
                         case 225:
                             {
+                                bcontinue = ++li_retry < 10;
+                                break;
+                            }
+                        default:
+                            {
+                                bcontinue = false;
                                 break;
                             }
                     }
@@ -880,6 +945,7 @@ namespace DigiTraffic
 
         private void btn_clear_stock_Click(object sender, EventArgs e)
         {
+            if (is_records != "Stock") return;
             IPADDR = edt_ipaddr.Text;
             IPPORT = GetPortFromIP(IPADDR);
             int len = DllCall.Connect(IPADDR, IPPORT);
