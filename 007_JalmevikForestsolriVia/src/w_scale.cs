@@ -166,9 +166,10 @@ namespace Jalmevik.Forest.solriVia
 						if (li_timer <= 0) break;
 						Thread.Sleep(60000 * li_timer);
 						// A tick is skipped while a transfer is still running. The transfer runs on
-						// the UI thread, which owns the form's controls.
+						// the UI thread, which owns the form's controls; the flag is read again there,
+						// since a transfer clicked meanwhile may be showing a dialog that runs this call.
 						if (this.IsThreadWorking == true) continue;
-						this.Invoke(new Action(() => cmdStart_Click(null, null)));
+						this.Invoke(new Action(() => { if (!this.IsThreadWorking) cmdStart_Click(null, null); }));
 					}
 				}));
 				t.IsBackground = true;
