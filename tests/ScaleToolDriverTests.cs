@@ -128,6 +128,31 @@ public class ScaleToolDriverTests : IClassFixture<ScaleToolFixture>
     }
 
     [Fact]
+    public void DjformLogsOnTheUiThreadAndSendsEachNoteUnderItsIndex()
+    {
+        // The 顶尖 tool AclasSDKConsole.exe, run from the working folder, prints its arguments
+        string ls_tool = Path.Combine(NoName.ApplicationPath, "AclasSDKConsole.exe"), ls_plu = Path.Combine(NoName.ApplicationPath, "djform_plu.txt"), ls_form = ls_plu + ".form";
+        File.WriteAllText(ls_tool, "#!/bin/sh\necho \"$@\"\n");
+        Process.Start("chmod", $"+x \"{ls_tool}\"").WaitForExit();
+        File.WriteAllText(ls_plu, "1,100001,苹果\r\n");
+        File.WriteAllText(ls_form, "[{\"index\":1,\"PLUID\":1,\"Value\":\"产地\"},{\"index\":4,\"PLUID\":1,\"Value\":\"等级\"}]");
+        var items = new List<global::g.xdic> {
+            new global::g.xdic { { "type", "寺冈SM120" }, { "ip", "127.0.0.21" }, { "plufile", ls_plu } },
+            new global::g.xdic { { "type", "顶尖" }, { "ip", "127.0.0.22" }, { "plufile", ls_plu }, { "FormFile", ls_form } } };
+        var win = new w_djform { Tag = items };
+        var box = (System.Windows.Forms.RichTextBox)typeof(w_djform).GetField("richTextBox1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(win);
+        var threads = new HashSet<int>();
+        box.TextChanged += (s, e) => threads.Add(Thread.CurrentThread.ManagedThreadId);
+        win.ShowDialog();
+        Assert.Equal(new[] { Thread.CurrentThread.ManagedThreadId }, threads);
+        Assert.Contains("127.0.0.21: 1 plu sent with plu_template.json", box.Text);
+        Assert.Contains($"-b NOTE1 -n \"{ls_form}note1\"", box.Text);
+        Assert.Contains($"-b NOTE4 -n \"{ls_form}note4\"", box.Text);
+        Assert.Contains($": -h 127.0.0.22 -t Down -b NOTE4 -n {ls_form}note4 -f Ansi\r\n", box.Text);
+        Assert.All(items, item => Assert.Equal("0", item.GetString("RetCode")));
+    }
+
+    [Fact]
     public void DjexeRunsPluExeOnThePluFileOrLink32OnTheLinkFile()
     {
         string ls_plu = Path.Combine(NoName.ApplicationPath, "plu_sent.txt"), ls_link = Path.Combine(NoName.ApplicationPath, "link_sent.txt");

@@ -30,7 +30,7 @@ namespace Jalmevik.Forest.solriVia {
 		public w_djform() {
 			this.InitializeComponent();
 
-			// Once closing starts, appendText stops touching the text box.
+			// Once closing starts, appendText queues no more lines for the text box.
 			this.FormClosing += (s1, e1) => this._exited = true;
 			// Kills a tool still running when the window closes so it does not outlive the form.
 			this.FormClosed += (s1, e1) => {
@@ -56,9 +56,16 @@ namespace Jalmevik.Forest.solriVia {
 			this._timer.Start();
 		}
 
-		private void appendText(string line) {
-			if (this._exited) return;
+		private void appendText(string line, bool queued = false) {
+			if (this._exited && !queued) return;
 			try {
+				// Lines come from the upload thread and the tools' output callbacks; they are queued
+				// in order to the UI thread, which owns the text box, and shown there even if closing
+				// has started meanwhile.
+				if (this.InvokeRequired) {
+					this.BeginInvoke(new Action<string, bool>(this.appendText), line, true);
+					return;
+				}
 				this.richTextBox1.AppendText(line);
 				this.richTextBox1.SelectionStart = this.richTextBox1.TextLength;
 				this.richTextBox1.SelectionLength = 0;
@@ -131,7 +138,8 @@ namespace Jalmevik.Forest.solriVia {
 				// starts, so a click after that point does not lengthen the wait.
 				this._exited = true;
 				Thread.Sleep(il_sleep);
-				this.Close();
+				// Closed on the UI thread, unless the user has closed the window already.
+				this.Invoke(new Action(() => { if (this.Visible) this.Close(); }));
 			}).Start();
 		}//timer tick
 
@@ -182,10 +190,10 @@ namespace Jalmevik.Forest.solriVia {
 				string text = base_function.ReadAllFormatText(formfile);
 				List<object> items = (global::g.xjson.to_object(text) as object[]).ToList<object>();
 				//写note
-				li_index = 1;
-				while (li_index <= COUNT_OF_NOTES) {
-					var notes = items.FindAll(row => (row as xdic).GetInt32("index") == li_index);
+				li_index = 0;
+				while (li_index < COUNT_OF_NOTES) {
 					li_index++;
+					var notes = items.FindAll(row => (row as xdic).GetInt32("index") == li_index);
 					if (notes == null || notes.Count <= 0)
 						continue;
 					string filename = this.formfile + "note" + li_index.ToString();

@@ -172,6 +172,8 @@ namespace Jalmevik.Forest.solriVia
         xdic CurrentDevice = null;
         int	il_sleep=2000;
         Thread thUpdate = null;
+        // The download task thUpdate waits for, so that closing the window can stop it.
+        IntPtr _task = IntPtr.Zero;
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
@@ -224,6 +226,8 @@ namespace Jalmevik.Forest.solriVia
                             }
                         }
 
+                        // Only the PLU download's own result counts, not a success left by a nutrition file.
+                        item["RetCode"] = -1;
                         StartProcess(IpAddress, "0000", item.GetString("PluFile"));
                         Thread.Sleep(300);
                         while (_total > 0 && !CurrentDevice.ContainsKey("RetCode"))
@@ -306,7 +310,11 @@ namespace Jalmevik.Forest.solriVia
             if (AclasSDK_GetDevicesInfo(li_addr, 0, 0, ref loDevicesInfo))
             {
                 TASSDKOnProgressEvent loEvent = new TASSDKOnProgressEvent(OnProgressEvent);
-                AclasSDK_WaitForTask(AclasSDK_ExecTaskA(loDevicesInfo.Addr, loDevicesInfo.Port, loDevicesInfo.ProtocolType, ASSDK_ProcType_Down, li_type, as_file, loEvent, null));
+                _task = AclasSDK_ExecTaskA(loDevicesInfo.Addr, loDevicesInfo.Port, loDevicesInfo.ProtocolType, ASSDK_ProcType_Down, li_type, as_file, loEvent, null);
+                AclasSDK_WaitForTask(_task);
+                _task = IntPtr.Zero;
+                // The SDK calls loEvent until the task ends, so it is kept from collection till then.
+                GC.KeepAlive(loEvent);
             }
         }
 
@@ -316,14 +324,17 @@ namespace Jalmevik.Forest.solriVia
             _timer.Dispose();
             _timer = null;
 
-            AclasSDK_Finalize();
             try
             {
+                // A running download is stopped, since Abort does not reach a thread waiting in the SDK.
+                if (_task != IntPtr.Zero) AclasSDK_StopTask(_task);
                 thUpdate.Abort();
                 thUpdate.Join();
             }
             catch
             { }
+            // The SDK is finalized once no task of thUpdate uses it.
+            AclasSDK_Finalize();
             base.OnClosed(e);
         }
 
