@@ -91,6 +91,55 @@ public class GLibraryTests
         }
     }
 
+    /// <summary>
+    /// A page server: /ok shows the X-Empty header in brackets, /403 is refused, any other path fails.
+    /// </summary>
+    public class test_https : tcphttps
+    {
+        protected override void OnRequest()
+        {
+            if (Request.Url == "/ok") Response.Write("[" + Request.Headers["X-Empty"] + "]");
+            else if (Request.Url == "/403") throw new http_ex(403);
+            else throw new InvalidOperationException("page failed");
+        }
+    }
+
+    [Fact]
+    public void HttpServerAnswersEmptyHeaderRefusalAndFailingPage()
+    {
+        int port = FreePort();
+        var listener = new tcpslistener<test_https>();
+        listener.Start(port);
+        Func<string, string> get = head =>
+        {
+            try
+            {
+                using (var tc = new TcpClient("127.0.0.1", port))
+                {
+                    var b = System.Text.Encoding.ASCII.GetBytes(head + "\r\n\r\n");
+                    tc.GetStream().Write(b, 0, b.Length);
+                    return new StreamReader(tc.GetStream()).ReadToEnd();
+                }
+            }
+            catch (SocketException) { return null; }
+        };
+        try
+        {
+            string res = null;
+            Until(() => (res = get("GET /ok HTTP/1.1\r\nX-Empty:")) != null);
+            Assert.StartsWith("HTTP/1.1 200 OK\r\n", res);
+            Assert.EndsWith("\r\n\r\n[]", res);
+            Assert.StartsWith("HTTP/1.1 403 Forbidden\r\n", get("GET /403 HTTP/1.1"));
+            res = get("GET /fail HTTP/1.1");
+            Assert.StartsWith("HTTP/1.1 500 Internal Server Error\r\n", res);
+            Assert.EndsWith("\r\n\r\n500 Internal Server Error", res);
+        }
+        finally
+        {
+            listener.Stop();
+        }
+    }
+
     [Fact]
     public void NetlogLinesShowInNetlogbox()
     {

@@ -56,7 +56,7 @@ namespace g
 				// Content-Length: 0
 				int k = line.IndexOf(':');
 				string name = line.Substring(0, k);
-				if (line[k + 1] == ' ') k++;
+				if (k + 1 < line.Length && line[k + 1] == ' ') k++;
 				string value = line.Substring(k + 1);
 				Headers.Add(name, value);
 			}

@@ -5,7 +5,7 @@ namespace g
 	public abstract class tcphttps : tcps
 	{
 		/// <summary>
-		///  OK, 404 Not Found, 500 Internal Error
+		///  OK, 404 Not Found, 500 Internal Error; 其余为 HttpStatusCode 的名称
 		/// </summary>
 		public static string get_status_desc(int code)
 		{
@@ -14,7 +14,7 @@ namespace g
 				case 200: return "OK";
 				case 404: return "Not Found";
 				case 500: return "Internal Server Error";
-				default: throw new ArgumentException();
+				default: return ((System.Net.HttpStatusCode)code).ToString();
 			}
 		}
 
@@ -53,9 +53,8 @@ namespace g
 					Response.Clear();
 					Response.StatusCode = 500;
 					Response.Status = get_status_desc(Response.StatusCode);
-					Response.Write(Response.StatusCode + " " + Response.Status + "<br>");
-					Response.Write(ex.Message + "<br>");
-					Response.Write(ex.StackTrace);
+					Response.Write(Response.StatusCode + " " + Response.Status);
+					xerr.save_exception(ex);
 				}
 				
 				xlog.write(xloglevel.notice, "{0} {1} {2} {3}",

@@ -82,7 +82,7 @@ namespace g
 			string localpath = wwwroot + Request.Url.Replace('/', Path.DirectorySeparatorChar);
 			if (!File.Exists(localpath)) throw new http_not_found_ex();
 			FileInfo fi = new FileInfo(localpath);
-			if (!fi.DirectoryName.StartsWith(wwwroot)) throw new http_not_found_ex();
+			if (!(fi.DirectoryName + Path.DirectorySeparatorChar).StartsWith(wwwroot + Path.DirectorySeparatorChar)) throw new http_not_found_ex();
 			int i = localpath.LastIndexOf('.');
 			string ext = localpath.Substring(i + 1);
 			if (ext == "jpg") Response.Headers["Content-Type"] = "image/jpeg";
