@@ -67,6 +67,76 @@ public class GLibraryTests
     }
 
     [Fact]
+    public void UstpKeepaliveAndDirectFailWhenServerClosesOrRejects()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        var listener = new tcpslistener<gservice.hello_server>();
+        // one connection: answers the first request header, then closes
+        Func<byte[], Thread> serve = answer =>
+        {
+            var t = new Thread(() => { using (var s = l.AcceptSocket()) { s.Receive(new byte[2]); s.Send(answer); } });
+            t.Start();
+            return t;
+        };
+        try
+        {
+            // after the server closes, the next call's read fails, the one after that its send
+            foreach (bool direct in new[] { false, true })
+            {
+                var t = serve(new byte[] { 5, 0 });
+                var c = new ustpc("127.0.0.1", port);
+                Assert.True(c.keepalive(), c.ErrorText);
+                t.Join();
+                Assert.False(direct ? c.use_direct() : c.keepalive());
+                Assert.False(direct ? c.use_direct() : c.keepalive());
+            }
+
+            serve(new byte[] { 5, 0xff });
+            var d = new ustpc("127.0.0.1", port);
+            Assert.False(d.use_direct());
+            Assert.Equal((int)tcpcs_error_code.general, d.ErrorCode);
+
+            // the server restarts: a call with two tries connects again when its send fails
+            var t2 = serve(new byte[] { 5, 0 });
+            var r = new ustpc("127.0.0.1", port) { try_getres_times = 2 };
+            Assert.True(r.keepalive(), r.ErrorText);
+            t2.Join();
+            Assert.False(r.keepalive());
+            l.Stop();
+            listener.Start(port);
+            Thread.Sleep(500);
+            Assert.True(r.getstringres("hello", "again"), r.ErrorText);
+        }
+        finally
+        {
+            l.Stop();
+            listener.Stop();
+        }
+    }
+
+    [Fact]
+    public void ListenerOnPortInUseStops()
+    {
+        var l = new TcpListener(IPAddress.Any, 0);
+        l.Start();
+        var listener = new tcpslistener<gservice.hello_server>();
+        try
+        {
+            listener.Start(((IPEndPoint)l.LocalEndpoint).Port);
+            Thread.Sleep(500);
+            var stop = new Thread(listener.Stop) { IsBackground = true };
+            stop.Start();
+            Assert.True(stop.Join(5000), "Stop hangs");
+        }
+        finally
+        {
+            l.Stop();
+        }
+    }
+
+    [Fact]
     public void ServiceUnderMonoServiceServesPageAndStaticFile()
     {
         string lockfile = "/tmp/gservice_http.lock";

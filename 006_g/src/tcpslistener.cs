@@ -114,34 +114,42 @@ namespace g
 
 			// IPAddress.Any 监听所有地址的请求
 			// 绑定到监听端口
-			IPEndPoint endPoint = new IPEndPoint(IPAddress.Any, (Int32)state);
-
-			_listenSocket.Bind(endPoint);
-
-			// 开始监听, 允许的最大挂起队列长度为设定值
-			_listenSocket.Listen(_default_back_log);
-
-			xlog.write(xloglevel.notice, "Socket listening at {0}...", _listenSocket.LocalEndPoint);
-			xlog.write(xloglevel.notice, "Waiting for connections...");
-
-			while (!_pendingExit)
+			try
 			{
-				// 没有连接请求, 测试可以断开了
-				// 注意: 此异步测试未必有效
-				if (!_listenSocket.Poll(1, SelectMode.SelectRead))
+				IPEndPoint endPoint = new IPEndPoint(IPAddress.Any, (Int32)state);
+
+				_listenSocket.Bind(endPoint);
+
+				// 开始监听, 允许的最大挂起队列长度为设定值
+				_listenSocket.Listen(_default_back_log);
+
+				xlog.write(xloglevel.notice, "Socket listening at {0}...", _listenSocket.LocalEndPoint);
+				xlog.write(xloglevel.notice, "Waiting for connections...");
+
+				while (!_pendingExit)
 				{
-					Thread.Sleep(1);
-					continue;
+					// 没有连接请求, 测试可以断开了
+					// 注意: 此异步测试未必有效
+					if (!_listenSocket.Poll(1, SelectMode.SelectRead))
+					{
+						Thread.Sleep(1);
+						continue;
+					}
+
+					// 尝试连接, 获得客户端和服务端连接Socket
+					Socket socket = _listenSocket.Accept();
+
+					// 由池中取出任务对象, 投递到线程池
+					tcps task = _pool.Pop() as tcps;
+					task.set_socket(socket);
+					task.set_stream();
+					ThreadPool.QueueUserWorkItem(task.Work, this);
 				}
-
-				// 尝试连接, 获得客户端和服务端连接Socket
-				Socket socket = _listenSocket.Accept();
-
-				// 由池中取出任务对象, 投递到线程池
-				tcps task = _pool.Pop() as tcps;
-				task.set_socket(socket);
-				task.set_stream();
-				ThreadPool.QueueUserWorkItem(task.Work, this);
+			}
+			catch (Exception ex)
+			{
+				// 端口已被占用或 Accept 出错时停止服务, 照常关闭监听并标记已退出
+				xerr.save_exception(ex);
 			}
 
 			_listenSocket.Close();

@@ -56,10 +56,11 @@ namespace g
 			try
 			{
 				xapi.write(BaseStream, _memory_send);
-				xapi.read(BaseStream, _buffer, 0, 2);
+				if (!xapi.read(BaseStream, _buffer, 0, 2)) return set_error(1, "网络读取错误1。");
 			}
-			catch (SocketException ex)
+			catch (IOException ioex) when (ioex.InnerException is SocketException ex)
 			{
+				// 网络流把发送时的 SocketException 包在 IOException 中
 				xerr.save_exception(ex);
 				return set_error(ex.SocketErrorCode);
 			}
@@ -83,13 +84,15 @@ namespace g
 			try
 			{
 				xapi.write(BaseStream, _memory_send);
-				xapi.read(BaseStream, _buffer, 0, 2);
+				if (!xapi.read(BaseStream, _buffer, 0, 2)) return set_error(1, "网络读取错误1。");
 			}
-			catch (SocketException ex)
+			catch (IOException ioex) when (ioex.InnerException is SocketException ex)
 			{
 				xerr.save_exception(ex);
 				return set_error(ex.SocketErrorCode);
 			}
+			if (_buffer[0] != ustpcs._version) return set_error(tcpcs_error_code.invalid_version);
+			if (_buffer[1] != ustpcs._successstatus) return set_error(tcpcs_error_code.general);
 			Reader = BaseStream;
 			Writer = BaseStream;
 
@@ -172,7 +175,7 @@ namespace g
 				{
 					xapi.write(BaseStream, _memory_send);
 				}
-				catch (SocketException ex)
+				catch (IOException ioex) when (ioex.InnerException is SocketException ex)
 				{
 					xerr.save_exception(ex);
 					if (i == try_getres_times - 1)
