@@ -251,6 +251,53 @@ public class GLibraryTests
     }
 
     [Fact]
+    public void NetlogTakesClientsWhileLoggingAndGivesUpOnTakenLastPort()
+    {
+        // clients connect while lines are logged
+        int port = FreePort();
+        netlog.Start(port);
+        Exception error = null;
+        bool done = false;
+        var writer = new Thread(() =>
+        {
+            try { for (int i = 0; i < 5000 && !done; ++i) xlog.write(xloglevel.debug, "pool line"); }
+            catch (Exception ex) { error = ex; }
+        });
+        var clients = new System.Collections.Generic.List<TcpClient>();
+        try
+        {
+            Until(() => { try { clients.Add(new TcpClient("127.0.0.1", port)); } catch (SocketException) { } return clients.Count > 0; });
+            writer.Start();
+            for (int i = 0; i < 40; ++i)
+                clients.Add(new TcpClient("127.0.0.1", port));
+        }
+        finally
+        {
+            done = true;
+            writer.Join();
+            foreach (var c in clients) c.Close();
+            netlog.Stop();
+        }
+        Assert.Null(error);
+
+        // the last port is taken: netlog gives up and stops
+        var l = new TcpListener(IPAddress.Any, 65535);
+        l.Start();
+        try
+        {
+            netlog.Start(65535, -1);
+            Thread.Sleep(500);
+            var stop = new Thread(netlog.Stop) { IsBackground = true };
+            stop.Start();
+            Assert.True(stop.Join(5000), "Stop hangs");
+        }
+        finally
+        {
+            l.Stop();
+        }
+    }
+
+    [Fact]
     public void ServiceStatusBoxListsTheExampleServices()
     {
         // The panel reads the entry assembly, so the example runs as the entry of its own domain

@@ -100,9 +100,12 @@ namespace g {
                 }
                 catch (System.Net.Sockets.SocketException ex)
                 {
-                    if (ex.SocketErrorCode == SocketError.AddressAlreadyInUse)
+                    // 其他错误时不再尝试后面的端口
+                    if (ex.SocketErrorCode != SocketError.AddressAlreadyInUse)
+                        baseport = maxport;
+                    if (++baseport <= maxport)
                     {
-                        localep = new IPEndPoint(IPAddress.Any, ++baseport);
+                        localep = new IPEndPoint(IPAddress.Any, baseport);
                     }
                     continue;
                 }
@@ -110,7 +113,7 @@ namespace g {
                 break;
             }
 
-            // 范围内没有空闲的端口 (如同一端口上已有另一个服务的 netlog)
+            // 范围内没有空闲的端口 (如同一端口上已有另一个服务的 netlog), 或绑定出错
             if (baseport > maxport)
             {
                 xlog.write(xloglevel.warn, "netlog: no free port in {0}-{1}.", args[0], maxport);
@@ -148,7 +151,8 @@ namespace g {
                 {
                     si = new socketinfo();
                     si.ms = new MemoryStream();
-                    _client_pool.Add(si);
+                    lock (_boardcast_locker)
+                        _client_pool.Add(si);
                 }
 
                 si.socket = _listen_socket.Accept();
@@ -182,11 +186,14 @@ namespace g {
                 
                 socketlist.Clear();
 
-                foreach (socketinfo i in _client_pool)
+                lock (_boardcast_locker)
                 {
-                    if (!i.enabled)
-                        continue;
-                    socketlist.Add(i.socket);
+                    foreach (socketinfo i in _client_pool)
+                    {
+                        if (!i.enabled)
+                            continue;
+                        socketlist.Add(i.socket);
+                    }
                 }
 
                 if (socketlist.Count == 0)
@@ -220,18 +227,21 @@ namespace g {
 
                     if (n == 0 || recv_ex != null)
                     {
-                        foreach (socketinfo i2 in _client_pool)
+                        lock (_boardcast_locker)
                         {
-                            if (object.ReferenceEquals(i2.socket, s))
+                            foreach (socketinfo i2 in _client_pool)
                             {
-                                lock (i2)
+                                if (object.ReferenceEquals(i2.socket, s))
                                 {
-                                    i2.enabled = false;
-                                    if (recv_ex != null)
-                                        xlog.write(xloglevel.warn, "recv error: {0}", xerr.get_ex_text(recv_ex));
-                                    xlog.write(xloglevel.notice, "---- {0}", i2.socket.RemoteEndPoint);
+                                    lock (i2)
+                                    {
+                                        i2.enabled = false;
+                                        if (recv_ex != null)
+                                            xlog.write(xloglevel.warn, "recv error: {0}", xerr.get_ex_text(recv_ex));
+                                        xlog.write(xloglevel.notice, "---- {0}", i2.socket.RemoteEndPoint);
+                                    }
+                                    break;
                                 }
-                                break;
                             }
                         }
                         continue;
