@@ -308,6 +308,21 @@ public class GLibraryTests
         Assert.Equal("gservice_ustp|gservice ustp|not installed yet;gservice_http|gservice http|not installed yet;", domain.GetData("rows"));
     }
 
+    [Fact]
+    public void ServiceStatusBoxHidesOnUserCloseAndClosesOnShutdown()
+    {
+        using (var box = new ServiceStatusBox())
+        {
+            var closing = typeof(Form).GetMethod("OnFormClosing", BindingFlags.Instance | BindingFlags.NonPublic);
+            var user = new FormClosingEventArgs(CloseReason.UserClosing, false);
+            var shutdown = new FormClosingEventArgs(CloseReason.WindowsShutDown, false);
+            closing.Invoke(box, new object[] { user });
+            closing.Invoke(box, new object[] { shutdown });
+            Assert.True(user.Cancel);
+            Assert.False(shutdown.Cancel);
+        }
+    }
+
     static object Field(object o, string name) => o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
 
     /// <summary>

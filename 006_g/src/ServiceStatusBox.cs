@@ -224,9 +224,10 @@ namespace g
         {
             base.OnFormClosing(e);
 
-            // Closing the window only hides it to the tray. Only the Exit menu item sets
-            // _pending_exit and lets the form really close.
-            if (!_pending_exit)
+            // Closing the window by the user only hides it to the tray. The Exit menu item sets
+            // _pending_exit and lets the form really close, as do logoff, shutdown and
+            // Application.Exit.
+            if (!_pending_exit && e.CloseReason == CloseReason.UserClosing)
             {
                 Hide();
                 e.Cancel = true;
