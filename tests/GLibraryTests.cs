@@ -67,6 +67,76 @@ public class GLibraryTests
     }
 
     [Fact]
+    public void UstpKeepaliveAndDirectFailWhenServerClosesOrRejects()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        var listener = new tcpslistener<gservice.hello_server>();
+        // one connection: answers the first request header, then closes
+        Func<byte[], Thread> serve = answer =>
+        {
+            var t = new Thread(() => { using (var s = l.AcceptSocket()) { s.Receive(new byte[2]); s.Send(answer); } });
+            t.Start();
+            return t;
+        };
+        try
+        {
+            // after the server closes, the next call's read fails, the one after that its send
+            foreach (bool direct in new[] { false, true })
+            {
+                var t = serve(new byte[] { 5, 0 });
+                var c = new ustpc("127.0.0.1", port);
+                Assert.True(c.keepalive(), c.ErrorText);
+                t.Join();
+                Assert.False(direct ? c.use_direct() : c.keepalive());
+                Assert.False(direct ? c.use_direct() : c.keepalive());
+            }
+
+            serve(new byte[] { 5, 0xff });
+            var d = new ustpc("127.0.0.1", port);
+            Assert.False(d.use_direct());
+            Assert.Equal((int)tcpcs_error_code.general, d.ErrorCode);
+
+            // the server restarts: a call with two tries connects again when its send fails
+            var t2 = serve(new byte[] { 5, 0 });
+            var r = new ustpc("127.0.0.1", port) { try_getres_times = 2 };
+            Assert.True(r.keepalive(), r.ErrorText);
+            t2.Join();
+            Assert.False(r.keepalive());
+            l.Stop();
+            listener.Start(port);
+            Thread.Sleep(500);
+            Assert.True(r.getstringres("hello", "again"), r.ErrorText);
+        }
+        finally
+        {
+            l.Stop();
+            listener.Stop();
+        }
+    }
+
+    [Fact]
+    public void ListenerOnPortInUseStops()
+    {
+        var l = new TcpListener(IPAddress.Any, 0);
+        l.Start();
+        var listener = new tcpslistener<gservice.hello_server>();
+        try
+        {
+            listener.Start(((IPEndPoint)l.LocalEndpoint).Port);
+            Thread.Sleep(500);
+            var stop = new Thread(listener.Stop) { IsBackground = true };
+            stop.Start();
+            Assert.True(stop.Join(5000), "Stop hangs");
+        }
+        finally
+        {
+            l.Stop();
+        }
+    }
+
+    [Fact]
     public void ServiceUnderMonoServiceServesPageAndStaticFile()
     {
         string lockfile = "/tmp/gservice_http.lock";
@@ -88,6 +158,55 @@ public class GLibraryTests
         {
             if (File.Exists(lockfile)) Process.Start("kill", File.ReadAllText(lockfile).Trim()).WaitForExit();
             Until(() => !File.Exists(lockfile));
+        }
+    }
+
+    /// <summary>
+    /// A page server: /ok shows the X-Empty header in brackets, /403 is refused, any other path fails.
+    /// </summary>
+    public class test_https : tcphttps
+    {
+        protected override void OnRequest()
+        {
+            if (Request.Url == "/ok") Response.Write("[" + Request.Headers["X-Empty"] + "]");
+            else if (Request.Url == "/403") throw new http_ex(403);
+            else throw new InvalidOperationException("page failed");
+        }
+    }
+
+    [Fact]
+    public void HttpServerAnswersEmptyHeaderRefusalAndFailingPage()
+    {
+        int port = FreePort();
+        var listener = new tcpslistener<test_https>();
+        listener.Start(port);
+        Func<string, string> get = head =>
+        {
+            try
+            {
+                using (var tc = new TcpClient("127.0.0.1", port))
+                {
+                    var b = System.Text.Encoding.ASCII.GetBytes(head + "\r\n\r\n");
+                    tc.GetStream().Write(b, 0, b.Length);
+                    return new StreamReader(tc.GetStream()).ReadToEnd();
+                }
+            }
+            catch (SocketException) { return null; }
+        };
+        try
+        {
+            string res = null;
+            Until(() => (res = get("GET /ok HTTP/1.1\r\nX-Empty:")) != null);
+            Assert.StartsWith("HTTP/1.1 200 OK\r\n", res);
+            Assert.EndsWith("\r\n\r\n[]", res);
+            Assert.StartsWith("HTTP/1.1 403 Forbidden\r\n", get("GET /403 HTTP/1.1"));
+            res = get("GET /fail HTTP/1.1");
+            Assert.StartsWith("HTTP/1.1 500 Internal Server Error\r\n", res);
+            Assert.EndsWith("\r\n\r\n500 Internal Server Error", res);
+        }
+        finally
+        {
+            listener.Stop();
         }
     }
 
@@ -132,6 +251,53 @@ public class GLibraryTests
     }
 
     [Fact]
+    public void NetlogTakesClientsWhileLoggingAndGivesUpOnTakenLastPort()
+    {
+        // clients connect while lines are logged
+        int port = FreePort();
+        netlog.Start(port);
+        Exception error = null;
+        bool done = false;
+        var writer = new Thread(() =>
+        {
+            try { for (int i = 0; i < 5000 && !done; ++i) xlog.write(xloglevel.debug, "pool line"); }
+            catch (Exception ex) { error = ex; }
+        });
+        var clients = new System.Collections.Generic.List<TcpClient>();
+        try
+        {
+            Until(() => { try { clients.Add(new TcpClient("127.0.0.1", port)); } catch (SocketException) { } return clients.Count > 0; });
+            writer.Start();
+            for (int i = 0; i < 40; ++i)
+                clients.Add(new TcpClient("127.0.0.1", port));
+        }
+        finally
+        {
+            done = true;
+            writer.Join();
+            foreach (var c in clients) c.Close();
+            netlog.Stop();
+        }
+        Assert.Null(error);
+
+        // the last port is taken: netlog gives up and stops
+        var l = new TcpListener(IPAddress.Any, 65535);
+        l.Start();
+        try
+        {
+            netlog.Start(65535, -1);
+            Thread.Sleep(500);
+            var stop = new Thread(netlog.Stop) { IsBackground = true };
+            stop.Start();
+            Assert.True(stop.Join(5000), "Stop hangs");
+        }
+        finally
+        {
+            l.Stop();
+        }
+    }
+
+    [Fact]
     public void ServiceStatusBoxListsTheExampleServices()
     {
         // The panel reads the entry assembly, so the example runs as the entry of its own domain
@@ -140,6 +306,21 @@ public class GLibraryTests
         domain.DoCallBack(ReadPanelThenExit);
         domain.ExecuteAssembly(ExampleExe);
         Assert.Equal("gservice_ustp|gservice ustp|not installed yet;gservice_http|gservice http|not installed yet;", domain.GetData("rows"));
+    }
+
+    [Fact]
+    public void ServiceStatusBoxHidesOnUserCloseAndClosesOnShutdown()
+    {
+        using (var box = new ServiceStatusBox())
+        {
+            var closing = typeof(Form).GetMethod("OnFormClosing", BindingFlags.Instance | BindingFlags.NonPublic);
+            var user = new FormClosingEventArgs(CloseReason.UserClosing, false);
+            var shutdown = new FormClosingEventArgs(CloseReason.WindowsShutDown, false);
+            closing.Invoke(box, new object[] { user });
+            closing.Invoke(box, new object[] { shutdown });
+            Assert.True(user.Cancel);
+            Assert.False(shutdown.Cancel);
+        }
     }
 
     static object Field(object o, string name) => o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
