@@ -119,21 +119,8 @@ public class GLibraryTests
     [Fact]
     public void ListenerOnPortInUseStops()
     {
-        var l = new TcpListener(IPAddress.Any, 0);
-        l.Start();
         var listener = new tcpslistener<gservice.hello_server>();
-        try
-        {
-            listener.Start(((IPEndPoint)l.LocalEndpoint).Port);
-            Thread.Sleep(500);
-            var stop = new Thread(listener.Stop) { IsBackground = true };
-            stop.Start();
-            Assert.True(stop.Join(5000), "Stop hangs");
-        }
-        finally
-        {
-            l.Stop();
-        }
+        AssertStopsOnTakenPort(0, port => listener.Start(port), listener.Stop);
     }
 
     [Fact]
@@ -281,20 +268,7 @@ public class GLibraryTests
         Assert.Null(error);
 
         // the last port is taken: netlog gives up and stops
-        var l = new TcpListener(IPAddress.Any, 65535);
-        l.Start();
-        try
-        {
-            netlog.Start(65535, -1);
-            Thread.Sleep(500);
-            var stop = new Thread(netlog.Stop) { IsBackground = true };
-            stop.Start();
-            Assert.True(stop.Join(5000), "Stop hangs");
-        }
-        finally
-        {
-            l.Stop();
-        }
+        AssertStopsOnTakenPort(65535, port => netlog.Start(port, -1), netlog.Stop);
     }
 
     [Fact]
@@ -320,6 +294,27 @@ public class GLibraryTests
             closing.Invoke(box, new object[] { shutdown });
             Assert.True(user.Cancel);
             Assert.False(shutdown.Cancel);
+        }
+    }
+
+    /// <summary>
+    /// Holds the port (0: a free one), starts the server on it, and checks that its Stop returns.
+    /// </summary>
+    static void AssertStopsOnTakenPort(int port, Action<int> start, Action stop)
+    {
+        var l = new TcpListener(IPAddress.Any, port);
+        l.Start();
+        try
+        {
+            start(((IPEndPoint)l.LocalEndpoint).Port);
+            Thread.Sleep(500);
+            var stopping = new Thread(() => stop()) { IsBackground = true };
+            stopping.Start();
+            Assert.True(stopping.Join(5000), "Stop hangs");
+        }
+        finally
+        {
+            l.Stop();
         }
     }
 
