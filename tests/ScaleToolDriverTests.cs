@@ -151,6 +151,21 @@ public class ScaleToolDriverTests : IClassFixture<ScaleToolFixture>
         Assert.Contains($"-b NOTE4 -n \"{ls_form}note4\"", box.Text);
         Assert.Contains($": -h 127.0.0.22 -t Down -b NOTE4 -n {ls_form}note4 -f Ansi\r\n", box.Text);
         Assert.All(items, item => Assert.Equal("0", item.GetString("RetCode")));
+        // A window the user closes while it sends: the upload thread ends after its pause without
+        // ending the program. The test host lets a thread's exception pass, so a program shows it.
+        File.WriteAllText(Path.Combine(NoName.ApplicationPath, "djclose.cs"), @"using System.Collections.Generic; using System.Windows.Forms;
+class P { static void Main(string[] a) {
+    var win = new Jalmevik.Forest.solriVia.w_djform { Tag = new List<g.xdic> { new g.xdic { { ""type"", ""顶尖"" }, { ""ip"", ""127.0.0.23"" }, { ""plufile"", a[0] } } } };
+    var timer = new Timer { Interval = 500 };
+    timer.Tick += (s, e) => { timer.Stop(); win.Close(); };
+    timer.Start();
+    win.ShowDialog();
+    System.Threading.Thread.Sleep(3000);
+} }");
+        Process.Start(new ProcessStartInfo("mcs", "-r:solriVia.exe -r:Jalmevik.dll -r:System.Windows.Forms.dll djclose.cs") { WorkingDirectory = NoName.ApplicationPath, UseShellExecute = false }).WaitForExit();
+        var run = Process.Start(new ProcessStartInfo("mono", $"djclose.exe \"{ls_plu}\"") { WorkingDirectory = NoName.ApplicationPath, UseShellExecute = false });
+        run.WaitForExit();
+        Assert.Equal(0, run.ExitCode);
     }
 
     [Fact]

@@ -232,7 +232,7 @@ namespace Jalmevik
                             // Dates are written as ISO text and other values in the invariant
                             // culture, which LOAD DATA reads whatever this machine's culture is.
                             object v = dr[i];
-                            string s = v is DateTime ? ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss.ffffff") : Convert.ToString(v, CultureInfo.InvariantCulture);
+                            string s = v is DateTime ? ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss.ffffff", CultureInfo.InvariantCulture) : Convert.ToString(v, CultureInfo.InvariantCulture);
 
                             // MySQL 转义符是 \
                             s = s.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\n", "\\\n");

@@ -138,8 +138,11 @@ namespace Jalmevik.Forest.solriVia {
 				// starts, so a click after that point does not lengthen the wait.
 				this._exited = true;
 				Thread.Sleep(il_sleep);
-				// Closed on the UI thread, unless the user has closed the window already.
-				this.Invoke(new Action(() => { if (this.Visible) this.Close(); }));
+				// Closed on the UI thread, unless the user has closed the window already; then its
+				// handle is gone and Invoke throws, which is let go.
+				try {
+					this.Invoke(new Action(() => { if (this.Visible) this.Close(); }));
+				} catch (InvalidOperationException) { }
 			}).Start();
 		}//timer tick
 
