@@ -151,8 +151,8 @@ namespace Jalmevik.Forest.solriVia
               
                 hh = dic.GetString("code");
                
-                // With hjtm_fs "商品编号" takes 6 characters from index 1 of code (needs length 7 or
-                // more); otherwise last character of code plus plu padded to 5, e.g. code
+                // With hjtm_fs "商品编号" takes 6 characters from index 1 of code left-padded with
+                // zeros to 7; otherwise last character of code plus plu padded to 5, e.g. code
                 // "2001237", plu 42 gives "700042".
                 hh = hjtm_fs == "商品编号" ? hh.PadLeft(7, '0').Substring(1, 6) : hh.Substring(hh.Length - 1) + plu.ToString().PadLeft(5, '0');
 

@@ -136,7 +136,7 @@ namespace g
         private static object _read_object(StringReader reader, StringBuilder sbhelper)
         {
             // Whitespace (space, tab, CR, LF) is skipped before a value.
-            int ch = reader.Peek();
+            int ch = _white(reader).Peek();
 
             if (ch == '"')
             {
@@ -161,11 +161,6 @@ namespace g
             else if (ch == 'n')
             {
                 if (_reader_token(reader, sbhelper) == "null") return null;
-            }
-            else if (ch == ' ' || ch == '\t' || ch == '\r' || ch == '\n')
-            {
-                reader.Read();
-                return _read_object(reader, sbhelper);
             }
             else if (ch != -1)
             {
@@ -316,7 +311,7 @@ namespace g
         }
 
         /// <summary>
-        /// Skips whitespace (space, tab, CR, LF) around punctuation and returns the reader.
+        /// Skips whitespace (space, tab, CR, LF) before a value or punctuation and returns the reader.
         /// </summary>
         private static StringReader _white(StringReader reader)
         {
