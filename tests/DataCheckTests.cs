@@ -15,7 +15,7 @@ using Xunit;
 
 // The store (local) and head-office (remote) sides of w_data_check: the machine's MariaDB and a second
 // MariaDB started here in /tmp/datacheck_remote, each behind its own Forest stand-in, with the store
-// schema (008_lorlaVia/SQL) in database dbchkt; Elritec.ini beside the program points at both.
+// schema (lorlaVia/SQL) in database dbchkt; Elritec.ini beside the program points at both.
 public class DataCheckServers : IDisposable
 {
     public const string Local = "Server=/run/mysqld/mysqld.sock;Protocol=Unix;User ID=root";
@@ -58,9 +58,9 @@ public class DataCheckServers : IDisposable
         servers[2] = Start("mariadbd", $"--no-defaults --user=root --datadir={dir}/data --socket={dir}/mysqld.sock --skip-networking --character-set-server=utf8mb4 --pid-file={dir}/mysqld.pid");
         string sql = "drop database if exists dbchkt; create database dbchkt; use dbchkt;";
         string root = AppDomain.CurrentDomain.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(root, "008_lorlaVia"))) root = Path.GetDirectoryName(root.TrimEnd('/'));
+        while (!Directory.Exists(Path.Combine(root, "lorlaVia"))) root = Path.GetDirectoryName(root.TrimEnd('/'));
         foreach (string folder in new[] { "public", "db500001" })
-            foreach (string file in Directory.GetFiles(Path.Combine(root, "008_lorlaVia/SQL/MariaDB", folder, "table"), "*.sql"))
+            foreach (string file in Directory.GetFiles(Path.Combine(root, "lorlaVia/SQL/MariaDB", folder, "table"), "*.sql"))
                 sql += File.ReadAllText(file);
         sql += "insert into system_config(corpid,code,message) values('chkt','MS','S01');"
             + "insert into sys_organ(corpid,code,name) values('chkt','S01','一店');"

@@ -345,7 +345,7 @@ public class LorlaViaServers : IDisposable
     public const string Local = "Server=/run/mysqld/mysqld.sock;Protocol=Unix;User ID=root";
     public static readonly string CloudDb = "Server=127.0.0.1;User ID=root;Port=" + FreePort();
     public static readonly string HeadOfficeDb = "Server=127.0.0.1;User ID=root;Port=" + FreePort();
-    static readonly string Sql = NoName.ApplicationPath + "/../../../../008_lorlaVia/SQL/MariaDB/";
+    static readonly string Sql = NoName.ApplicationPath + "/../../../../lorlaVia/SQL/MariaDB/";
     readonly List<Process> started = new List<Process>();
 
     public LorlaViaServers()

@@ -24,9 +24,9 @@ public class ScaleToolFixture : IDisposable
     public ScaleToolFixture()
     {
         string ls_sql = "drop database if exists tool_scales; create database tool_scales; use tool_scales;";
-        foreach (string file in Directory.GetFiles(Repo + "/008_lorlaVia/SQL/MariaDB/db500001/table", "*.sql"))
+        foreach (string file in Directory.GetFiles(Repo + "/lorlaVia/SQL/MariaDB/db500001/table", "*.sql"))
             ls_sql += File.ReadAllText(file);
-        ForestServerFixture.RootExecute(ls_sql + File.ReadAllText(Repo + "/008_lorlaVia/SQL/MariaDB/public/table/system_config.sql") + @"
+        ForestServerFixture.RootExecute(ls_sql + File.ReadAllText(Repo + "/lorlaVia/SQL/MariaDB/public/table/system_config.sql") + @"
             insert into commodity(corpid,code,name,unit,spell,sort,provider,jjfs,price,memprice,keepday,state) values
                 ('C1','2000011','苹果','斤','pg','01','P1',0,12.50,11.00,3,'正常'),('C1','2000022','香蕉,进口','斤','xj','01','P1',0,6.80,0,2,'正常'),
                 ('C1','2000033','面包','个','mb','02','P1',1,5.00,0,1,'正常');

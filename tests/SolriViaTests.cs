@@ -25,7 +25,7 @@ public class SolriViaStore : IDisposable
 
     public SolriViaStore()
     {
-        string schema = Path.Combine(Root, "008_lorlaVia", "SQL", "MariaDB");
+        string schema = Path.Combine(Root, "lorlaVia", "SQL", "MariaDB");
         string ls_public = Schema(schema, "public");
         Mysql("drop database if exists solri_main; drop database if exists dbsolri01; create database solri_main; create database dbsolri01; create database if not exists unpointx;");
         Mysql("use solri_main;" + ls_public);
@@ -56,7 +56,7 @@ public class SolriViaStore : IDisposable
         get
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(dir, "008_lorlaVia"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+            while (!Directory.Exists(Path.Combine(dir, "lorlaVia"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
             return dir;
         }
     }

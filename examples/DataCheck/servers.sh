@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Starts the two Forest servers of the data-check example (see Elritec.ini): the store's on port
 # 7495 over the machine's MariaDB, and head office's on 7496 over a second MariaDB in
-# /tmp/datacheck_example. Each gets database dbchk1 with the store schema (008_lorlaVia/SQL) and
+# /tmp/datacheck_example. Each gets database dbchk1 with the store schema (lorlaVia/SQL) and
 # data.sql; head office also gets remote.sql. Stop them with: kill $(cat /tmp/datacheck_example/*.pid)
 set -euo pipefail
 cd "$(dirname "$0")"
@@ -15,7 +15,7 @@ dotnet build $root/stubs/ForestServer -v q -nologo >/dev/null
 for side in local remote; do
   sock=/run/mysqld/mysqld.sock; [ $side = remote ] && sock=$dir/mysqld.sock
   { echo 'drop database if exists dbchk1; create database dbchk1; use dbchk1;'
-    cat $root/008_lorlaVia/SQL/MariaDB/public/table/*.sql $root/008_lorlaVia/SQL/MariaDB/db500001/table/*.sql data.sql
+    cat $root/lorlaVia/SQL/MariaDB/public/table/*.sql $root/lorlaVia/SQL/MariaDB/db500001/table/*.sql data.sql
     [ $side = remote ] && cat remote.sql || true; } | mariadb -S $sock
   port=7495; [ $side = remote ] && port=7496
   mono $root/stubs/ForestServer/bin/Debug/net48/ForestServer.exe $port dbchk1 "Server=$sock;Protocol=Unix;User ID=root" >$dir/$side.log 2>&1 &
