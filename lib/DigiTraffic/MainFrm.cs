@@ -176,7 +176,7 @@ namespace DigiTraffic
         //--------------------------------------------------
         private bool SendPluData(string ls_ip, string ls_filename, ref string Errmsg)
         {
-            int len;
+            int li_handle;
             int rslt;
             PluFIle plustr;
             string tempCode;
@@ -186,7 +186,7 @@ namespace DigiTraffic
 
             // The handle returned here is used as "connected" only when it is greater than zero;
             // otherwise nothing is read or sent and the method returns false.
-            len = DllCall.Connect(ls_ip, IPPORT);
+            li_handle = DllCall.Connect(ls_ip, IPPORT);
 
             //抽出plu.txt中数据  
             string strdata = base_function.readFile(filename);
@@ -197,7 +197,7 @@ namespace DigiTraffic
             // A true result means that the connection opened and the scale acknowledged (6) every
             // PLU sent; skipped lines do not change it. A number field that does not parse or a PLU
             // not acknowledged ends the transfer to this scale: it is disconnected and false returned.
-            if (len > 0)
+            if (li_handle > 0)
             {
                 try
                 {
@@ -281,7 +281,7 @@ namespace DigiTraffic
 
                         int size = Marshal.SizeOf(plustr);
 
-                        rslt = DllCall.SendLabelPLU(len, ref plustr);
+                        rslt = DllCall.SendLabelPLU(li_handle, ref plustr);
                         if (rslt != 6) throw new Exception("SendLabelPLU:" + rslt.ToString());
 
                         Application.DoEvents();
@@ -290,7 +290,7 @@ namespace DigiTraffic
                 catch (Exception err)
                 {
                     Errmsg = err.Message;
-                    DllCall.Disconnect(len);
+                    DllCall.Disconnect(li_handle);
                     return false;
                 }
 
@@ -298,7 +298,7 @@ namespace DigiTraffic
                 this.Invoke(new MethodInvoker(() => lbStatus.Text = "OK"));
                 Application.DoEvents();
 
-                DllCall.Disconnect(len);
+                DllCall.Disconnect(li_handle);
                 return true;
             }
             return false;
@@ -335,11 +335,11 @@ namespace DigiTraffic
         {
             IPADDR = edt_ipaddr.Text;
             IPPORT = GetPortFromIP(IPADDR);
-            int len = DllCall.Connect(IPADDR, IPPORT);
-            if (len > 0)
+            int li_handle = DllCall.Connect(IPADDR, IPPORT);
+            if (li_handle > 0)
             {
-                DllCall.DelAllDepts(len);
-                DllCall.Disconnect(len);
+                DllCall.DelAllDepts(li_handle);
+                DllCall.Disconnect(li_handle);
             }
         }
 
@@ -347,11 +347,11 @@ namespace DigiTraffic
         {
             IPADDR = edt_ipaddr.Text;
             IPPORT = GetPortFromIP(IPADDR);
-            int len = DllCall.Connect(IPADDR, IPPORT);
-            if (len > 0)
+            int li_handle = DllCall.Connect(IPADDR, IPPORT);
+            if (li_handle > 0)
             {
-                DllCall.DelAllMGs(len);
-                DllCall.Disconnect(len);
+                DllCall.DelAllMGs(li_handle);
+                DllCall.Disconnect(li_handle);
             }
         }
 
@@ -359,11 +359,11 @@ namespace DigiTraffic
         {
             IPADDR = edt_ipaddr.Text;
             IPPORT = GetPortFromIP(IPADDR);
-            int len = DllCall.Connect(IPADDR, IPPORT);
-            if (len > 0)
+            int li_handle = DllCall.Connect(IPADDR, IPPORT);
+            if (li_handle > 0)
             {
-                int rslt = DllCall.DelAllPlus(len);
-                rslt = DllCall.Disconnect(len);
+                int rslt = DllCall.DelAllPlus(li_handle);
+                rslt = DllCall.Disconnect(li_handle);
             }
         }
 
@@ -371,8 +371,8 @@ namespace DigiTraffic
         {
             IPADDR = edt_ipaddr.Text;
             IPPORT = GetPortFromIP(IPADDR);
-            int len = DllCall.Connect(IPADDR, IPPORT);
-            if (len > 0)
+            int li_handle = DllCall.Connect(IPADDR, IPPORT);
+            if (li_handle > 0)
             {
                 // Departments 1 to 20 are sent in order. Sending stops at the first return code
                 // other than 6, so later records are not sent.
@@ -383,7 +383,7 @@ namespace DigiTraffic
 
                     deptdata.RecordNo = i;
                     SetBytes(deptdata.Name, String.Format("部门{0}", i));
-                    int rslt = DllCall.SendDepartment(len, ref deptdata);
+                    int rslt = DllCall.SendDepartment(li_handle, ref deptdata);
                     if (rslt != 6)
                         break;
                     lbStatus.Text = string.Format("{0}", i);
@@ -392,7 +392,7 @@ namespace DigiTraffic
                 lbStatus.Text = "OK";
                 Application.DoEvents();
 
-                DllCall.Disconnect(len);
+                DllCall.Disconnect(li_handle);
             }
         }
 
@@ -400,8 +400,8 @@ namespace DigiTraffic
         {
             IPADDR = edt_ipaddr.Text;
             IPPORT = GetPortFromIP(IPADDR);
-            int len = DllCall.Connect(IPADDR, IPPORT);
-            if (len > 0)
+            int li_handle = DllCall.Connect(IPADDR, IPPORT);
+            if (li_handle > 0)
             {
                 for (int i = 1; i <= 20; i++)
                 {
@@ -412,7 +412,7 @@ namespace DigiTraffic
                     // Every main group is sent with department 5.
                     mgdata.LnDeptNo = 5;
                     SetBytes(mgdata.Name, String.Format("主组{0}", i));
-                    int rslt = DllCall.SendMainGroup(len, ref mgdata);
+                    int rslt = DllCall.SendMainGroup(li_handle, ref mgdata);
                     if (rslt != 6)
                         break;
                     lbStatus.Text = string.Format("{0}", i);
@@ -421,7 +421,7 @@ namespace DigiTraffic
                 lbStatus.Text = "OK";
                 Application.DoEvents();
 
-                DllCall.Disconnect(len);
+                DllCall.Disconnect(li_handle);
             }
         }
 
@@ -435,26 +435,26 @@ namespace DigiTraffic
         /// </summary>
         private void btn_receive_plutrans_Click(object sender, EventArgs e)
         {
-            int len;
+            int li_handle;
             int MrNo = 0;
             int li_retry = 0;
             bool bcontinue = true;
 
             IPADDR = edt_ipaddr.Text;
             IPPORT = GetPortFromIP(IPADDR);
-            len = DllCall.Connect(IPADDR, IPPORT);
-            if (len > 0)
+            li_handle = DllCall.Connect(IPADDR, IPPORT);
+            if (li_handle > 0)
             {
                 FuncDispPLUTransData_Init();
 
                 // The scale's date and time are synchronised before the records are read.
-                DllCall.SyncDateTime(len);
+                DllCall.SyncDateTime(li_handle);
 
                 while (bcontinue)
                 {
                     PLUTotalTranFile itemtran = new PLUTotalTranFile();
                     itemtran.Initialize();
-                    int rslt = DllCall.ReadPLUTTLTrans(len, MrNo, ref itemtran);
+                    int rslt = DllCall.ReadPLUTTLTrans(li_handle, MrNo, ref itemtran);
                     switch (rslt)
                     {
                         case 0:
@@ -491,7 +491,7 @@ namespace DigiTraffic
 
                 lbStatus.Text = "OK";
                 Application.DoEvents();
-                DllCall.Disconnect(len);
+                DllCall.Disconnect(li_handle);
             }
         }
 
@@ -500,8 +500,8 @@ namespace DigiTraffic
             if (is_records != "PLUTrans") return;
             IPADDR = edt_ipaddr.Text;
             IPPORT = GetPortFromIP(IPADDR);
-            int len = DllCall.Connect(IPADDR, IPPORT);
-            if (len > 0)
+            int li_handle = DllCall.Connect(IPADDR, IPPORT);
+            if (li_handle > 0)
             {
                 // Deletion uses the number in the first column of each row: the record number,
                 // since the list shows records of this kind (is_records).
@@ -512,13 +512,13 @@ namespace DigiTraffic
                     int temp;
                     if (int.TryParse(strTemp, out temp))
                     {
-                        DllCall.DelPLUTTLTrans(len, temp);
+                        DllCall.DelPLUTTLTrans(li_handle, temp);
                     }
                 }
                 listView1.Items.Clear();
                 lbStatus.Text = "OK";
                 Application.DoEvents();
-                DllCall.Disconnect(len);
+                DllCall.Disconnect(li_handle);
             }
         }
 
@@ -716,25 +716,25 @@ namespace DigiTraffic
 
         private void btn_receive_rpt_Click(object sender, EventArgs e)
         {
-            int len;
+            int li_handle;
             int MrNo = 0;
             int li_retry = 0;
             bool bcontinue = true;
 
             IPADDR = edt_ipaddr.Text;
             IPPORT = GetPortFromIP(IPADDR);
-            len = DllCall.Connect(IPADDR, IPPORT);
-            if (len > 0)
+            li_handle = DllCall.Connect(IPADDR, IPPORT);
+            if (li_handle > 0)
             {
                 FuncDispReceiptDetailData_Init();
 
-                DllCall.SyncDateTime(len);
+                DllCall.SyncDateTime(li_handle);
 
                 while (bcontinue)
                 {
                     ReceiptDetail itemrpt = new ReceiptDetail();
                     itemrpt.Initialize();
-                    int rslt = DllCall.ReadReceiptDetail(len, MrNo, ref itemrpt);
+                    int rslt = DllCall.ReadReceiptDetail(li_handle, MrNo, ref itemrpt);
                     switch (rslt)
                     {
                         case 0:
@@ -769,7 +769,7 @@ namespace DigiTraffic
 
                 lbStatus.Text = "OK";
                 Application.DoEvents();
-                DllCall.Disconnect(len);
+                DllCall.Disconnect(li_handle);
             }
         }
 
@@ -778,8 +778,8 @@ namespace DigiTraffic
             if (is_records != "ReceiptDetail") return;
             IPADDR = edt_ipaddr.Text;
             IPPORT = GetPortFromIP(IPADDR);
-            int len = DllCall.Connect(IPADDR, IPPORT);
-            if (len > 0)
+            int li_handle = DllCall.Connect(IPADDR, IPPORT);
+            if (li_handle > 0)
             {
                 for (int i = 0; i < listView1.Items.Count; i++)
                 {
@@ -787,37 +787,37 @@ namespace DigiTraffic
                     int temp;
                     if (int.TryParse(strTemp, out temp))
                     {
-                        DllCall.DelReceiptDetailRD(len, temp);
+                        DllCall.DelReceiptDetailRD(li_handle, temp);
                     }
                 }
                 listView1.Items.Clear();
                 lbStatus.Text = "OK";
                 Application.DoEvents();
-                DllCall.Disconnect(len);
+                DllCall.Disconnect(li_handle);
             }
         }
 
         private void btn_recieve_total_Click(object sender, EventArgs e)
         {
-            int len;
+            int li_handle;
             int MrNo = 0;
             int li_retry = 0;
             bool bcontinue = true;
 
             IPADDR = edt_ipaddr.Text;
             IPPORT = GetPortFromIP(IPADDR);
-            len = DllCall.Connect(IPADDR, IPPORT);
-            if (len > 0)
+            li_handle = DllCall.Connect(IPADDR, IPPORT);
+            if (li_handle > 0)
             {
                 FuncDispReceiptTotalData_Init();
 
-                DllCall.SyncDateTime(len);
+                DllCall.SyncDateTime(li_handle);
 
                 while (bcontinue)
                 {
                     ReceiptTotal itemrpt = new ReceiptTotal();
                     itemrpt.Initialize();
-                    int rslt = DllCall.ReadReceiptTotal(len, MrNo, ref itemrpt);
+                    int rslt = DllCall.ReadReceiptTotal(li_handle, MrNo, ref itemrpt);
                     switch (rslt)
                     {
                         case 0:
@@ -852,7 +852,7 @@ namespace DigiTraffic
 
                 lbStatus.Text = "OK";
                 Application.DoEvents();
-                DllCall.Disconnect(len);
+                DllCall.Disconnect(li_handle);
             }
         }
 
@@ -861,8 +861,8 @@ namespace DigiTraffic
             if (is_records != "ReceiptTotal") return;
             IPADDR = edt_ipaddr.Text;
             IPPORT = GetPortFromIP(IPADDR);
-            int len = DllCall.Connect(IPADDR, IPPORT);
-            if (len > 0)
+            int li_handle = DllCall.Connect(IPADDR, IPPORT);
+            if (li_handle > 0)
             {
                 for (int i = 0; i < listView1.Items.Count; i++)
                 {
@@ -870,13 +870,13 @@ namespace DigiTraffic
                     int temp;
                     if (int.TryParse(strTemp, out temp))
                     {
-                        DllCall.DelReceiptTotalRD(len, temp);
+                        DllCall.DelReceiptTotalRD(li_handle, temp);
                     }
                 }
                 listView1.Items.Clear();
                 lbStatus.Text = "OK";
                 Application.DoEvents();
-                DllCall.Disconnect(len);
+                DllCall.Disconnect(li_handle);
             }
         }
 
@@ -886,25 +886,25 @@ namespace DigiTraffic
         /// </summary>
         private void btn_receive_stock_Click(object sender, EventArgs e)
         {
-            int len;
+            int li_handle;
             int MrNo = 0;
             int li_retry = 0;
             bool bcontinue = true;
 
             IPADDR = edt_ipaddr.Text;
             IPPORT = GetPortFromIP(IPADDR);
-            len = DllCall.Connect(IPADDR, IPPORT);
-            if (len > 0)
+            li_handle = DllCall.Connect(IPADDR, IPPORT);
+            if (li_handle > 0)
             {
                 FuncDispStockData_Init();
 
-                DllCall.SyncDateTime(len);
+                DllCall.SyncDateTime(li_handle);
 
                 while (bcontinue)
                 {
                     StockOperation itemrpt = new StockOperation();
                     itemrpt.Initialize();
-                    int rslt = DllCall.ReadStock(len, MrNo, ref itemrpt);
+                    int rslt = DllCall.ReadStock(li_handle, MrNo, ref itemrpt);
                     switch (rslt)
                     {
                         case 0:
@@ -939,7 +939,7 @@ namespace DigiTraffic
 
                 lbStatus.Text = "OK";
                 Application.DoEvents();
-                DllCall.Disconnect(len);
+                DllCall.Disconnect(li_handle);
             }
         }
 
@@ -948,8 +948,8 @@ namespace DigiTraffic
             if (is_records != "Stock") return;
             IPADDR = edt_ipaddr.Text;
             IPPORT = GetPortFromIP(IPADDR);
-            int len = DllCall.Connect(IPADDR, IPPORT);
-            if (len > 0)
+            int li_handle = DllCall.Connect(IPADDR, IPPORT);
+            if (li_handle > 0)
             {
                 for (int i = 0; i < listView1.Items.Count; i++)
                 {
@@ -957,13 +957,13 @@ namespace DigiTraffic
                     int temp;
                     if (int.TryParse(strTemp, out temp))
                     {
-                        DllCall.DelStockRD(len, temp);
+                        DllCall.DelStockRD(li_handle, temp);
                     }
                 }
                 listView1.Items.Clear();
                 lbStatus.Text = "OK";
                 Application.DoEvents();
-                DllCall.Disconnect(len);
+                DllCall.Disconnect(li_handle);
             }
         }
 
@@ -971,30 +971,30 @@ namespace DigiTraffic
         {
             IPADDR = edt_ipaddr.Text;
             IPPORT = GetPortFromIP(IPADDR);
-            int len = DllCall.Connect(IPADDR, IPPORT);
-            if (len > 0)
+            int li_handle = DllCall.Connect(IPADDR, IPPORT);
+            if (li_handle > 0)
             {
-                DllCall.DelPSKFile(len);
-                DllCall.Disconnect(len);
+                DllCall.DelPSKFile(li_handle);
+                DllCall.Disconnect(li_handle);
             }
         }
 
         private void btn_scale_data_Click(object sender, EventArgs e)
         {
-            int len;
+            int li_handle;
             int MrNo = 0;
 
             IPADDR = edt_ipaddr.Text;
             IPPORT = GetPortFromIP(IPADDR);
 
-            len = DllCall.Connect(IPADDR, IPPORT);
-            if (len > 0)
+            li_handle = DllCall.Connect(IPADDR, IPPORT);
+            if (li_handle > 0)
             {
                 ScaleDataFile itemdata = new ScaleDataFile();
                 itemdata.Initialize();
                 // Only one record is read, starting from record 0. Return code 225 and codes not
                 // listed show no message.
-                int rslt = DllCall.ReadScaleData(len, MrNo, ref itemdata);
+                int rslt = DllCall.ReadScaleData(li_handle, MrNo, ref itemdata);
                 switch (rslt)
                 {
                     case 0:
@@ -1018,7 +1018,7 @@ namespace DigiTraffic
                         }
                 }
                 Application.DoEvents();
-                DllCall.Disconnect(len);
+                DllCall.Disconnect(li_handle);
             }
         }
 
