@@ -180,7 +180,6 @@ namespace DigiTraffic
             int rslt;
             PluFIle plustr;
             string tempCode;
-            string strEAN13;
 
             int IPPORT = GetPortFromIP(ls_ip);
 
@@ -247,7 +246,6 @@ namespace DigiTraffic
                             tempCode = tempCode + new string('0', 10 - tempCode.Length);  //后方加0        
                         }
                         SetBytes(plustr.EAN_Data.ItemCode, tempCode);
-                        strEAN13 = string.Format("{0:3}", 9);
 
                         plustr.EAN_Data.BarCodeType = 0;
                         plustr.EAN_Data.BarRightData = 1;
@@ -362,8 +360,8 @@ namespace DigiTraffic
             int li_handle = DllCall.Connect(IPADDR, IPPORT);
             if (li_handle > 0)
             {
-                int rslt = DllCall.DelAllPlus(li_handle);
-                rslt = DllCall.Disconnect(li_handle);
+                DllCall.DelAllPlus(li_handle);
+                DllCall.Disconnect(li_handle);
             }
         }
 
