@@ -7,7 +7,6 @@ using System.Data.Common;
 using System.Text;
 using System.Globalization;
 using Boxa.Data;
-using Boxa.Mass;
 using MySqlConnector;
 
 namespace Jalmevik.Forest

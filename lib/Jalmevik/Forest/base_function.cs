@@ -8,7 +8,6 @@ using System.IO;
 using System.Net;
 using System.Diagnostics;
 using System.Collections.Generic;
-using Boxa.BOXAI;
 
 namespace Jalmevik.Forest
 {
