@@ -516,15 +516,15 @@ namespace Jalmevik.Forest
 			while(dr.Read())
 			{
 				sql.Length = 0;
-				string ls_1="";
-				string ls1="";
+				string ls_columns="";
+				string ls_values="";
 				string ls_col="";
 				strt = "";
 				i=0;
 				
 				while (i < dr.FieldCount)
 				{
-					ls_1 +=dr.GetName(i).ToLower();
+					ls_columns +=dr.GetName(i).ToLower();
 					string values = "";
 					ls_col = dr.GetFieldType(i).ToString().ToLower();
 					switch (ls_col)
@@ -549,8 +549,8 @@ namespace Jalmevik.Forest
 					if (values == "False") values= "0";
 					values = values.Replace("\ue813","");
 					if (values != "null") values = DataGenerateSQL(values, ls_col);
-					ls_1 += (i==dr.FieldCount-1?"":",");
-					ls1 +=  values + (i==dr.FieldCount-1?"":",");
+					ls_columns += (i==dr.FieldCount-1?"":",");
+					ls_values +=  values + (i==dr.FieldCount-1?"":",");
 					if (keycolumn.ToLower().IndexOf("," + dr.GetName(i).ToLower().Trim()+",") >= 0)
 					{
 						strt += " and " + dr.GetName(i)+ (dr.IsDBNull(i) ? " is " : " = ")+ (dr.IsDBNull(i) ? "null" : values);
@@ -559,7 +559,7 @@ namespace Jalmevik.Forest
 				}
 				if (strt != "" && as_option.ToUpper() == "UPDATE")
 					sql.Append("delete from ").Append(tbname).Append(" where 1=1 ").Append(strt).Append(";\n");
-                sql.Append("insert").Append(ls_prepsql).Append(" into ").Append(tbname).Append('(').Append(ls_1).Append(") ").Append(" values(").Append(ls1).Append(");\n");
+                sql.Append("insert").Append(ls_prepsql).Append(" into ").Append(tbname).Append('(').Append(ls_columns).Append(") ").Append(" values(").Append(ls_values).Append(");\n");
                 command.CommandText = sql.ToString();
 				try
 				{
@@ -1204,7 +1204,7 @@ namespace Jalmevik.Forest
 			string ls_sql = "";
 			IDataReader dr =null;
 			
-			bool ls_result = false;
+			bool lb_result = false;
 			string ls_qs = "";
 			if (as_data == "")
 				return ls_qs;
@@ -1226,17 +1226,17 @@ namespace Jalmevik.Forest
 					ls_sql = string.Format("select code from commodity where code='{0}' {1}",
 					                       as_data,ls_corpid);
 					dr = GetReader(ls_sql);
-					ls_result = dr.Read();
+					lb_result = dr.Read();
 					dr.Close();
-					if (ls_result)
+					if (lb_result)
 						return string.Format(" and commodity.code='{0}' {1} ", as_data,ls_corpid);
 
 					//查找条码
 					ls_sql = string.Format("select code from comm_barcode where barcode='{0}' {1}", as_data,ls_corpid);
 					dr = GetReader(ls_sql);
-					ls_result = dr.Read();
+					lb_result = dr.Read();
 					dr.Close();
-					if (ls_result)
+					if (lb_result)
 						return string.Format(" and exists(select 1 from comm_barcode \r\n                    where comm_barcode.barcode='{0}' {1} and comm_barcode.code=commodity.code) ", as_data,ls_corpid);
 					
 					//查找厂商货号
@@ -1244,9 +1244,9 @@ namespace Jalmevik.Forest
 					if (ExistsTable("comm_uncode"))
 					{
 						dr = GetReader(ls_sql);
-						ls_result = dr.Read();
+						lb_result = dr.Read();
 						dr.Close();
-						if (ls_result)
+						if (lb_result)
 							return string.Format(" and exists(select 1 from comm_uncode \r\n                    where comm_uncode.uncode='{0}' {1} and comm_uncode.code=commodity.code) ", as_data,ls_corpid);
 					}
 					//查找供应商
@@ -1254,45 +1254,45 @@ namespace Jalmevik.Forest
 					if (ExistsTable("provider"))
 					{
 						dr = GetReader(ls_sql);
-						ls_result = dr.Read();
+						lb_result = dr.Read();
 						dr.Close();
-						if (ls_result)
+						if (lb_result)
 							return string.Format(" and exists(select 1 from provider_price \r\n						where provider_price.provider='{0}' {1} and provider_price.code=commodity.code) ", as_data,ls_corpid);
 					}
 					//模糊查找条码
 					ls_sql = string.Format("select code from comm_barcode where barcode like '{0}%' {1}", as_data,ls_corpid);
 					dr = GetReader(ls_sql);
-					ls_result = dr.Read();
+					lb_result = dr.Read();
 					dr.Close();
-					if (ls_result)
+					if (lb_result)
 						return string.Format(" and exists(select 1 from comm_barcode \r\n                    where comm_barcode.barcode like '{0}%' {1} and comm_barcode.code=commodity.code) ", as_data,ls_corpid);
 					//模糊查找代码
 					ls_sql = string.Format("select code from commodity where code like '{0}%' {1}", as_data,ls_corpid);
 					dr = GetReader(ls_sql);
-					ls_result = dr.Read();
+					lb_result = dr.Read();
 					dr.Close();
-					if (ls_result)
+					if (lb_result)
 						return string.Format(" and commodity.code like'{0}%' {1}", as_data,ls_corpid);
 					//任意条码
 					ls_sql = string.Format("select code from comm_barcode where barcode like '%{0}%' {1}", as_data,ls_corpid);
 					dr = GetReader(ls_sql);
-					ls_result = dr.Read();
+					lb_result = dr.Read();
 					dr.Close();
-					if (ls_result)
+					if (lb_result)
 						return string.Format(" and exists(select 1 from comm_barcode \r\n                    where comm_barcode.barcode like '%{0}%' {1} and comm_barcode.code=commodity.code) ", as_data,ls_corpid);
 					//任意拼音
 					ls_sql = string.Format("select code from commodity where spell like '%{0}%' {1}", as_data,ls_corpid);
 					dr = GetReader(ls_sql);
-					ls_result = dr.Read();
+					lb_result = dr.Read();
 					dr.Close();
-					if (ls_result)
+					if (lb_result)
 						return string.Format(" and commodity.spell like '%{0}%' {1} ", as_data,ls_corpid);
 					//任意名称
 					ls_sql = string.Format("select code from commodity where name like '%{0}%' {1}", as_data,ls_corpid);
 					dr = GetReader(ls_sql);
-					ls_result = dr.Read();
+					lb_result = dr.Read();
 					dr.Close();
-					if (ls_result)
+					if (lb_result)
 						return string.Format(" and commodity.name like '%{0}%' {1} ", as_data,ls_corpid);					
 					break;
 				case("batch_client"):
@@ -1352,12 +1352,12 @@ namespace Jalmevik.Forest
 				Errmsg = "存储过程参数错误！";
 				return -1;
 			}
-			string[] test = null;
+			string[] args = null;
 			if (res.Length==3)
 			{
-				test = res[2].Replace("'","").Split(",".ToCharArray());		
+				args = res[2].Replace("'","").Split(",".ToCharArray());		
 			}
-			return ExecuteProcedure(res[1],test);
+			return ExecuteProcedure(res[1],args);
 		}
 
 		public override int ExecuteProcedure(string procname, params object[] args)
@@ -1435,22 +1435,22 @@ namespace Jalmevik.Forest
 				Errmsg = "存储过程参数错误！";
 				return res;
 			}
-			string ls_0="";
+			string ls_procname="";
 			ls_sql = ls_sql.Substring((index + 8)).Trim();
 		    index = ls_sql.IndexOf(" ");	
-			string[] test =null;
+			string[] args =null;
 			if (index >=0)
 			{
-				ls_0 = ls_sql.Substring(0,index);
+				ls_procname = ls_sql.Substring(0,index);
 				ls_sql = ls_sql.Substring(index);
-				test = ls_sql.Trim().Replace("'","").Replace("space"," ").Split(",".ToCharArray());				
+				args = ls_sql.Trim().Replace("'","").Replace("space"," ").Split(",".ToCharArray());				
 			}
 			else
 			{
-				ls_0 = ls_sql;
+				ls_procname = ls_sql;
 			}
 
-			return GetProcReader(ls_0,test);
+			return GetProcReader(ls_procname,args);
 		}
 		
 		public virtual IDataReader GetProcReader(string procname, params object[] args)
@@ -1490,9 +1490,9 @@ namespace Jalmevik.Forest
 		{
 			int ln_len = 6;
 			string ls_head="";
-			string code="";
+			string ls_sql="";
 			IDataReader dr = null;
-			string as_reault="";
+			string ls_result="";
 			switch(as_tbname.ToLower())
 			{
 				case("company"):
@@ -1504,29 +1504,29 @@ namespace Jalmevik.Forest
 			}
 			if (ls_head != "")
 			{
-				code = string.Format("select max(code) from {0} where code like '{1}%' and code not like '%[^0-9]%'", 
+				ls_sql = string.Format("select max(code) from {0} where code like '{1}%' and code not like '%[^0-9]%'", 
 				             as_tbname,ls_head);
-				dr = GetReader(code);
+				dr = GetReader(ls_sql);
 				if (dr.Read())
 				{
-					as_reault = dr.IsDBNull(0)?string.Empty:dr.GetString(0);	
+					ls_result = dr.IsDBNull(0)?string.Empty:dr.GetString(0);	
 				}
 				dr.Close();
-				if (as_reault == string.Empty)
-					as_reault = (ls_head+"00000000").Substring(0,ln_len);
+				if (ls_result == string.Empty)
+					ls_result = (ls_head+"00000000").Substring(0,ln_len);
 				try
 				{
-					as_reault = (int.Parse(as_reault)+1).ToString();
-					as_reault = ("00000000"+as_reault).Substring(8+as_reault.Length-ln_len,ln_len);
+					ls_result = (int.Parse(ls_result)+1).ToString();
+					ls_result = ("00000000"+ls_result).Substring(8+ls_result.Length-ln_len,ln_len);
 				}
 				catch (Exception e)
 				{
 					Errmsg = e.Message;
-					as_reault = "";
+					ls_result = "";
 				}
 			}
 
-			return as_reault;
+			return ls_result;
 		}
 		
 		public string ConvertToText(IDataReader dr)
