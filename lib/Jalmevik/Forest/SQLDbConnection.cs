@@ -300,7 +300,7 @@ namespace Jalmevik.Forest
 			bool flag = false;
 			if (reader.Read())
 			{
-				flag =reader.IsDBNull(0)? false:true;	  
+				flag =!reader.IsDBNull(0);	  
 			}
 			try
 			{
@@ -392,7 +392,6 @@ namespace Jalmevik.Forest
 		public string DataReaderToInsertSQL(IDataReader dr, string tbname, string as_option, string keycolumn,string as_sqlite)
 		{  
 			string strb="";
-			string strc="";
 			string strv="";
 			string strt="";
 			string values="";
@@ -409,7 +408,6 @@ namespace Jalmevik.Forest
 			while(dr.Read())
 			{
 				strb = "";
-				strc = "";
 				strt = "";
 				values ="";
 
@@ -459,7 +457,7 @@ namespace Jalmevik.Forest
 		
 		public string DataReaderToDeleteAndInsertSQL(IDataReader dr, string tbname, string keycolumn,string as_sqlite)
 		{
-			return DataReaderToInsertSQL(dr,tbname,"UPDATE",keycolumn,as_sqlite).ToString();
+			return DataReaderToInsertSQL(dr,tbname,"UPDATE",keycolumn,as_sqlite);
 		}
 		
 		public string DataReaderToDeleteAndInsertSQLiteSQL(IDataReader dr, string tbname)
