@@ -327,30 +327,30 @@ namespace Jalmevik.Forest
         /// <returns></returns>
         public static string GetNextBillid(string billid)
         {
-            int as_pos = 0;  //标识P位置
-            int ai_newid = 0;  //新
-            string as_idx = string.Empty;
+            int li_pos = 0;  //标识P位置
+            int li_newid = 0;  //新
+            string ls_idx = string.Empty;
             //1.找回P字符
             for (int i = 0; i < billid.Length; i++)
             {
                 if (!base_function.IsNumber(billid.Substring(i, 1)))
                 {
-                    as_pos = i + 1;
+                    li_pos = i + 1;
                 }
             }
 
             //2.截断整数部分+1
-            ai_newid = int.Parse(billid.Substring(as_pos)) + 1;
+            li_newid = int.Parse(billid.Substring(li_pos)) + 1;
             //3.截断长度
-            as_idx = "0000000000" + ai_newid.ToString();
-            as_idx = as_idx.Substring(as_idx.Length - (billid.Length - as_pos));
-            if (as_pos > 0)
+            ls_idx = "0000000000" + li_newid.ToString();
+            ls_idx = ls_idx.Substring(ls_idx.Length - (billid.Length - li_pos));
+            if (li_pos > 0)
             {
-                billid = billid.Substring(0, as_pos) + as_idx; //带P则采用前部加数字
+                billid = billid.Substring(0, li_pos) + ls_idx; //带P则采用前部加数字
             }
             else
             {
-                billid = as_idx;
+                billid = ls_idx;
             }
             return billid;
         }
@@ -581,11 +581,11 @@ namespace Jalmevik.Forest
         /// <param name="ls_path">路径</param>
         public static bool DeleteDirectory(string ls_path)
         {
-            String[] filenames = Directory.GetDirectories(ls_path);//获取当前目录中的子目录
+            String[] directories = Directory.GetDirectories(ls_path);//获取当前目录中的子目录
             String[] files;
-            foreach (String filename in filenames)//递归删除子文件和文件夹
+            foreach (String directory in directories)//递归删除子文件和文件夹
             {
-                DeleteDirectory(filename);
+                DeleteDirectory(directory);
             }
             files = Directory.GetFiles(ls_path);//获取目录中的文件
             foreach (String file in files)//逐个删除文件
