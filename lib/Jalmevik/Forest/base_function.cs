@@ -139,8 +139,7 @@ namespace Jalmevik.Forest
             WSource.Append(as_source);
             StringBuilder Woutput = new StringBuilder(33);
             md5(WSource, Woutput);
-            string as_md5 = Woutput.ToString().Substring(0, 32);
-            return as_md5;
+            return Woutput.ToString().Substring(0, 32);
         }
 
         #region 设置系统日期时间
@@ -651,8 +650,7 @@ namespace Jalmevik.Forest
             {
                 return 0;
             }
-            zgFile o = new zgFile();
-            o = GetFileInfo(ExeFile);
+            zgFile o = GetFileInfo(ExeFile);
             string LocalVersion = o.Version;
             string RemoteVersion = GetRemoteVersion(UpgradeServer, ServerPort, o.Name);
 
@@ -678,8 +676,7 @@ namespace Jalmevik.Forest
         /// <returns></returns>
         public static int GetUpdatePack(string UpgradeServer, int ServerPort, string ProgramName, string LocalVersion, string SaveFile)
         {
-            zgFile o = new zgFile();
-            o = GetFileInfo(ProgramName);
+            zgFile o = GetFileInfo(ProgramName);
 
             return 1;
 
@@ -895,7 +892,7 @@ namespace Jalmevik.Forest
         public static string gf_add_where_union(string as_sql, string as_where, int ai_part)
         {
             string ls_tmp = string.Empty;
-            string[] as_arr, as_sql_arr;
+            string[] as_arr;
             string ls_union = "union all";
             int i;
             as_arr = as_sql.Split(new string[] { "union all" }, StringSplitOptions.None);
@@ -1407,7 +1404,7 @@ namespace Jalmevik.Forest
 
                 long totalDownloadedByte = 0;
                 byte[] by = new byte[1024];
-                int osize = netStream.Read(by, 0, (int)by.Length);
+                int osize = netStream.Read(by, 0, by.Length);
                 while (osize > 0)
                 {
                     totalDownloadedByte = osize + totalDownloadedByte;
@@ -1418,7 +1415,7 @@ namespace Jalmevik.Forest
                     {
                         prog.Value = (int)totalDownloadedByte;
                     }
-                    osize = netStream.Read(by, 0, (int)by.Length);
+                    osize = netStream.Read(by, 0, by.Length);
                 }
                 fileStream.Close();
                 netStream.Close();
@@ -1506,7 +1503,7 @@ namespace Jalmevik.Forest
                         {
                             case "visible":
                                 {
-                                    toolBar1.Items[i].Visible = as_value.ToLower() == "true" ? true : false;
+                                    toolBar1.Items[i].Visible = as_value.ToLower() == "true";
                                     break;
                                 }
                             case "enabled":
@@ -1514,7 +1511,7 @@ namespace Jalmevik.Forest
                                 {
                                     if (toolBar1.Items[i].Visible)
                                     {
-                                        toolBar1.Items[i].Enabled = as_value.ToLower() == "true" ? true : false;
+                                        toolBar1.Items[i].Enabled = as_value.ToLower() == "true";
                                     }
                                 }
                                 break;
