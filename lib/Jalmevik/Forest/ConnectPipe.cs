@@ -548,8 +548,8 @@ namespace Jalmevik.Forest {
                 status=-1;
                 return string.Empty;
             }
-            string ls_CorpID=Reader.ReadString();
-            return ls_CorpID;
+            string ls_billid=Reader.ReadString();
+            return ls_billid;
         }
         #endregion
 

@@ -1075,31 +1075,31 @@ namespace Jalmevik.Forest
 		{
 			string ls_sql = "";
 			
-			string[] formatter = atext.Split('\n');
+			string[] lines = atext.Split('\n');
 			IDataReader dr = null;
 			StringBuilder sb = new StringBuilder();
 			as_type = as_type.ToLower();
 			as_key = "," + as_key.ToLower() + ",";
 			if (tbname.ToLower() == "provider")
 				tbname = "shop_provider";
-			if (formatter.Length > 0)
+			if (lines.Length > 0)
 			{
-				ls_sql = formatter[0];
-				ls_sql = formatter[0].Replace("\t",",");
+				ls_sql = lines[0];
+				ls_sql = lines[0].Replace("\t",",");
 				ls_sql = "select "+ ls_sql  + " from "+ tbname + " where 1<>1";
 				dr = GetReader(ls_sql);
 				string ls_update = "";
-				for (int i=1;i<formatter.Length;i++)
+				for (int i=1;i<lines.Length;i++)
 				{
 					if (as_type.ToLower() == "update")
 					{
 						ls_update = "";
 					}
-					if (formatter[i]==string.Empty)
+					if (lines[i]==string.Empty)
 					{
 						continue;						
 					}
-				    string[] values = formatter[i].Split('\t');					
+				    string[] values = lines[i].Split('\t');					
 				    ls_sql = "values(";  
 					for (int j=0;j<values.Length;j++)
 				    {					    
@@ -1162,7 +1162,7 @@ namespace Jalmevik.Forest
 				    }
 				    
 				    ls_sql = ls_sql+")\r\n";
-				    ls_sql = "insert into "+tbname+"("+formatter[0].Replace("\t",",")+") "+ls_sql+"\r\n";
+				    ls_sql = "insert into "+tbname+"("+lines[0].Replace("\t",",")+") "+ls_sql+"\r\n";
 					//没有主键条件时不删除, 以免清空整个表
 					if (as_type == "update" && ls_update != "")
 					{

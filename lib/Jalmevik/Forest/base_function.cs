@@ -485,27 +485,27 @@ namespace Jalmevik.Forest
         public static string GenarateConnectionString(string DBMS, string ServerName, string Database, string Logid, string LogPass, string DBParm, string ServerIP, string ServerPort)
         {
             if (DBMS == string.Empty) return string.Empty;
-            string li_SetConnect = string.Empty;
+            string ls_connect = string.Empty;
             string ls_odbc = DBMS.Substring(0, 3).ToUpper();
             switch (ls_odbc)
             {
                 case "SYC":
-                    li_SetConnect = "Driver={Sybase System 11};"
+                    ls_connect = "Driver={Sybase System 11};"
                     + "Srvr=" + ServerName + ";"
                     + "database=" + Database + ";"
                     + "uid=" + Logid + ";"
                     + "pwd=" + LogPass;
                     break;
                 case "MSS":
-                    li_SetConnect = "Driver={SQL Server};"
+                    ls_connect = "Driver={SQL Server};"
                     + "Server=" + ServerName + ";Database=" + Database + ";Uid=" + Logid + ";Pwd=" + LogPass;
                     break;
                 case "ASE":
-                    li_SetConnect = "Driver={SYBASE ASE ODBC Driver};"
+                    ls_connect = "Driver={SYBASE ASE ODBC Driver};"
                     + "NA=" + ServerName + ";Db=" + Database + ";Uid=" + Logid + ";Pwd=" + LogPass;
                     break;
                 case "ASA":
-                    li_SetConnect = "Driver={SQL Anywhere 11};"
+                    ls_connect = "Driver={SQL Anywhere 11};"
                     + "ENG=" + ServerName + ";"
                     + "DBN=" + Database + ";"
                     + "LINKS=tcpip(host=" + ServerIP + ";port=" + ServerPort + ");"
@@ -513,11 +513,11 @@ namespace Jalmevik.Forest
                     + "Pwd=" + LogPass + ";log=";
                     break;
                 case "ODB":
-                    li_SetConnect = "DSN=" + ServerName + ";Uid=" + Logid + ";Pwd=" + LogPass
+                    ls_connect = "DSN=" + ServerName + ";Uid=" + Logid + ";Pwd=" + LogPass
                        ;
                     break;
             }
-            return li_SetConnect;
+            return ls_connect;
         }
         /// <summary>
         /// 拼装基础OLEDB格式连接字符串
@@ -535,13 +535,13 @@ namespace Jalmevik.Forest
         public static string GenarateOleDbConnectionString(string DBMS, string ServerName, string Database, string Logid, string LogPass, string DBParm, string ServerIP, string ServerPort)
         {
             if (DBMS == string.Empty) return string.Empty;
-            string li_SetConnect = string.Empty;
+            string ls_connect = string.Empty;
             switch (DBMS.ToUpper())
             {
                 case "MYSQL":
                 case "MARIADB":
                 case "MariaDB":
-                    li_SetConnect =
+                    ls_connect =
                         "Data Source=" + ServerName + ";"
                         + "Port=" + ServerPort + ";"
                         + "User ID=" + Logid + ";"
@@ -551,24 +551,24 @@ namespace Jalmevik.Forest
                 case "MSSQL":
                 case "SQLSERVER":
                 case "MSS":
-                    li_SetConnect = "Provider=SQLOLEDB;Server=" + ServerName + ";uid=" + Logid + ";pwd=" + LogPass + ";database=" + Database;
+                    ls_connect = "Provider=SQLOLEDB;Server=" + ServerName + ";uid=" + Logid + ";pwd=" + LogPass + ";database=" + Database;
                     break;
                 case "SYBASE":
                 case "ASE":
                 case "SYC":
-                    li_SetConnect = "Provider=Sybase.ASEOLEDBProvider;"
+                    ls_connect = "Provider=Sybase.ASEOLEDBProvider;"
                     + "Data Source=" + ServerName + ";" + "Initial Catalog=" + Database + ";"
                     + "User ID=" + Logid + ";" + "Password=" + LogPass;
                     break;
                 case "ASE1":
                 case "SYBASE1":
                 case "SYC1":
-                    li_SetConnect = "Provider=Sybase ASE OLE DB Provider;"
+                    ls_connect = "Provider=Sybase ASE OLE DB Provider;"
                     + "DataSource=" + ServerName + ";" + "User ID=" + Logid + ";"
                     + "Password=" + LogPass + ";" + "database=" + Database;
                     break;
             }
-            return li_SetConnect;
+            return ls_connect;
         }
 
 
