@@ -677,8 +677,6 @@ namespace Jalmevik.Forest {
 
         public bool PrintBill(string ls_window_name,string ls_tbname,string ls_dataobjects,string ls_corpid,string ls_billid,string as_database)
         {
-            string ls_parameter=string.Empty;
-            ls_parameter=ls_window_name+";"+ls_tbname+";"+ls_dataobjects+";"+ls_corpid+";"+ls_billid;
             // The bill id becomes the local file name. An id such as ..\x would resolve outside
             // RepoPrint and is rejected before anything is sent.
             string targetfile="RepoPrint\\"+ls_billid+".psr";
@@ -735,7 +733,6 @@ namespace Jalmevik.Forest {
 
         public string CheckLogin(string ls_corpid,string as_organ,string as_code,string as_password)
          {
-            string ls_parameter=ls_corpid+(ls_corpid==string.Empty?"":";")+as_organ+";"+as_code+";"+as_password;
             string ls_result=string.Empty;
             WriteMethod("CheckLogin");
             Writer.Write(this.Corpid);

@@ -1084,7 +1084,6 @@ namespace Jalmevik.Forest
 				tbname = "shop_provider";
 			if (lines.Length > 0)
 			{
-				ls_sql = lines[0];
 				ls_sql = lines[0].Replace("\t",",");
 				ls_sql = "select "+ ls_sql  + " from "+ tbname + " where 1<>1";
 				dr = GetReader(ls_sql);
