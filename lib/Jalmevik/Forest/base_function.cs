@@ -8,7 +8,6 @@ using System.IO;
 using System.Net;
 using System.Diagnostics;
 using System.Collections.Generic;
-using Boxa.BOXAI;
 
 namespace Jalmevik.Forest
 {
@@ -140,8 +139,7 @@ namespace Jalmevik.Forest
             WSource.Append(as_source);
             StringBuilder Woutput = new StringBuilder(33);
             md5(WSource, Woutput);
-            string as_md5 = Woutput.ToString().Substring(0, 32);
-            return as_md5;
+            return Woutput.ToString().Substring(0, 32);
         }
 
         #region 设置系统日期时间
@@ -328,30 +326,30 @@ namespace Jalmevik.Forest
         /// <returns></returns>
         public static string GetNextBillid(string billid)
         {
-            int as_pos = 0;  //标识P位置
-            int ai_newid = 0;  //新
-            string as_idx = string.Empty;
+            int li_pos = 0;  //标识P位置
+            int li_newid = 0;  //新
+            string ls_idx = string.Empty;
             //1.找回P字符
             for (int i = 0; i < billid.Length; i++)
             {
                 if (!base_function.IsNumber(billid.Substring(i, 1)))
                 {
-                    as_pos = i + 1;
+                    li_pos = i + 1;
                 }
             }
 
             //2.截断整数部分+1
-            ai_newid = int.Parse(billid.Substring(as_pos)) + 1;
+            li_newid = int.Parse(billid.Substring(li_pos)) + 1;
             //3.截断长度
-            as_idx = "0000000000" + ai_newid.ToString();
-            as_idx = as_idx.Substring(as_idx.Length - (billid.Length - as_pos));
-            if (as_pos > 0)
+            ls_idx = "0000000000" + li_newid.ToString();
+            ls_idx = ls_idx.Substring(ls_idx.Length - (billid.Length - li_pos));
+            if (li_pos > 0)
             {
-                billid = billid.Substring(0, as_pos) + as_idx; //带P则采用前部加数字
+                billid = billid.Substring(0, li_pos) + ls_idx; //带P则采用前部加数字
             }
             else
             {
-                billid = as_idx;
+                billid = ls_idx;
             }
             return billid;
         }
@@ -487,27 +485,27 @@ namespace Jalmevik.Forest
         public static string GenarateConnectionString(string DBMS, string ServerName, string Database, string Logid, string LogPass, string DBParm, string ServerIP, string ServerPort)
         {
             if (DBMS == string.Empty) return string.Empty;
-            string li_SetConnect = string.Empty;
+            string ls_connect = string.Empty;
             string ls_odbc = DBMS.Substring(0, 3).ToUpper();
             switch (ls_odbc)
             {
                 case "SYC":
-                    li_SetConnect = "Driver={Sybase System 11};"
+                    ls_connect = "Driver={Sybase System 11};"
                     + "Srvr=" + ServerName + ";"
                     + "database=" + Database + ";"
                     + "uid=" + Logid + ";"
                     + "pwd=" + LogPass;
                     break;
                 case "MSS":
-                    li_SetConnect = "Driver={SQL Server};"
+                    ls_connect = "Driver={SQL Server};"
                     + "Server=" + ServerName + ";Database=" + Database + ";Uid=" + Logid + ";Pwd=" + LogPass;
                     break;
                 case "ASE":
-                    li_SetConnect = "Driver={SYBASE ASE ODBC Driver};"
+                    ls_connect = "Driver={SYBASE ASE ODBC Driver};"
                     + "NA=" + ServerName + ";Db=" + Database + ";Uid=" + Logid + ";Pwd=" + LogPass;
                     break;
                 case "ASA":
-                    li_SetConnect = "Driver={SQL Anywhere 11};"
+                    ls_connect = "Driver={SQL Anywhere 11};"
                     + "ENG=" + ServerName + ";"
                     + "DBN=" + Database + ";"
                     + "LINKS=tcpip(host=" + ServerIP + ";port=" + ServerPort + ");"
@@ -515,11 +513,11 @@ namespace Jalmevik.Forest
                     + "Pwd=" + LogPass + ";log=";
                     break;
                 case "ODB":
-                    li_SetConnect = "DSN=" + ServerName + ";Uid=" + Logid + ";Pwd=" + LogPass
+                    ls_connect = "DSN=" + ServerName + ";Uid=" + Logid + ";Pwd=" + LogPass
                        ;
                     break;
             }
-            return li_SetConnect;
+            return ls_connect;
         }
         /// <summary>
         /// 拼装基础OLEDB格式连接字符串
@@ -537,13 +535,13 @@ namespace Jalmevik.Forest
         public static string GenarateOleDbConnectionString(string DBMS, string ServerName, string Database, string Logid, string LogPass, string DBParm, string ServerIP, string ServerPort)
         {
             if (DBMS == string.Empty) return string.Empty;
-            string li_SetConnect = string.Empty;
+            string ls_connect = string.Empty;
             switch (DBMS.ToUpper())
             {
                 case "MYSQL":
                 case "MARIADB":
                 case "MariaDB":
-                    li_SetConnect =
+                    ls_connect =
                         "Data Source=" + ServerName + ";"
                         + "Port=" + ServerPort + ";"
                         + "User ID=" + Logid + ";"
@@ -553,24 +551,24 @@ namespace Jalmevik.Forest
                 case "MSSQL":
                 case "SQLSERVER":
                 case "MSS":
-                    li_SetConnect = "Provider=SQLOLEDB;Server=" + ServerName + ";uid=" + Logid + ";pwd=" + LogPass + ";database=" + Database;
+                    ls_connect = "Provider=SQLOLEDB;Server=" + ServerName + ";uid=" + Logid + ";pwd=" + LogPass + ";database=" + Database;
                     break;
                 case "SYBASE":
                 case "ASE":
                 case "SYC":
-                    li_SetConnect = "Provider=Sybase.ASEOLEDBProvider;"
+                    ls_connect = "Provider=Sybase.ASEOLEDBProvider;"
                     + "Data Source=" + ServerName + ";" + "Initial Catalog=" + Database + ";"
                     + "User ID=" + Logid + ";" + "Password=" + LogPass;
                     break;
                 case "ASE1":
                 case "SYBASE1":
                 case "SYC1":
-                    li_SetConnect = "Provider=Sybase ASE OLE DB Provider;"
+                    ls_connect = "Provider=Sybase ASE OLE DB Provider;"
                     + "DataSource=" + ServerName + ";" + "User ID=" + Logid + ";"
                     + "Password=" + LogPass + ";" + "database=" + Database;
                     break;
             }
-            return li_SetConnect;
+            return ls_connect;
         }
 
 
@@ -582,11 +580,11 @@ namespace Jalmevik.Forest
         /// <param name="ls_path">路径</param>
         public static bool DeleteDirectory(string ls_path)
         {
-            String[] filenames = Directory.GetDirectories(ls_path);//获取当前目录中的子目录
+            String[] directories = Directory.GetDirectories(ls_path);//获取当前目录中的子目录
             String[] files;
-            foreach (String filename in filenames)//递归删除子文件和文件夹
+            foreach (String directory in directories)//递归删除子文件和文件夹
             {
-                DeleteDirectory(filename);
+                DeleteDirectory(directory);
             }
             files = Directory.GetFiles(ls_path);//获取目录中的文件
             foreach (String file in files)//逐个删除文件
@@ -652,8 +650,7 @@ namespace Jalmevik.Forest
             {
                 return 0;
             }
-            zgFile o = new zgFile();
-            o = GetFileInfo(ExeFile);
+            zgFile o = GetFileInfo(ExeFile);
             string LocalVersion = o.Version;
             string RemoteVersion = GetRemoteVersion(UpgradeServer, ServerPort, o.Name);
 
@@ -679,8 +676,7 @@ namespace Jalmevik.Forest
         /// <returns></returns>
         public static int GetUpdatePack(string UpgradeServer, int ServerPort, string ProgramName, string LocalVersion, string SaveFile)
         {
-            zgFile o = new zgFile();
-            o = GetFileInfo(ProgramName);
+            zgFile o = GetFileInfo(ProgramName);
 
             return 1;
 
@@ -896,7 +892,7 @@ namespace Jalmevik.Forest
         public static string gf_add_where_union(string as_sql, string as_where, int ai_part)
         {
             string ls_tmp = string.Empty;
-            string[] as_arr, as_sql_arr;
+            string[] as_arr;
             string ls_union = "union all";
             int i;
             as_arr = as_sql.Split(new string[] { "union all" }, StringSplitOptions.None);
@@ -1408,7 +1404,7 @@ namespace Jalmevik.Forest
 
                 long totalDownloadedByte = 0;
                 byte[] by = new byte[1024];
-                int osize = netStream.Read(by, 0, (int)by.Length);
+                int osize = netStream.Read(by, 0, by.Length);
                 while (osize > 0)
                 {
                     totalDownloadedByte = osize + totalDownloadedByte;
@@ -1419,7 +1415,7 @@ namespace Jalmevik.Forest
                     {
                         prog.Value = (int)totalDownloadedByte;
                     }
-                    osize = netStream.Read(by, 0, (int)by.Length);
+                    osize = netStream.Read(by, 0, by.Length);
                 }
                 fileStream.Close();
                 netStream.Close();
@@ -1507,7 +1503,7 @@ namespace Jalmevik.Forest
                         {
                             case "visible":
                                 {
-                                    toolBar1.Items[i].Visible = as_value.ToLower() == "true" ? true : false;
+                                    toolBar1.Items[i].Visible = as_value.ToLower() == "true";
                                     break;
                                 }
                             case "enabled":
@@ -1515,7 +1511,7 @@ namespace Jalmevik.Forest
                                 {
                                     if (toolBar1.Items[i].Visible)
                                     {
-                                        toolBar1.Items[i].Enabled = as_value.ToLower() == "true" ? true : false;
+                                        toolBar1.Items[i].Enabled = as_value.ToLower() == "true";
                                     }
                                 }
                                 break;
