@@ -209,7 +209,7 @@ namespace Jalmevik.Forest.solriVia
             // This fills the trailing {5} select item. The default empty literal keeps the select
             // list valid when no member-price mode is configured.
             string ls_plu_pricecolumn = "''";
-            Jalmevik.Data.JsenTable tabSource = null;
+            Jalmevik.Data.JsonTable tabSource = null;
             List<g.xdic> ltabTable = null, ltabwb = null;
             Int32 li_pos = 0;
             String ls_sql_where = string.Empty;

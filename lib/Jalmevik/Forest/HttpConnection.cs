@@ -230,18 +230,18 @@ namespace Jalmevik.Forest
             return GetSQLString(sql);
         }
         /// <summary>
-        /// 返回 JsenTable; 失败时为 null
+        /// 返回 JsonTable; 失败时为 null
         /// </summary>
-        public JsenTable GetSQLTable(string ls_sql)
+        public JsonTable GetSQLTable(string ls_sql)
         {
             object[] columns;
             object[] rows = Query(ls_sql, out columns);
             if (rows == null) return null;
-            return new JsenTable(Array.ConvertAll(columns, column => column.ToString()), Array.ConvertAll(rows, row => row as object[]));
+            return new JsonTable(Array.ConvertAll(columns, column => column.ToString()), Array.ConvertAll(rows, row => row as object[]));
         }
-        public JsenTable GetSQLTable(string as_sql, string as_database) { throw new NotSupportedException(); }
-        public JsenTable GetSQLTable(string ls_sql, string ls_database, string ls_window_name) { throw new NotSupportedException(); }
-        public JsenTable GetSQLTable(string ls_sql, string ls_database, string ls_window_name, string ls_QuickSearch) { throw new NotSupportedException(); }
+        public JsonTable GetSQLTable(string as_sql, string as_database) { throw new NotSupportedException(); }
+        public JsonTable GetSQLTable(string ls_sql, string ls_database, string ls_window_name) { throw new NotSupportedException(); }
+        public JsonTable GetSQLTable(string ls_sql, string ls_database, string ls_window_name, string ls_QuickSearch) { throw new NotSupportedException(); }
         public List<string> SQLBuildInsertFile(string as_dbms, string sql, string tbname, string filename, string as_dropcolumn, int ai_rows) { throw new NotSupportedException(); }
         public string SQLToInsertIntoTable(string ls_sql, string DBMS, string ls_table, string as_keys) { throw new NotSupportedException(); }
         public string SQLToInsertIntoTable(string ls_sql, string DBMS, string ls_table, string as_keys, string as_database) { throw new NotSupportedException(); }

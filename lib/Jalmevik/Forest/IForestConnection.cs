@@ -134,10 +134,10 @@ namespace Jalmevik.Forest {
         string GetServerBillid(string ls_Corpid, string ls_bill_code, string ls_code_title, int li_bill_len);
         string GetServerBillid(string ls_Corpid, string ls_bill_code, string ls_code_title, int li_bill_len, string as_database);
         string GetString(string sql);
-        JsenTable GetSQLTable(string ls_sql);
-        JsenTable GetSQLTable(string as_sql, string as_database);
-        JsenTable GetSQLTable(string ls_sql, string ls_database, string ls_window_name);
-        JsenTable GetSQLTable(string ls_sql, string ls_database, string ls_window_name, string ls_QuickSearch);
+        JsonTable GetSQLTable(string ls_sql);
+        JsonTable GetSQLTable(string as_sql, string as_database);
+        JsonTable GetSQLTable(string ls_sql, string ls_database, string ls_window_name);
+        JsonTable GetSQLTable(string ls_sql, string ls_database, string ls_window_name, string ls_QuickSearch);
         List<string> SQLBuildInsertFile(string as_dbms, string sql, string tbname, string filename, string as_dropcolumn, int ai_rows);
         string SQLToInsertIntoTable(string ls_sql, string DBMS, string ls_table, string as_keys);
         string SQLToInsertIntoTable(string ls_sql, string DBMS, string ls_table, string as_keys, string as_database);

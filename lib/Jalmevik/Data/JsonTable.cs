@@ -3,19 +3,19 @@ using System.Collections.Generic;
 namespace Jalmevik.Data
 {
     // 一个查询结果: 字段信息与只读的数据行
-    public class JsenTable : List<JsenRow>
+    public class JsonTable : List<JsonRow>
     {
-        public JsenColumnSchema[] Columns { get; private set; }
+        public JsonColumnSchema[] Columns { get; private set; }
 
         // 以字段名与各行的值构造
-        public JsenTable(string[] names, IEnumerable<object[]> rows)
+        public JsonTable(string[] names, IEnumerable<object[]> rows)
         {
-            Columns = new JsenColumnSchema[names.Length];
+            Columns = new JsonColumnSchema[names.Length];
             for (int i = 0; i < names.Length; i++)
-                Columns[i] = new JsenColumnSchema { Name = names[i].ToLower() };
+                Columns[i] = new JsonColumnSchema { Name = names[i].ToLower() };
             foreach (object[] values in rows)
             {
-                JsenRow row = new JsenRow(Columns);
+                JsonRow row = new JsonRow(Columns);
                 row._dataFields = values;
                 Add(row);
             }

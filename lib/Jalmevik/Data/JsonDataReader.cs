@@ -2,14 +2,14 @@ using System;
 
 namespace Jalmevik.Data
 {
-    // 用于构造 JsenRecord 对象。
-    public class JsenColumnSchema
+    // 用于构造 JsonRow 对象。
+    public class JsonColumnSchema
     {
         // 字段名，全小写
         public string Name { get; internal set; }
 
         // 基于数据库字段的动态类型
-        public string JsenTypeName { get; internal set; }
+        public string JsonTypeName { get; internal set; }
 
         // 基于数据库原始字段的类型名
         public string DbTypeName { get; internal set; }
@@ -18,7 +18,7 @@ namespace Jalmevik.Data
         public string ClrTypeName { get; internal set; }
 
         // 禁止构造
-        protected internal JsenColumnSchema() { }
+        protected internal JsonColumnSchema() { }
     }
 
 
@@ -27,10 +27,10 @@ namespace Jalmevik.Data
     // 记录一个数据行
     //
     // 这是一个只读数据结构
-    public class JsenRow
+    public class JsonRow
     {
         // 禁止初始化
-        protected internal JsenRow(JsenColumnSchema[] columns)
+        protected internal JsonRow(JsonColumnSchema[] columns)
         {
             // The row keeps the schema array it was given, so rows built from the same array share
             // column metadata.
@@ -55,7 +55,7 @@ namespace Jalmevik.Data
 
 
         // 字段个性
-        internal JsenColumnSchema[] _schemaColumns { get; set; }         // 数据库字段信息
+        internal JsonColumnSchema[] _schemaColumns { get; set; }         // 数据库字段信息
         internal object[] _dataFields { get; set; }
 
         // 获得 字段顺序，根据提供的字段名
@@ -66,7 +66,7 @@ namespace Jalmevik.Data
             name = name.ToLower();
             // An unknown name gives -1, and the index accessors then throw
             // IndexOutOfRangeException.
-            return Array.FindIndex(_schemaColumns, delegate(JsenColumnSchema f)
+            return Array.FindIndex(_schemaColumns, delegate(JsonColumnSchema f)
             {
                 return f.Name == name;
             });
@@ -78,14 +78,14 @@ namespace Jalmevik.Data
             return _schemaColumns[index].Name;
         }
 
-        public string GetJsenTypeName(int index)
+        public string GetJsonTypeName(int index)
         {
-            return _schemaColumns[index].JsenTypeName;
+            return _schemaColumns[index].JsonTypeName;
         }
 
-        public string GetJsenTypeName(string name)
+        public string GetJsonTypeName(string name)
         {
-            return GetJsenTypeName(GetOrdinal(name));
+            return GetJsonTypeName(GetOrdinal(name));
         }
 
         public string GetDbTypeName(int index)
