@@ -1,4 +1,4 @@
-// Stand-in for Open.Python.dll, the python engine that g.xpython (003 g/g+xpython.cs) loads from the
+// Stand-in for Open.Python.dll, the python engine that g.xpython (lib/g/xpython.cs) loads from the
 // working folder: g.cxpython runs the scripts on IronPython. Each instance is one engine with one
 // scope, so a variable set by addvar is there for the scripts that follow; what a script prints
 // goes to the stream (UTF-8) or writer it is given (IronPython prints to a stream, so a writer gets
