@@ -432,7 +432,7 @@ namespace Jalmevik.Forest
                     }
                 }
             }
-            return res as object;
+            return res;
         }
         /// <summary>
         /// 字典，集合，IDataReader转insert的sql语句
@@ -1103,7 +1103,7 @@ namespace Jalmevik.Forest
                     rs1.Add(rs2);
                 }
             }
-            return (object)rs1;
+            return rs1;
         }
         /// <summary>
         /// 复制我队象
