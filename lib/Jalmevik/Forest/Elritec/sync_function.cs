@@ -601,13 +601,13 @@ namespace Jalmevik.Forest.Elritec
             string ls_style = "SQLToDeleteAndInsertIntoTable";
             string ls_da_wait = string.Empty;
             string[] ls_sqlarry;
-            string ls_bak_tbname = string.Empty;
+            string ls_endtime = string.Empty;
             ls_sql = "select date_format(now(),'%Y-%m-%d %H:%i:%s')";
             ls_streamtime = zgremote.GetSQLResult(ls_sql).Replace("\r\n", "").Replace("\n", "");
             if (!base_function.IsDateTime(ls_streamtime)) throw new System.Exception("获取服务器时间失败!");
             foreach (ms_updown dr in sys_down)
             {
-                ls_bak_tbname = string.Empty;
+                ls_endtime = string.Empty;
                 ls_style = string.Empty;
                 Log("正在下载{0}......", dr.Name);
                 ls_sql = string.Format(@"insert into ms_updown(type,depart,tbname,moditime) 
@@ -1146,13 +1146,13 @@ where
                             case "account_integral":
                                 ls_sql = string.Format("select * from {0} where moditime>=date_add('{1}',interval -5 minute) and moditime<=date_add('{1}',interval 1 month) ", dr.Item, ls_lasttime);
                                 ls_filename = zgremote.SQLBuildMariaDBInsertFile(ls_sql, dr.Item + "_bak", "", "replace", 5000, "", "YES");
-                                ls_bak_tbname = DateTime.Parse(ls_lasttime).AddMonths(1).ToString("yyyy-MM-dd HH:mm:ss");
+                                ls_endtime = DateTime.Parse(ls_lasttime).AddMonths(1).ToString("yyyy-MM-dd HH:mm:ss");
                                 break;
                             case "account_prov":
                             case "balance_fath":
                             case "balance_chi":
                             case "pay_record":
-                                ls_filename = aaaa(zgremote, dr.Item, ls_lasttime);
+                                ls_filename = BuildBakInsertFiles(zgremote, dr.Item, ls_lasttime);
                                 break;
                             case "operator_pur":
                             case "operator_pur_fd":
@@ -1186,11 +1186,11 @@ where
                         LogResult("OK");
 
                     ls_case_done:
-                        if (ls_bak_tbname != string.Empty
-                            && base_function.IsDateTime(ls_bak_tbname)
-                            && DateTime.Parse(ls_bak_tbname) < DateTime.Parse(ls_streamtime))
+                        if (ls_endtime != string.Empty
+                            && base_function.IsDateTime(ls_endtime)
+                            && DateTime.Parse(ls_endtime) < DateTime.Parse(ls_streamtime))
                         {//以初始日期为主
-                            ls_sql = string.Format(@"update ms_updown set moditime='{2}' where type='down' and depart='{0}' and tbname='{1}'", OrganCode, dr.Name, ls_bak_tbname);
+                            ls_sql = string.Format(@"update ms_updown set moditime='{2}' where type='down' and depart='{0}' and tbname='{1}'", OrganCode, dr.Name, ls_endtime);
                         }
                         else
                         {
@@ -1582,7 +1582,7 @@ where
             }
             return ls_where;
         }
-        public List<string> aaaa(IForestConnection hc, string as_tbname, string as_lastdate)
+        public List<string> BuildBakInsertFiles(IForestConnection hc, string as_tbname, string as_lastdate)
         {
             string accname = "SYSTEM";
             string ls_sql = string.Empty;
