@@ -1220,9 +1220,7 @@ where
 						and (commodity.costprice <> round(commodity_chi.amount * c1.costprice,4) or commodity.provider<>c1.provider);";
             if (!zglocal.ExecuteSQLTransaction(ls_sql))
             {
-                string ApplicationPath = NoName.ApplicationPath;
-                string path = "\\temp\\";
-                System.IO.File.WriteAllText(ApplicationPath + path + DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".txt", ls_sql);
+                System.IO.File.WriteAllText(NoName.ApplicationPath + "\\temp\\" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".txt", ls_sql);
                 throw new System.Exception(zglocal.ErrorMessage + "; " + ls_sql);
 
             }
