@@ -1372,7 +1372,7 @@ where PERSONNEL.moditime>='{0}' and PERSONNEL.type='用户'", lastdate);
             string ls_sql = string.Empty;
             StringBuilder sb_sql = new StringBuilder();
             string as_id = string.Empty;
-            bool err = false;
+            bool lb_ok = false;
 
             foreach (xdic rs in obj1)
             {
@@ -1401,14 +1401,14 @@ where PERSONNEL.moditime>='{0}' and PERSONNEL.type='用户'", lastdate);
                 sb_sql.AppendLine(ls_sql);
             }
 
-            err = hc.ExecuteSQLTransaction(sb_sql.ToString());
-            if (!err)
+            lb_ok = hc.ExecuteSQLTransaction(sb_sql.ToString());
+            if (!lb_ok)
             {
                 File.WriteAllText(NoName.ApplicationPath + "\\Temp\\" + as_id + ".sql", sb_sql.ToString(), Encoding.Default);
                 throw hc.ex ?? new Exception(hc.ErrorMessage);
             }
 
-            return err;
+            return lb_ok;
         }
 
         /// <summary>
