@@ -105,7 +105,6 @@ namespace Jalmevik.Forest.Elritec
             string ls_start;
             string ls_end;
             string ls_organ;
-            string ls_corpid = String.Empty;
             String ls_organcode = String.Empty;
             int ll_row = 0, ll_index = 0;
 
