@@ -377,7 +377,7 @@ namespace Jalmevik.Forest.Elritec
             string ls_organcode = String.Empty;
             string ls_busdate = String.Empty;
             StringBuilder ls_sqlca = new StringBuilder();
-            double ld_lock = 0;
+            double ld_choosed = 0;
             StringBuilder ls_sqlra = new StringBuilder();
             string ls_organ = String.Empty;
 
@@ -396,8 +396,8 @@ namespace Jalmevik.Forest.Elritec
             for (i = 1; i <= dw_1.RowCount; i++)
             {
                 // A null flag counts as unmarked. Only a value of exactly 1 is resent.
-                ld_lock = dw_1.IsItemNull(i, "ifchoosed") ? 0 : dw_1.GetItemDouble(i, "ifchoosed");
-                if (ld_lock != 1) continue;
+                ld_choosed = dw_1.IsItemNull(i, "ifchoosed") ? 0 : dw_1.GetItemDouble(i, "ifchoosed");
+                if (ld_choosed != 1) continue;
 
                 ls_busdate = dw_1.IsItemNull(i, "busdate") ? String.Empty : EscapeSql(dw_1.GetItemString(i, "busdate"));
                 // Rows with an empty key have nothing to match and are skipped.
