@@ -476,7 +476,7 @@ namespace Jalmevik.Forest
             {
                 // Only items that are really ConfigRow instances are imported; other dictionaries
                 // are skipped silently.
-                ConfigRow row = (o as IDictionary<string, object>) as ConfigRow;
+                ConfigRow row = o as ConfigRow;
                 if (row == null) continue;
                 if (li_row <= 0) li_row = idwc_child.InsertRow(0);
                 else li_row = idwc_child.InsertRow(li_newrow);
