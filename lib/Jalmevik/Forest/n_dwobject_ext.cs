@@ -315,7 +315,7 @@ namespace Jalmevik.Forest
             xdicstring adw_option = new xdicstring();
             string ls_drop = string.Empty;
             string ls_export = string.Empty;
-            bool lb_export_null = option.ToLower().IndexOf("exportnull=yes") >= 0 ? true : false;
+            bool lb_export_null = option.ToLower().IndexOf("exportnull=yes") >= 0;
             string ls_findstr = string.Empty;
             int li_findrow = 0;
             if (li_startrow == 0 && li_endrow == 0)
