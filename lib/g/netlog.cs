@@ -290,7 +290,7 @@ namespace g {
                             var si2 = ar.AsyncState as socketinfo;
                             try
                             {
-                                int n = si2.socket.EndSend(ar);
+                                si2.socket.EndSend(ar);
                             }
                             catch (SocketException ex)
                             {
@@ -589,8 +589,7 @@ namespace g {
             int si = this.SelectionStart;
             int sl = this.SelectionLength;
 
-            int tl = this.TextLength;
-            int x = tl;
+            int x = this.TextLength;
 
             if (text.Length >= _header_length && text[12] == ' ')
             {

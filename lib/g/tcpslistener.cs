@@ -140,7 +140,7 @@ namespace g
 					Socket socket = _listenSocket.Accept();
 
 					// 由池中取出任务对象, 投递到线程池
-					tcps task = _pool.Pop() as tcps;
+					tcps task = _pool.Pop();
 					task.set_socket(socket);
 					task.set_stream();
 					ThreadPool.QueueUserWorkItem(task.Work, this);

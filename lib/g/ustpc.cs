@@ -133,7 +133,6 @@ namespace g
 		bool getstringres(bool useheaders, string method, object[] args)
 		{
 			xlog.write("+ ustp.get >{0}<", method);
-			long beg = DateTime.Now.Ticks;
 
 			// 尝试连接
 			SocketError se = check_connect();
@@ -201,7 +200,7 @@ namespace g
 			// 读取缓存标记
 			int flag = BaseStream.ReadByte();
 			if (flag == -1) return set_error(1, "网络读取错误2。");
-			BufferFrameFlag bff = (BufferFrameFlag)((byte)flag);
+			BufferFrameFlag bff = (BufferFrameFlag)flag;
 
 			// 读取数据
 			Reader = ustpcs.parse_buffer_stream(_buffer, bff, BaseStream, ref _memory_input, ref _memory_encrypt, ref _memory_compress);
