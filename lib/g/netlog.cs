@@ -59,10 +59,10 @@ namespace g {
 
         public void start(int baseport, int portrangecount)
         {
-            if (baseport < 1 || baseport > 65535)
+            if (baseport < 1 || baseport > IPEndPoint.MaxPort)
                 throw new ArgumentOutOfRangeException("baseport");
 
-            if ((portrangecount < 1 && portrangecount != -1) || (baseport + portrangecount - 1 > 65535))
+            if ((portrangecount < 1 && portrangecount != -1) || (baseport + portrangecount - 1 > IPEndPoint.MaxPort))
                 throw new ArgumentOutOfRangeException("portrangecount");
 
             ThreadPool.QueueUserWorkItem(work_thread, new object[] { baseport, portrangecount });
@@ -90,7 +90,7 @@ namespace g {
             int portrangecount = (int)args[1];
 
             IPEndPoint localep = new IPEndPoint(IPAddress.Any, baseport);
-            int maxport = portrangecount == -1 ? 65535 : baseport + portrangecount - 1;
+            int maxport = portrangecount == -1 ? IPEndPoint.MaxPort : baseport + portrangecount - 1;
 
             while (baseport <= maxport) {
                 try
