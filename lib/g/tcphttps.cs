@@ -5,7 +5,7 @@ namespace g
 	public abstract class tcphttps : tcps
 	{
 		/// <summary>
-		///  OK, 404 Not Found, 500 Internal Error; 其余为 HttpStatusCode 的名称
+		/// 200 OK, 404 Not Found, 500 Internal Server Error; 其余为 HttpStatusCode 的名称
 		/// </summary>
 		public static string get_status_desc(int code)
 		{
