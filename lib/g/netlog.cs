@@ -59,10 +59,10 @@ namespace g {
 
         public void start(int baseport, int portrangecount)
         {
-            if (baseport < 1 || baseport > 65535)
+            if (baseport < 1 || baseport > IPEndPoint.MaxPort)
                 throw new ArgumentOutOfRangeException("baseport");
 
-            if ((portrangecount < 1 && portrangecount != -1) || (baseport + portrangecount - 1 > 65535))
+            if ((portrangecount < 1 && portrangecount != -1) || (baseport + portrangecount - 1 > IPEndPoint.MaxPort))
                 throw new ArgumentOutOfRangeException("portrangecount");
 
             ThreadPool.QueueUserWorkItem(work_thread, new object[] { baseport, portrangecount });
@@ -90,7 +90,7 @@ namespace g {
             int portrangecount = (int)args[1];
 
             IPEndPoint localep = new IPEndPoint(IPAddress.Any, baseport);
-            int maxport = portrangecount == -1 ? 65535 : baseport + portrangecount - 1;
+            int maxport = portrangecount == -1 ? IPEndPoint.MaxPort : baseport + portrangecount - 1;
 
             while (baseport <= maxport) {
                 try
@@ -290,7 +290,7 @@ namespace g {
                             var si2 = ar.AsyncState as socketinfo;
                             try
                             {
-                                int n = si2.socket.EndSend(ar);
+                                si2.socket.EndSend(ar);
                             }
                             catch (SocketException ex)
                             {
@@ -589,8 +589,7 @@ namespace g {
             int si = this.SelectionStart;
             int sl = this.SelectionLength;
 
-            int tl = this.TextLength;
-            int x = tl;
+            int x = this.TextLength;
 
             if (text.Length >= _header_length && text[12] == ' ')
             {
