@@ -401,9 +401,8 @@ namespace Jalmevik.Forest.solriVia
             String ls_lastdate = string.Empty;
             xdic ret = new xdic();
 
-            // The cast to Object avoids any == overload on the connection type. A null connection
-            // falls back to zg.
-            if ((Object)hc == null) hc = zg;
+            // A null connection falls back to zg.
+            if (hc == null) hc = zg;
 
             // The oldest lastdate of the active scales is used, so the scale furthest behind still
             // gets every change.

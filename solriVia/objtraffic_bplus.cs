@@ -64,7 +64,7 @@ namespace Jalmevik.Forest.solriVia
             // The database server's clock is used rather than the local one, so the stored sync
             // date matches the timestamps the database compares against. Line breaks are stripped
             // from the returned value.
-            ls_lastdate =zg.GetString("select date_format(now(),'%Y-%m-%d %H:%i:%s')").Replace("" + (char)(byte)13 + (char)(byte)10 + "", "").Replace("" + (char)(byte)10 + "", "");
+            ls_lastdate =zg.GetString("select date_format(now(),'%Y-%m-%d %H:%i:%s')").Replace("\r\n", "").Replace("\n", "");
 			StringBuilder sb = new StringBuilder();
 			sb.Append("<MTTask>");
             sb.Append("<TaskType>0</TaskType>");

@@ -47,7 +47,7 @@ namespace Jalmevik.Forest.solriVia
                     name = ReTable[i].GetString("name");
 					// Line breaks and commas are removed and apostrophes become "#", since these
 					// characters would break the line format of the file.
-					name = name.Replace("'", "#").Replace("'", "#").Replace("" + (char)(byte)13 + (char)(byte)10 + "", "").Replace("" + (char)(byte)13 + "", "").Replace("" + (char)(byte)10 + "", "").Replace(",", "");
+					name = name.Replace("'", "#").Replace("'", "#").Replace("\r\n", "").Replace("\r", "").Replace("\n", "").Replace(",", "");
                     hjtm = ReTable[i].GetString("code");
 					jjfs = ReTable[i].GetInt32("sort");
 					price = DictionaryExtensions.GetDouble(ReTable[i], "price");

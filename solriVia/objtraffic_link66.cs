@@ -112,7 +112,7 @@ namespace Jalmevik.Forest.solriVia
                     ls_value = string.Format("update sh_scale set lastdate='{1}' where code={0};\n", ForestJson.GetItem(row,"code"), ls_id);
                     if (!zg.ExecuteSQLTransaction(ls_value))
                     {
-                        MsgBox.ShowError(((ForestClient)zg).ErrorMessage);
+                        MsgBox.ShowError(zg.ErrorMessage);
                     }
                     else
                     {

@@ -74,7 +74,7 @@ namespace Jalmevik.Forest.solriVia
                 // reject them. Only values above 255 return 0.
                 if (Convert.ToUInt32(sSub[i]) < 0 || Convert.ToUInt32(sSub[i]) > 255)
                     return iRet;
-                iRet = iRet + (Convert.ToUInt32(Convert.ToUInt32(sSub[i]) << ((3 - i) * 8)));
+                iRet = iRet + (Convert.ToUInt32(sSub[i]) << ((3 - i) * 8));
             }
             return iRet;
         }
@@ -149,9 +149,9 @@ namespace Jalmevik.Forest.solriVia
         {
             UInt32 lAddr, lTransType;
             UInt32 lProType = 0;
-            UInt32 iport = Convert.ToUInt32(0);
+            UInt32 iport = 0;
             string ip = string.Empty;
-            lTransType = Convert.ToUInt32(iport);
+            lTransType = iport;
 
             string PluFile = NoName.ApplicationPath + "\\PLU.txt";
 

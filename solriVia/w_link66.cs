@@ -379,7 +379,7 @@ namespace Jalmevik.Forest.solriVia
             {
                 if (Convert.ToUInt32(sIP_S[i]) >= 0 && Convert.ToUInt32(sIP_S[i]) <= 255)
                 {
-                    nResult = nResult + Convert.ToUInt32(Convert.ToUInt32(sIP_S[i]) << (3 - i) * 8);
+                    nResult = nResult + (Convert.ToUInt32(sIP_S[i]) << (3 - i) * 8);
                 }
                 else
                     return nResult;

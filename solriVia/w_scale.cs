@@ -338,7 +338,7 @@ SqlQuote(row.GetString("type")), SqlQuote(row.GetString("moresort")),ls_codes);
                 ls.lastdate = row.GetString("lastdate");
                 mylist.Add(ls);
             }
-            return (object)mylist;
+            return mylist;
         }
         public void Log(string as_info)
         {
