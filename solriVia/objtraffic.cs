@@ -754,8 +754,7 @@ namespace Jalmevik.Forest.solriVia
                 fildbuilder.AppendLine(ls_data);
             }
 
-            object completed = fildbuilder.ToString();
-            return completed;
+            return fildbuilder.ToString();
         }
 
     }

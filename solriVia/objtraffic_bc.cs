@@ -105,8 +105,7 @@ namespace Jalmevik.Forest.solriVia
             {
                 return;
             }
-            object t = this.GetTrafficObject();
-            ls_data = t as string;
+            ls_data = this.GetTrafficObject() as string;
             if (ls_data == string.Empty) return;
 
             File.Delete(Jalmevik.NoName.ApplicationPath + "\\PLUIn.txt");

@@ -107,8 +107,7 @@ namespace Jalmevik.Forest.solriVia
             if (!base_function.IsDateTime(ls_date)) ls_date = "2000-01-01";
             ReTable = GetReTable(ls_date) as List<xdic>;
             if (ReTable == null || ReTable.Count == 0) return;
-            object t = this.GetTrafficObject();
-            ls_data = t as string;
+            ls_data = this.GetTrafficObject() as string;
 
 
             string ls_dir = Jalmevik.NoName.ApplicationPath + "\\BLSPLUFile";

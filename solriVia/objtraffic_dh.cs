@@ -213,8 +213,7 @@ namespace Jalmevik.Forest.solriVia
             // Return.txt is deleted only after data is known to exist, so an earlier result cannot
             // be read for this run.
             if (File.Exists(returnfile)) File.Delete(returnfile);
-            object objret = GetTrafficObject();
-            plu = objret as string;
+            plu = GetTrafficObject() as string;
             if (plu == string.Empty) return;
             if (File.Exists(plufilename)) File.Delete(plufilename);
             File.WriteAllText(plufilename, plu, Encoding.Default);
@@ -350,8 +349,7 @@ namespace Jalmevik.Forest.solriVia
 
                 if (row != null && row.Count() > 0)
                 {
-                    var objret = GetTrafficObject(row);
-                    plu = objret as string;
+                    plu = GetTrafficObject(row) as string;
 
                     if (plu == string.Empty) break;
 

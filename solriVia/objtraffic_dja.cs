@@ -193,8 +193,7 @@ namespace Jalmevik.Forest.solriVia
                     row["PluFile"] = string.Empty;
                     continue;
                 }
-                object t = this.GetTrafficObject();
-                ls_data = t as string;
+                ls_data = this.GetTrafficObject() as string;
                 if (ls_data == string.Empty)
                 {
                     row["PluFile"] = string.Empty;

@@ -61,9 +61,7 @@ namespace Jalmevik.Forest.solriVia
             ls_lastdate = scalelist.Min(row => row.GetString("lastdate")); 
             if (!base_function.IsDateTime(ls_lastdate))
             {
-                DateTime temp2 = DateTime.Today;
-                temp2 = temp2.AddMonths(-1);
-                ls_lastdate = temp2.ToString("yyyy-MM-dd HH:mm:ss");
+                ls_lastdate = DateTime.Today.AddMonths(-1).ToString("yyyy-MM-dd HH:mm:ss");
             }
             
             var temp3 = GetReTable(ls_lastdate) as List<xdic>;

@@ -173,13 +173,11 @@ namespace Jalmevik.Forest.solriVia
             ll_thread.Start();
             ld_info["Process"] = ll_thread;
             //显示传输日志窗口
-            Form w_showBarcodeField;
-            
-            w_showBarcodeField = new w_text_progress();
-            w_showBarcodeField.Tag = ld_info;
+            Form w_progress = new w_text_progress();
+            w_progress.Tag = ld_info;
             
             // Modal; the progress window gets the thread and the status dictionary through Tag.
-            w_showBarcodeField.ShowDialog();
+            w_progress.ShowDialog();
         }
     }
 }

@@ -161,8 +161,7 @@ namespace Jalmevik.Forest.solriVia
                         li_item1["PluFile"] = string.Empty;
                         continue;
                     }
-                    object lst = GetTrafficObject();
-                    reStr = lst as string;
+                    reStr = GetTrafficObject() as string;
                     if (reStr == string.Empty)
                     {
                         li_item1["PluFile"] = string.Empty;

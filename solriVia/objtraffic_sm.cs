@@ -175,8 +175,7 @@ namespace Jalmevik.Forest.solriVia
                     li_item["PluFile"] = string.Empty;
                     continue;
                 }
-                object lst = GetTrafficObject();
-                insStr = lst as string;
+                insStr = GetTrafficObject() as string;
                 // Output shorter than 10 characters is treated as empty.
                 if (insStr.Length < 10)
                 {

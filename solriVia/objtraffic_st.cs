@@ -149,8 +149,7 @@ namespace Jalmevik.Forest.solriVia
             ReTable = GetReTable(lastdate) as List<g.xdic>;
             if (ReTable == null || ReTable.Count == 0) return;
 
-            object st_data = GetTrafficObject();
-            reStr = st_data.ToString();
+            reStr = GetTrafficObject().ToString();
             if (reStr == string.Empty) return;
             nowtime = zg.GetSQLResult("select now()").Replace("\r\n", "").Replace("\n", "");
             File.WriteAllText(NoName.ApplicationPath + "\\st_plu.txt", reStr, Encoding.Default);

@@ -109,8 +109,7 @@ namespace Jalmevik.Forest.solriVia
             // No null check here, unlike the other brands, so GetReTable must return a list.
             if (ReTable.Count == 0)
                 return;
-            object str_object = GetTrafficObject();
-            str_data = str_object as string;
+            str_data = GetTrafficObject() as string;
             if (str_data == string.Empty) return;
             nowtime = zg.GetSQLResult("select now()").Replace("\r\n", "").Replace("\n", "");
 
