@@ -6,7 +6,6 @@ using System.IO;
 using System.Xml; 
 using System.Data; 
 using System.Text; 
-using System.Linq; 
 using System.Runtime.InteropServices;
 using System.Security;
 using Jalmevik.Forest;

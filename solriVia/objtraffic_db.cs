@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.IO.Ports;
-using System.Collections.Generic;
 using Jalmevik.Data;
 namespace Jalmevik.Forest.solriVia
 {

@@ -242,7 +242,7 @@ namespace Jalmevik.Forest.solriVia
                         if (sScaleType != iScaleType) continue;
                         sIpAddress = scales[i].ipaddress;
                         iCount = dw_list.FindRow(string.Format("Ipaddress='{0}'", sIpAddress), 1, dw_list.RowCount);
-                        if (iCount <= 0) if (iCount <= 0) continue;
+                        if (iCount <= 0) continue;
                         // A scale counts as sent when Return.txt contains its IP followed by a tab
                         // and 0.
                         if (errorlog.IndexOf(sIpAddress + "\t0") >= 0)

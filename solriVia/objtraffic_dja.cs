@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.IO;
 using System.IO.Ports;
-using System.Collections.Generic;
 using Jalmevik.Data;
 namespace Jalmevik.Forest.solriVia
 {
@@ -55,7 +54,6 @@ namespace Jalmevik.Forest.solriVia
                 // last character of the code plus the PLU padded to 5 digits, e.g. code "A1234567"
                 // with plu 12 gives "700012". There an empty code throws.
                 lstr_plu = hjtm_fs == "商品编号" ? ls_code.PadLeft(7, '0').Substring(1, 6) : ls_code.Substring(ls_code.Length - 1) + li_plu.ToString().PadLeft(5, '0');
-                li_bzq = ReTable[i].GetInt32("bzq");
                 li_bzq = ReTable[i].GetInt32("bzq");
                 li_tjq = ReTable[i].GetInt32("tjq");
                 ldb_gdzl = DictionaryExtensions.GetDouble(ReTable[i], "gdzl");

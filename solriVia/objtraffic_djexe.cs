@@ -6,7 +6,6 @@ using System.IO;
 using System.Diagnostics; 
 using System.Data; 
 using System.Text; 
-using System.Linq; 
 namespace Jalmevik.Forest.solriVia
 { 
 	/// <summary>

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.IO; 
 using System.Data; 
 using System.Text; 
-using System.Linq; 
 namespace Jalmevik.Forest.solriVia
 { 
 	/// <summary>
