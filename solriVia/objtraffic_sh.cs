@@ -37,7 +37,7 @@ namespace Jalmevik.Forest.solriVia
         public override object GetTrafficObject()
         {
             string ls_syspc = string.Empty;
-            string ls_syscode = string.Empty;
+            string ls_name = string.Empty;
             int li_syssort = 0;
             double lm_price = 0;
             double lm_specprice = 0;
@@ -57,10 +57,10 @@ namespace Jalmevik.Forest.solriVia
 
             for (int i = 0; i < ReTable.Count; i++)
             {
-                ls_syscode = ReTable[i].GetString("name");
+                ls_name = ReTable[i].GetString("name");
                 // Quotes, line breaks and commas are removed from the name because each product is
                 // one comma-separated line.
-                ls_syscode = ls_syscode.Replace("'", "#").Replace("'", "#").Replace("\r\n", "").Replace("\r", "").Replace("\n", "").Replace(",", "");
+                ls_name = ls_name.Replace("'", "#").Replace("'", "#").Replace("\r\n", "").Replace("\r", "").Replace("\n", "").Replace(",", "");
                 ls_bcode = ReTable[i].GetString("code");
 
                 li_syssort = ReTable[i].GetInt32("sort");
@@ -81,7 +81,7 @@ namespace Jalmevik.Forest.solriVia
                 li_bqh = ReTable[i].GetInt32("bqh");
 
                 ls_syspc = li_pno.ToString() + ",";
-                ls_syspc = ls_syspc + ls_syscode + ",";
+                ls_syspc = ls_syspc + ls_name + ",";
                 ls_syspc = ls_syspc + ls_bcode + ",";
                 ls_syspc = ls_syspc + lm_price.ToString("0.00") + ",";	//单价
                 // Tare, pack weight and special-price fields are left blank, but their commas keep

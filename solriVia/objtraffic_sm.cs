@@ -20,7 +20,7 @@ namespace Jalmevik.Forest.solriVia
         public override object GetTrafficObject()
         {
             string ls_syspc = string.Empty;
-            string ls_syscode = string.Empty;
+            string ls_name = string.Empty;
             int li_syssort = 0;
             double lm_price = 0;
             double lm_specprice = 0;
@@ -41,14 +41,14 @@ namespace Jalmevik.Forest.solriVia
             StringBuilder lst_sb = new System.Text.StringBuilder();
             for (int i = 0; i < ReTable.Count; i++)
             {
-                ls_syscode = ReTable[i].GetString("name");
+                ls_name = ReTable[i].GetString("name");
                 // Quotes, line breaks and commas are removed or replaced because each product is
                 // one comma-separated line; a comma in the name would shift every later field.
-                ls_syscode = ls_syscode.Replace("'", "#").Replace("'", "#").Replace("\r\n", "").Replace("\r", "").Replace("\n", "").Replace(",", "");
+                ls_name = ls_name.Replace("'", "#").Replace("'", "#").Replace("\r\n", "").Replace("\r", "").Replace("\n", "").Replace(",", "");
                 // Names of 10 characters or more are cut through base_function.GetChineseSubstring with a limit
                 // of 18.
-                if (ls_syscode.Length >= 10)
-                    ls_syscode = base_function.GetChineseSubstring(ls_syscode, 18);
+                if (ls_name.Length >= 10)
+                    ls_name = base_function.GetChineseSubstring(ls_name, 18);
                 ls_bcode = ReTable[i].GetString("code");
                 li_syssort = ReTable[i].GetInt32("sort");
                 lm_price = ReTable[i].GetDouble(PriceColumn);
@@ -73,7 +73,7 @@ namespace Jalmevik.Forest.solriVia
 
                 ls_syspc = li_pno.ToString() + ",";
                 ls_syspc = ls_syspc + ls_bcode + ",";
-                ls_syspc = ls_syspc + ls_syscode + ",";
+                ls_syspc = ls_syspc + ls_name + ",";
                 // Each empty field still needs its comma so that later fields keep their column
                 // positions.
                 ls_syspc += ",";

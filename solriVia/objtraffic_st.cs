@@ -59,7 +59,7 @@ namespace Jalmevik.Forest.solriVia
         public override object GetTrafficObject()
         {
             string ls_syspc = string.Empty;
-            string ls_syscode = string.Empty;
+            string ls_name = string.Empty;
             int li_syssort = 0;
             double lm_price = 0;
             double lm_specprice = 0;
@@ -77,9 +77,9 @@ namespace Jalmevik.Forest.solriVia
 
             for (int i = 0; i < ReTable.Count; i++)
             {
-                ls_syscode = ReTable[i].GetString("name");
+                ls_name = ReTable[i].GetString("name");
                 // Bell, backspace and vertical-tab characters are also removed from the name.
-                ls_syscode = ls_syscode.Replace("'", "#").Replace("'", "#").Replace("\r\n", "").Replace("\r", "").Replace("\n", "").Replace(",", "").Replace("\a", "").Replace("\b", "").Replace("\v", "");
+                ls_name = ls_name.Replace("'", "#").Replace("'", "#").Replace("\r\n", "").Replace("\r", "").Replace("\n", "").Replace(",", "").Replace("\a", "").Replace("\b", "").Replace("\v", "");
                 ls_bcode = ReTable[i].GetString("code");
 
                 li_syssort = ReTable[i].GetInt32("sort");
@@ -109,7 +109,7 @@ namespace Jalmevik.Forest.solriVia
                 ls_syspc += "0,0,0,0,0,";						// 薄膜袋序号(19 mebrain number)、菜单编号(20 document number)、底标(21 groundlabel)、文件No(22 filename)、链接号(23 menunumer)
                 ls_syspc += "2,";							// 级别(24 level)
                 // Records are separated by LF only, with the name as the last field.
-                ls_syspc = ls_syspc + ls_syscode + "\n";	// 品名(25 productname)
+                ls_syspc = ls_syspc + ls_name + "\n";	// 品名(25 productname)
                 ls_syspc = ls_syspc + "";		// 品名2(26 productname2)
 
                 stb_new.Append(ls_syspc);

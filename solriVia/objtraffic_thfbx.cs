@@ -26,7 +26,7 @@ namespace Jalmevik.Forest.solriVia
         public override object GetTrafficObject()
         {
             string ls_syspc = string.Empty;
-            string ls_syscode = string.Empty;
+            string ls_name = string.Empty;
             int li_syssort = 0;
             double lm_price = 0;
             double lm_specprice = 0;
@@ -45,8 +45,8 @@ namespace Jalmevik.Forest.solriVia
 
             for (int i = 0; i < ReTable.Count; i++)
             {
-                ls_syscode = ReTable[i].GetString("name");
-                ls_syscode = ls_syscode.Replace("'", "#").Replace("'", "#").Replace("\r\n", "").Replace("\r", "").Replace("\n", "").Replace(",", "");
+                ls_name = ReTable[i].GetString("name");
+                ls_name = ls_name.Replace("'", "#").Replace("'", "#").Replace("\r\n", "").Replace("\r", "").Replace("\n", "").Replace(",", "");
                 ls_bcode = ReTable[i].GetString("code");
 
                 li_syssort = ReTable[i].GetInt32("sort");
@@ -74,7 +74,7 @@ namespace Jalmevik.Forest.solriVia
                 ls_syspc = li_pno.ToString() + ",";
                 ls_syspc = ls_syspc + ls_bcode + ",";
                 // Names are cut to 23 characters.
-                ls_syspc = ls_syspc + (ls_syscode.Length > 23 ? ls_syscode.Substring(0, 23) : ls_syscode) + ",";
+                ls_syspc = ls_syspc + (ls_name.Length > 23 ? ls_name.Substring(0, 23) : ls_name) + ",";
                 ls_syspc = ls_syspc + lm_price.ToString("0.00") + ",";	//单价
                 ls_syspc += "0,0,";	//编码模式+子编码
                 ls_syspc = ls_syspc + li_bzq.ToString() + ",";	//保质期
@@ -93,7 +93,7 @@ namespace Jalmevik.Forest.solriVia
             string lastdate = "2000-12-31";
             string typeInfo = "太航FBX";
             string fullfilename = string.Empty;
-            string rcon = string.Empty;
+            string scaletype = string.Empty;
             string msg = string.Empty;
             string nowtime = string.Empty;
             int row = 0;
@@ -119,8 +119,8 @@ namespace Jalmevik.Forest.solriVia
             File.WriteAllText(fullfilename, str_data, Encoding.Default);
             for (int i = 0; i < scales.Count; i++)
             {
-                rcon = scales[i].type;
-                if (rcon != typeInfo) continue;
+                scaletype = scales[i].type;
+                if (scaletype != typeInfo) continue;
 
                 ip = scales[i].ipaddress;
                 // FindRow returns 0 when no row matches. The unreachable branch writes status to
@@ -137,9 +137,9 @@ namespace Jalmevik.Forest.solriVia
                         dw_list.SetItemDouble(row, "status", 1);
                     }
                     ichenhao = int.Parse(scales[i].code);
-                    // rcon holds the scale type and has already matched typeInfo, so it never
+                    // scaletype has already matched typeInfo, so it never
                     // equals "新增" here, and DownAllPLU is always the call made.
-                    if (rcon == "新增")
+                    if (scaletype == "新增")
                     {
                         returncode = DownAddPLU(Handle, ichenhao, ref ip, ref fullfilename, 0, ',', 0, 1);
                     }

@@ -82,7 +82,7 @@ namespace Jalmevik.Forest.solriVia
         public override object GetTrafficObject()
         {
             string ls_syspc = string.Empty;
-            string ls_syscode = string.Empty;
+            string ls_name = string.Empty;
             int li_syssort = 0;
             double lm_price = 0;
             double lm_specprice = 0;
@@ -102,8 +102,8 @@ namespace Jalmevik.Forest.solriVia
 
             for (int i = 0; i < ReTable.Count; i++)
             {
-                ls_syscode = ReTable[i].GetString("name");
-                ls_syscode = ls_syscode.Replace("'", "#").Replace("'", "#").Replace("\r\n", "").Replace("\r", "").Replace("\n", "").Replace(",", "").Replace("\a", "").Replace("\b", "").Replace("\v", "");
+                ls_name = ReTable[i].GetString("name");
+                ls_name = ls_name.Replace("'", "#").Replace("'", "#").Replace("\r\n", "").Replace("\r", "").Replace("\n", "").Replace(",", "").Replace("\a", "").Replace("\b", "").Replace("\v", "");
                 ls_bcode = ReTable[i].GetString("code");
 
                 li_syssort = ReTable[i].GetInt32("sort");
@@ -135,7 +135,7 @@ namespace Jalmevik.Forest.solriVia
                 ls_syspc = ls_syspc + li_jjfs.ToString() + ",";	//计价方式
                 ls_syspc = ls_syspc + li_gjbz.ToString() + ",";
                 ls_syspc = ls_syspc + li_dzbz.ToString() + ",";	//对重标志
-                ls_syspc = ls_syspc + ls_syscode + ",";
+                ls_syspc = ls_syspc + ls_name + ",";
                 ls_syspc += "\r\n";
                 stb_new.Append(ls_syspc);
             }
