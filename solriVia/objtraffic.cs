@@ -205,7 +205,7 @@ namespace Jalmevik.Forest.solriVia
         {
             String ls_sql = string.Empty;
             String ls_sh_agio = string.Empty;
-            string ls_classname = string.Empty;
+            string ls_pricetype = string.Empty;
             // This fills the trailing {5} select item. The default empty literal keeps the select
             // list valid when no member-price mode is configured.
             string ls_plu_pricecolumn = "''";
@@ -218,11 +218,11 @@ namespace Jalmevik.Forest.solriVia
             ls_sh_agio = zgpipe.GetString(ls_sql);
             //计算售价 
             ls_sql = "select message from pos_config where code='PluPriceType'";
-            ls_classname = zgpipe.GetString(ls_sql);
+            ls_pricetype = zgpipe.GetString(ls_sql);
             // In member-price mode, a second price column is added from memprice. It falls back to
             // commodity.memprice for S-type and M3 departments, or when the store price is
             // missing.
-            if (ls_classname.ToLower() == "memprice")//会员价
+            if (ls_pricetype.ToLower() == "memprice")//会员价
                 ls_plu_pricecolumn = "(case when (ifnull(sell_data.memprice,0)<=0 or sys_depart.nature in ('S2','M3','S1','S3','S4')) and commodity.memprice<=commodity.price then commodity.memprice else sell_data.memprice end) as price";
 
             // Placeholders: {0} is the last transfer time, {1} the store, {2} the scale group
@@ -518,7 +518,7 @@ namespace Jalmevik.Forest.solriVia
             decimal lpSpec_Price;
             StringBuilder fildbuilder = new StringBuilder();
             int plu = 0;
-            string sql = String.Empty;
+            string item_no = String.Empty;
             string ret = String.Empty;
             String ls_fields = "goodsid,goodsname,unit,spell,typeid,subtypeid,item_no,deptid,groupid,price,maxprice," +
                                         "price_model,label_no,barcode_type,price_variable,discountable,shelflife,other_name,"
@@ -533,7 +533,7 @@ namespace Jalmevik.Forest.solriVia
 
             foreach (xdic row in this.ReTable)
             {
-                sql = row.GetString("code");
+                item_no = row.GetString("code");
                 plu = row.GetInt32("plu");
                 lpPrice =row.GetDecimal(objtraffic.PriceColumn);
                 lpSpec_Price = row.GetDecimal("spec_price");
@@ -544,13 +544,13 @@ namespace Jalmevik.Forest.solriVia
                 // With 商品编号, item_no is characters 1 to 6 of the product code, left-padded with
                 // zeros to 7 characters.
                 if(hjtm_fs == "商品编号")
-                    sql= sql.PadLeft(7, '0').Substring(1, 6);
+                    item_no= item_no.PadLeft(7, '0').Substring(1, 6);
                 else
-                    sql = sql.Substring(sql.Length - 1) + plu.ToString().PadLeft(5, '0');
+                    item_no = item_no.Substring(item_no.Length - 1) + plu.ToString().PadLeft(5, '0');
                 row["goodsid"] = row["plu"];
                 // Commas are stripped from the name because the payload is comma-separated text.
                 row["goodsname"] = row.GetString("name").Replace(",","");
-                row["item_no"] = sql;
+                row["item_no"] = item_no;
                 row["deptid"] = ("");
                 row["price2"] = row["memprice"];
                 // price4 keeps the regular price read before "price" is overwritten with the sale
@@ -719,12 +719,12 @@ namespace Jalmevik.Forest.solriVia
                     continue;
                 // At most 4 ingredient lines per product are used, in "no" order, skipping any
                 // with an empty item or message.
-                IEnumerable<xdic> zrowcount = cForm.FindAll(row => row.GetString("code") == curRow.GetString("code")
+                IEnumerable<xdic> acc_rows = cForm.FindAll(row => row.GetString("code") == curRow.GetString("code")
                             && row.GetString("item") != string.Empty && row.GetString("message") != string.Empty).OrderBy(row => row.GetInt32("no")).Take(4);
-                if(zrowcount == null || zrowcount.Count() <= 0)
+                if(acc_rows == null || acc_rows.Count() <= 0)
                     continue;
                 i = 1;
-                foreach (xdic drfr1 in zrowcount)
+                foreach (xdic drfr1 in acc_rows)
                 {
                     if (i > 4)
                         break;

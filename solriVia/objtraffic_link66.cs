@@ -30,12 +30,12 @@ namespace Jalmevik.Forest.solriVia
             List<xdic> temp = new List<xdic>();
 
             string ls_value = string.Empty;
-            string ls_id = string.Empty;
+            string ls_nowdate = string.Empty;
             string formFile = string.Empty;
             ls_value = "select date_format(now(),'%Y-%m-%d %H:%i:%s')";
             // The server time is read before sending and becomes the new sync date of every scale
             // that succeeds.
-            ls_id = zg.GetSQLResult(ls_value).Replace("\r\n","").Replace("\n","").Replace("\r","");
+            ls_nowdate = zg.GetSQLResult(ls_value).Replace("\r\n","").Replace("\n","").Replace("\r","");
             if (scalelist == null)
             {
                 scalelist = new List<xdic>();
@@ -50,7 +50,7 @@ namespace Jalmevik.Forest.solriVia
                         { "RetCode", -1 }, { "lastdate", scales[p].lastdate } };
                     // The in-memory scale date moves forward here, before any transfer has
                     // happened. Only the database update below depends on the result.
-                    scales[p].lastdate = ls_id;
+                    scales[p].lastdate = ls_nowdate;
                     scalelist.Add(temp1);
                 }
             } 
@@ -106,14 +106,14 @@ namespace Jalmevik.Forest.solriVia
                 // then is the database row updated.
                 if (ForestJson.GetItem(row,"RetCode") == "0")
                 {
-                    ls_value = string.Format("update sh_scale set lastdate='{1}' where code={0};\n", ForestJson.GetItem(row,"code"), ls_id);
+                    ls_value = string.Format("update sh_scale set lastdate='{1}' where code={0};\n", ForestJson.GetItem(row,"code"), ls_nowdate);
                     if (!zg.ExecuteSQLTransaction(ls_value))
                     {
                         MsgBox.ShowError(zg.ErrorMessage);
                     }
                     else
                     {
-                        row["lastdate"] = ls_id;
+                        row["lastdate"] = ls_nowdate;
                         row["status"] = "0";
                         row["message"] = "传输成功!";
                     }

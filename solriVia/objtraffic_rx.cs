@@ -26,7 +26,7 @@ namespace Jalmevik.Forest.solriVia
             decimal sgoodsprice = 0;
             string barcode = string.Empty;
             int plu = 0;
-            List<xdic> scalelist = new List<xdic>();
+            List<xdic> goodslist = new List<xdic>();
             foreach (xdic row in this.ReTable)
             {
                 xdic scaleinfo = new xdic();
@@ -67,10 +67,10 @@ namespace Jalmevik.Forest.solriVia
                 scaleinfo["sExpirationDate"] = "0";
                 scaleinfo["sProductionDate"] = "2021-03-10";
                 scaleinfo["sManufacturer"] = "示例制造商";
-                scalelist.Add(scaleinfo);
+                goodslist.Add(scaleinfo);
             }
 
-            return scalelist;
+            return goodslist;
         }
 
         /// <summary>
@@ -85,8 +85,8 @@ namespace Jalmevik.Forest.solriVia
             int li_index = 0;
             xdic ld_info = new xdic();
 
-            List<str_scale> sss = scales.FindAll(row => row.type.StartsWith("融讯"));
-            if (sss == null || sss.Count <= 0)
+            List<str_scale> rx_scales = scales.FindAll(row => row.type.StartsWith("融讯"));
+            if (rx_scales == null || rx_scales.Count <= 0)
                 return;
 
             Nowdate = zg.GetSQLResult("select date_format(now(),'%Y-%m-%d %H:%i:%s')").Replace("\r\n", "").Replace("\n", "").Replace("\r", "");
@@ -107,7 +107,7 @@ namespace Jalmevik.Forest.solriVia
             Thread ll_thread = new Thread(delegate()
             {
                 // 开始传输商品数据
-                foreach (str_scale row in sss)
+                foreach (str_scale row in rx_scales)
                 {
                     ls_ip = row.ipaddress;
                     li_index = 0;

@@ -148,15 +148,15 @@ namespace Jalmevik.Forest.solriVia {
 
 
 		private Process sggo(string ip, string type, string plupath, Action<string> write) {
-			string aa = string.Empty;
+			string suffix = string.Empty;
 			if (type == "寺冈SM110")
-				aa = ":sm110";
+				suffix = ":sm110";
 			ProcessStartInfo psi;
 			psi = new ProcessStartInfo();
 			psi.FileName = NoName.ApplicationPath + "\\digicon\\digicon.exe";
 			// Only SM110 gets the ":sm110" suffix on the host, e.g. "ip:sm110"; SM120 passes the
 			// bare ip.
-			psi.Arguments = string.Format(" -P -s {0}{1} -i \"{2}\" -m plu_template.json", ip, aa, plupath);
+			psi.Arguments = string.Format(" -P -s {0}{1} -i \"{2}\" -m plu_template.json", ip, suffix, plupath);
 			psi.WorkingDirectory = NoName.ApplicationPath + "\\digicon";
 			psi.UseShellExecute = false;
 			psi.CreateNoWindow = true;
