@@ -395,7 +395,7 @@ namespace Jalmevik.Forest.solriVia
         public virtual void StartTrafficWithProgress()
         {
         }
-        public virtual object GetLastTime(IForestConnection hc, string as_ogan, string as_scale_type)
+        public virtual object GetLastTime(IForestConnection hc, string as_organ, string as_scale_type)
         {
             String ls_sql = string.Empty;
             String ls_lastdate = string.Empty;
@@ -407,7 +407,7 @@ namespace Jalmevik.Forest.solriVia
             // The oldest lastdate of the active scales is used, so the scale furthest behind still
             // gets every change.
             ls_sql = string.Format("select min(lastdate) as lastdate from sh_scale where serverid='{0}' and state='正常'",
-                                    SqlText(as_ogan));
+                                    SqlText(as_organ));
             ls_lastdate = hc.GetSQLString(ls_sql);
 
             ret["lastdate"] = ls_lastdate;
@@ -417,7 +417,7 @@ namespace Jalmevik.Forest.solriVia
             ls_sql = string.Format(@"select count(*) from sh_tld,sell_data,commodity 
 							where sh_tld.code=sell_data.code and sell_data.organ='{0}' and commodity.code=sh_tld.code
 								and (sh_tld.moditime>='{1}' or commodity.moditime>='{1}' or sell_data.moditime>='{1}')",
-                                SqlText(as_ogan), SqlText(ls_lastdate));
+                                SqlText(as_organ), SqlText(ls_lastdate));
             ret["row"] = hc.GetSQLString(ls_sql);
 
             return ret;

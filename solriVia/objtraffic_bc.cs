@@ -22,7 +22,7 @@ namespace Jalmevik.Forest.solriVia
             #region 变量
             string ls_type = string.Empty;
             string ls_ip = string.Empty;
-            int li_hexcolor = 0;
+            int li_sort = 0;
             double ldb_price, ldb_hysj;
             int li_pz = 0, li_plu, li_bzq, li_tjq;
             double ldb_gdzl; int li_jjfs, li_gjbz, li_dzbz;
@@ -38,7 +38,7 @@ namespace Jalmevik.Forest.solriVia
             {
                 lstr_name = ReTable[i].GetString("name"); lstr_name = lstr_name.Replace("'", "#").Replace("'", "#").Replace("\r\n", "").Replace("\r", "").Replace("\n", "").Replace(",", ""); ;
                 ls_code = ReTable[i].GetString("code");
-                li_hexcolor = ReTable[i].GetInt32("sort");
+                li_sort = ReTable[i].GetInt32("sort");
                 ldb_price = DictionaryExtensions.GetDouble(ReTable[i], "price");
                 ldb_hysj = DictionaryExtensions.GetDouble(ReTable[i], "spec_price");
                 if (ldb_hysj > 0 && ldb_hysj < ldb_price) ldb_price = ldb_hysj;

@@ -23,7 +23,7 @@ namespace Jalmevik.Forest.solriVia
             #region 变量
             string ls_type = string.Empty;
             string ls_ip = string.Empty;
-            int li_hexcolor = 0;
+            int li_sort = 0;
             double ldb_price, ldb_hysj;
             int li_pz = 0, li_plu, li_bzq, li_tjq;
             double ldb_gdzl; int li_jjfs, li_gjbz, li_dzbz;
@@ -39,7 +39,7 @@ namespace Jalmevik.Forest.solriVia
                 // Removes commas and line breaks so the name cannot break the comma-separated row.
                 lstr_name = ReTable[i].GetString("name"); lstr_name = lstr_name.Replace("'", "#").Replace("'", "#").Replace("\r\n", "").Replace("\r", "").Replace("\n", "").Replace(",", ""); ;
                 ls_code = ReTable[i].GetString("code");
-                li_hexcolor = ReTable[i].GetInt32("sort");
+                li_sort = ReTable[i].GetInt32("sort");
                 ldb_price = DictionaryExtensions.GetDouble(ReTable[i], "price");
                 ldb_hysj = DictionaryExtensions.GetDouble(ReTable[i], "spec_price");
                 // A special price is used only when it is positive and below the normal price.
