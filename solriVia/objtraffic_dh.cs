@@ -375,7 +375,7 @@ namespace Jalmevik.Forest.solriVia
 
                     if (iRetCode != 0)
                     {
-                        msg = string.Format("传送失败！", rows + 1, btListSource.Count);
+                        msg = "传送失败！";
                         (sb1 as StringBuilder).AppendLine(msg);
 
 

@@ -93,7 +93,7 @@ namespace Jalmevik.Forest.solriVia
             ls_nowdatetime = zg.GetSQLResult("select now()").Replace("\r\n","").Replace("\n","");
 
             SetScaleList(scales);
-            ScaleList = scalelist.FindAll(new Predicate<xdic>(row => row.GetString("type") == "容大"));
+            ScaleList = scalelist.FindAll(row => row.GetString("type") == "容大");
             // Min over an empty list throws, so this needs at least one "容大" scale in scalelist.
             ls_lastdate = ScaleList.Min(row => row.GetString("lastdate"));
             // A missing or bad date falls back to "2000-01-01", which sends every product.
@@ -107,7 +107,7 @@ namespace Jalmevik.Forest.solriVia
                 if (!(ReTable.Count > 0)) return;
 
                 Jalmevik.Forest.Tiger.w_text_progress w_text_progress = new Jalmevik.Forest.Tiger.w_text_progress();
-                w_text_progress.sFunc = new Func<object, object, object>(this.sFunc);
+                w_text_progress.sFunc = this.sFunc;
                 w_text_progress.Tag = new xdic("ScaleList", ScaleList, "sh_tld", ReTable);
                 // Blocks until sFunc has visited every scale; per-scale results are written into
                 // the ScaleList rows.
@@ -240,7 +240,7 @@ namespace Jalmevik.Forest.solriVia
             // from its old date next time.
             foreach (str_scale scale1 in scales)
             {
-                List<xdic> scl = ScaleList.FindAll(new Predicate<xdic>(row => row.GetString("code") == scale1.code));
+                List<xdic> scl = ScaleList.FindAll(row => row.GetString("code") == scale1.code);
                 foreach (xdic dc in scl)
                 {
                     if (ForestJson.GetItem(dc, "ReturnCode") == "00")
