@@ -213,8 +213,7 @@ namespace Jalmevik.Forest.solriVia
             // Return.txt is deleted only after data is known to exist, so an earlier result cannot
             // be read for this run.
             if (File.Exists(returnfile)) File.Delete(returnfile);
-            object objret = GetTrafficObject();
-            plu = objret as string;
+            plu = GetTrafficObject() as string;
             if (plu == string.Empty) return;
             if (File.Exists(plufilename)) File.Delete(plufilename);
             File.WriteAllText(plufilename, plu, Encoding.Default);
@@ -243,7 +242,7 @@ namespace Jalmevik.Forest.solriVia
                         if (sScaleType != iScaleType) continue;
                         sIpAddress = scales[i].ipaddress;
                         iCount = dw_list.FindRow(string.Format("Ipaddress='{0}'", sIpAddress), 1, dw_list.RowCount);
-                        if (iCount <= 0) if (iCount <= 0) continue;
+                        if (iCount <= 0) continue;
                         // A scale counts as sent when Return.txt contains its IP followed by a tab
                         // and 0.
                         if (errorlog.IndexOf(sIpAddress + "\t0") >= 0)
@@ -350,8 +349,7 @@ namespace Jalmevik.Forest.solriVia
 
                 if (row != null && row.Count() > 0)
                 {
-                    var objret = GetTrafficObject(row);
-                    plu = objret as string;
+                    plu = GetTrafficObject(row) as string;
 
                     if (plu == string.Empty) break;
 
@@ -377,7 +375,7 @@ namespace Jalmevik.Forest.solriVia
 
                     if (iRetCode != 0)
                     {
-                        msg = string.Format("传送失败！", rows + 1, btListSource.Count);
+                        msg = "传送失败！";
                         (sb1 as StringBuilder).AppendLine(msg);
 
 

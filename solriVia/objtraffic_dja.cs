@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.IO;
 using System.IO.Ports;
-using System.Collections.Generic;
 using Jalmevik.Data;
 namespace Jalmevik.Forest.solriVia
 {
@@ -19,7 +18,7 @@ namespace Jalmevik.Forest.solriVia
             #region 变量
             string ls_type = string.Empty;
             string ls_ip = string.Empty;
-            int li_hexcolor = 0;
+            int li_sort = 0;
             double ldb_price, ldb_hysj;
             int li_pz = 0, li_plu, li_bzq, li_tjq;
             double ldb_gdzl; int li_jjfs, li_gjbz, li_dzbz;
@@ -41,7 +40,7 @@ namespace Jalmevik.Forest.solriVia
                 // column.
                 lstr_name = ReTable[i].GetString("name"); lstr_name = lstr_name.Replace("'", "#").Replace("'", "#").Replace("\r\n", "").Replace("\r", "").Replace("\n", "").Replace(",", "").Replace(" ", ""); ;
                 ls_code = ReTable[i].GetString("code");
-                li_hexcolor = ReTable[i].GetInt32("sort");
+                li_sort = ReTable[i].GetInt32("sort");
                 ldb_price = DictionaryExtensions.GetDouble(ReTable[i], "price");
                 ldb_hysj = DictionaryExtensions.GetDouble(ReTable[i], "spec_price");
                 // A special price is used only when it is positive and below the normal price,
@@ -55,7 +54,6 @@ namespace Jalmevik.Forest.solriVia
                 // last character of the code plus the PLU padded to 5 digits, e.g. code "A1234567"
                 // with plu 12 gives "700012". There an empty code throws.
                 lstr_plu = hjtm_fs == "商品编号" ? ls_code.PadLeft(7, '0').Substring(1, 6) : ls_code.Substring(ls_code.Length - 1) + li_plu.ToString().PadLeft(5, '0');
-                li_bzq = ReTable[i].GetInt32("bzq");
                 li_bzq = ReTable[i].GetInt32("bzq");
                 li_tjq = ReTable[i].GetInt32("tjq");
                 ldb_gdzl = DictionaryExtensions.GetDouble(ReTable[i], "gdzl");
@@ -193,8 +191,7 @@ namespace Jalmevik.Forest.solriVia
                     row["PluFile"] = string.Empty;
                     continue;
                 }
-                object t = this.GetTrafficObject();
-                ls_data = t as string;
+                ls_data = this.GetTrafficObject() as string;
                 if (ls_data == string.Empty)
                 {
                     row["PluFile"] = string.Empty;
