@@ -197,7 +197,7 @@ namespace lorlaVia {
 			string remote_ip = this.txtCenter.Text;
 			
 			string ls_ipaddress = string.Empty;
-			string databaseList = string.Empty;
+			string ls_sql = string.Empty;
 			string remoteCenterid = string.Empty;
 			
 			string currentIP = string.Empty;
@@ -232,8 +232,8 @@ namespace lorlaVia {
 			is_corpid = corpid;
 			if(!zgc.Connect("cloud.example",7299)) throw new Jalmevik.WarningException("服务器连接失败!");
 			
-			databaseList = string.Format("select code,name,IsCompleted from sys_shop where corpid='{0}' and code='{1}'",corpid,organCode);
-			List<xdic> ldc_result= zgc.GetSQLJSon(databaseList) as List<xdic>;
+			ls_sql = string.Format("select code,name,IsCompleted from sys_shop where corpid='{0}' and code='{1}'",corpid,organCode);
+			List<xdic> ldc_result= zgc.GetSQLJSon(ls_sql) as List<xdic>;
 			if(ldc_result.Count ==0){
 				MsgBox.Show(zgc.ErrorMessage);
 				MsgBox.Show("未能读取信息,请联系技术支持!");
@@ -253,7 +253,7 @@ namespace lorlaVia {
 
 				//约定: 云服务器默认会在sys_shop录入机构及结构信息
 				//添加门店资料
-				databaseList = string.Format(@"insert into sys_organ(CORPID,BRANCH_ID,CODE,NAME,CENTERID,DEPART_PRICE,DEPART_AREA,NATURE,STATE,ACREAGE,SELLERS,ADDRESS,DISTANCE,STYLE,TEL,SHOPKEEPER,TEL1,SERVER,DBNAME,SERVERIP,MANAGER,TEL2,FAX,SETUPTIME,RUNTIME,OPENTIME,PC_AMOU,POS_AMOU,FTPPATH,BANK,ACCOUNT,TAXNUM,MAIN_STORE,PROCE_PLACE,SEND_MODE,FINANCE,CLIENT,PROVIDER,STORE_ORGAN)
+				ls_sql = string.Format(@"insert into sys_organ(CORPID,BRANCH_ID,CODE,NAME,CENTERID,DEPART_PRICE,DEPART_AREA,NATURE,STATE,ACREAGE,SELLERS,ADDRESS,DISTANCE,STYLE,TEL,SHOPKEEPER,TEL1,SERVER,DBNAME,SERVERIP,MANAGER,TEL2,FAX,SETUPTIME,RUNTIME,OPENTIME,PC_AMOU,POS_AMOU,FTPPATH,BANK,ACCOUNT,TAXNUM,MAIN_STORE,PROCE_PLACE,SEND_MODE,FINANCE,CLIENT,PROVIDER,STORE_ORGAN)
 	select
 		CORPID,
 		(CASE WHEN IFNULL(ORGAN_CODE,'')='' THEN CODE ELSE ORGAN_CODE END) as BRANCH_ID,
@@ -298,47 +298,47 @@ namespace lorlaVia {
  where corpid = '{0}' and code = '{1}'
 	and code not in (select code from sys_organ s1 where s1.corpid = sys_organ.corpid and s1.code = sys_organ.code)",corpid,organCode);
 				
-				zgc.ExecuteSQLTransaction(databaseList);
+				zgc.ExecuteSQLTransaction(ls_sql);
 				
 				//导出参数到SQL文件
-				databaseList = string.Format(@"select CORPID, BRANCH_ID,CODE, NAME, CENTERID, DEPART_PRICE, DEPART_AREA, NATURE, STATE, ACREAGE, SELLERS, ADDRESS, DISTANCE, STYLE, TEL, SHOPKEEPER, TEL1, SERVER, SERVERIP, MANAGER, TEL2, FAX, SETUPTIME, RUNTIME, OPENTIME, PC_AMOU, POS_AMOU, FTPPATH, BANK, ACCOUNT, TAXNUM, MAIN_STORE, PROCE_PLACE, SEND_MODE, FINANCE, CLIENT, PROVIDER, STORE_ORGAN from sys_organ where corpid='{0}'",corpid);
-				ldc_result= zgc.GetSQLJSon(databaseList) as List<xdic>;
+				ls_sql = string.Format(@"select CORPID, BRANCH_ID,CODE, NAME, CENTERID, DEPART_PRICE, DEPART_AREA, NATURE, STATE, ACREAGE, SELLERS, ADDRESS, DISTANCE, STYLE, TEL, SHOPKEEPER, TEL1, SERVER, SERVERIP, MANAGER, TEL2, FAX, SETUPTIME, RUNTIME, OPENTIME, PC_AMOU, POS_AMOU, FTPPATH, BANK, ACCOUNT, TAXNUM, MAIN_STORE, PROCE_PLACE, SEND_MODE, FINANCE, CLIENT, PROVIDER, STORE_ORGAN from sys_organ where corpid='{0}'",corpid);
+				ldc_result= zgc.GetSQLJSon(ls_sql) as List<xdic>;
 				if(ldc_result == null || ldc_result.Count == 0){
 					MsgBox.Show("置配好像不正确1!");
 					return;
 				}
 				
-				databaseList = ForestJson.to_sql(ldc_result,"db"+corpid+".sys_organ","replace","","",";",0);
-				remote_sql.AppendLine(databaseList);
+				ls_sql = ForestJson.to_sql(ldc_result,"db"+corpid+".sys_organ","replace","","",";",0);
+				remote_sql.AppendLine(ls_sql);
 				
-				databaseList = "select * from unpointx.sys_app";
-				ldc_result= zgc.GetSQLJSon(databaseList) as List<xdic>;
+				ls_sql = "select * from unpointx.sys_app";
+				ldc_result= zgc.GetSQLJSon(ls_sql) as List<xdic>;
 				if(ldc_result == null || ldc_result.Count == 0){
 					MsgBox.Show("置配好像不正确3!");
 					return;
 				}
-				databaseList = ForestJson.to_sql(ldc_result,"unpointx.sys_app","replace","","nd",";",0);
-				remote_sql.AppendLine(databaseList);
+				ls_sql = ForestJson.to_sql(ldc_result,"unpointx.sys_app","replace","","nd",";",0);
+				remote_sql.AppendLine(ls_sql);
 				
-				databaseList = string.Format("select * from unpointx.operator where code='2{0}'",corpid.Substring(1));
-				ldc_result= zgc.GetSQLJSon(databaseList) as List<xdic>;
+				ls_sql = string.Format("select * from unpointx.operator where code='2{0}'",corpid.Substring(1));
+				ldc_result= zgc.GetSQLJSon(ls_sql) as List<xdic>;
 				if(ldc_result == null || ldc_result.Count == 0){
 					MsgBox.Show("置配好像不正确4!");
 					return;
 				}
-				databaseList = ForestJson.to_sql(ldc_result,"db"+corpid+".operator","replace","","wokephone",";",0);
-				remote_sql.AppendLine(databaseList);
+				ls_sql = ForestJson.to_sql(ldc_result,"db"+corpid+".operator","replace","","wokephone",";",0);
+				remote_sql.AppendLine(ls_sql);
 				
-				databaseList = string.Format("select * from unpointx.system_config");
-				ldc_result= zgc.GetSQLJSon(databaseList) as List<xdic>;
+				ls_sql = string.Format("select * from unpointx.system_config");
+				ldc_result= zgc.GetSQLJSon(ls_sql) as List<xdic>;
 				if(ldc_result == null || ldc_result.Count == 0){
 					MsgBox.Show("置配好像不正确5!");
 					return;
 				}
-				databaseList = ForestJson.to_sql(ldc_result,"unpointx.system_config","replace",
+				ls_sql = ForestJson.to_sql(ldc_result,"unpointx.system_config","replace",
 				"corpid,code,status,message,automatism_len,table_name,table_column,title,type",
 				",nd,",";",0);
-				remote_sql.AppendLine(databaseList);
+				remote_sql.AppendLine(ls_sql);
 				
 				if(this.rtype1.Checked && remote_ip!=string.Empty){
 					MsgBox.Show("置配好像不正确2!");
@@ -357,22 +357,22 @@ namespace lorlaVia {
 						throw new Jalmevik.WarningException("服务器连接失败!");
 					}
 
-					databaseList = "select message from unpointx.system_config where corpid='SYSTEM' and code='CORPID'";
-					remoteCenterid = remote.GetSQLResult(databaseList).Replace("\r\n","").Replace("\n","");
+					ls_sql = "select message from unpointx.system_config where corpid='SYSTEM' and code='CORPID'";
+					remoteCenterid = remote.GetSQLResult(ls_sql).Replace("\r\n","").Replace("\n","");
 					if(remoteCenterid!= corpid){
 						MsgBox.Show("系统配置corpid与总服务器corpid不一致，不允许继续!");
 						return;
 					}
 					
 					remote.Database = "db"+corpid;
-					databaseList = string.Format("select nature from db{0}.sys_organ where corpid='{0}' and code='{1}'",corpid,organCode);
-					ls_nature = remote.GetSQLResult(databaseList).Replace("\r\n","").Replace("\n","");
+					ls_sql = string.Format("select nature from db{0}.sys_organ where corpid='{0}' and code='{1}'",corpid,organCode);
+					ls_nature = remote.GetSQLResult(ls_sql).Replace("\r\n","").Replace("\n","");
 					if(ls_nature == string.Empty){
-						databaseList = string.Format(@"select CORPID,BRANCH_ID,CODE,NAME,CENTERID,DEPART_PRICE,DEPART_AREA,NATURE,STATE,ACREAGE,SELLERS,ADDRESS,DISTANCE,STYLE,TEL,SHOPKEEPER,TEL1,SERVER,DBNAME,SERVERIP,MANAGER,TEL2,FAX,SETUPTIME,RUNTIME,OPENTIME,PC_AMOU,POS_AMOU,FTPPATH,BANK,ACCOUNT,TAXNUM,MAIN_STORE,PROCE_PLACE,SEND_MODE,FINANCE,CLIENT,PROVIDER,STORE_ORGAN from sys_organ where corpid='{0}' and code='{1}'",corpid,organCode);
-						ldc_result= zgc.GetSQLJSon(databaseList) as List<xdic>;
+						ls_sql = string.Format(@"select CORPID,BRANCH_ID,CODE,NAME,CENTERID,DEPART_PRICE,DEPART_AREA,NATURE,STATE,ACREAGE,SELLERS,ADDRESS,DISTANCE,STYLE,TEL,SHOPKEEPER,TEL1,SERVER,DBNAME,SERVERIP,MANAGER,TEL2,FAX,SETUPTIME,RUNTIME,OPENTIME,PC_AMOU,POS_AMOU,FTPPATH,BANK,ACCOUNT,TAXNUM,MAIN_STORE,PROCE_PLACE,SEND_MODE,FINANCE,CLIENT,PROVIDER,STORE_ORGAN from sys_organ where corpid='{0}' and code='{1}'",corpid,organCode);
+						ldc_result= zgc.GetSQLJSon(ls_sql) as List<xdic>;
 
-						databaseList = ForestJson.to_sql(ldc_result,"db"+corpid+".sys_organ","replace","","",";",0);
-						if(!remote.ExecuteSQLTransaction(databaseList)){
+						ls_sql = ForestJson.to_sql(ldc_result,"db"+corpid+".sys_organ","replace","","",";",0);
+						if(!remote.ExecuteSQLTransaction(ls_sql)){
 							MsgBox.Show(remote.ErrorMessage);
 							return;
 						}
@@ -380,14 +380,14 @@ namespace lorlaVia {
 					
 					
 					//判断是不是自动提取核心机构
-					databaseList = string.Format("select centerid from db{0}.sys_organ where code='{1}'",corpid,organCode);
-					dic["centerid"] = remote.GetSQLResult(databaseList).Replace("\r\n","").Replace("\n","");
+					ls_sql = string.Format("select centerid from db{0}.sys_organ where code='{1}'",corpid,organCode);
+					dic["centerid"] = remote.GetSQLResult(ls_sql).Replace("\r\n","").Replace("\n","");
 					
 					if(chkDepart.Checked && chkDepart.Enabled && chkDepart.Visible){
 						if(MessageBox.Show("是否确定自动创建部门?","询问",MessageBoxButtons.YesNo,MessageBoxIcon.Question,MessageBoxDefaultButton.Button1) == DialogResult.Yes){
-							databaseList = string.Format(@"insert into sys_depart(corpid,organ,code,name,grade,nature,state,branch_id,organ_code)
+							ls_sql = string.Format(@"insert into sys_depart(corpid,organ,code,name,grade,nature,state,branch_id,organ_code)
 	select corpid,code,concat(code,'01'),name,'是','M1','正常',code,branch_id as organ_code from sys_organ where corpid='{0}' and code='{1}';",corpid,organCode);
-							if(!remote.ExecuteSQLTransaction(databaseList)) {
+							if(!remote.ExecuteSQLTransaction(ls_sql)) {
 								MsgBox.ShowError("部门创建失败:"+remote.ErrorMessage);
 								return;
 							}
@@ -397,12 +397,12 @@ namespace lorlaVia {
 					}
 					
 					if(chkData.Checked && chkData.Enabled && chkData.Visible){
-						databaseList = string.Format(@"insert into sell_data(corpid,organ,depart,code,kd)
+						ls_sql = string.Format(@"insert into sell_data(corpid,organ,depart,code,kd)
 	select corpid,'{1}','{1}01',code,uuid() from commodity where corpid='{0}' and code not in (select code from sell_data where corpid='{0}' and organ='{1}')",corpid,organCode);
 						u_infobox.setinfo("正在自动生成商品部门资料,请耐心等待......");
 						
 						try{
-							if(!remote.ExecuteSQLTransaction(databaseList)) {
+							if(!remote.ExecuteSQLTransaction(ls_sql)) {
 								MsgBox.ShowError("部门资料自动下放失败:"+remote.ErrorMessage);
 								return;
 							}
@@ -548,7 +548,7 @@ namespace lorlaVia {
 				if(ls_uuid == string.Empty) ls_uuid = base_function.GetMac();
 				
 				
-				databaseList = base_function.GetLocalComputerName();
+				ls_sql = base_function.GetLocalComputerName();
 				ls_ipaddress = "127.0.0.1";
 				
 				sqlStr = string.Format(@"replace INTO db{0}.poslist (CORPID, POSID, IPADDRESS, MAC, GUID, CODE, TYPE) 
@@ -557,7 +557,7 @@ select '{0}' as corpid, '{1}' as posid, '{2}' as ipaddress, '{3}' as mac, '{4}' 
 				
 				if(ls_nature=="9"){
 					sqlStr +=string.Format(@"replace INTO db{0}.poslist (CORPID, POSID, IPADDRESS, MAC, GUID, CODE, SERVERID,TYPE) 
-	select '{0}' as corpid, '{1}' as posid, '{2}' as ipaddress, '{3}' as mac, '{4}' as guid, '','{5}', 'Maxpos' from system_config where code = 'MS';",corpid,databaseList,ls_ipaddress,databaseList,databaseList,organCode);
+	select '{0}' as corpid, '{1}' as posid, '{2}' as ipaddress, '{3}' as mac, '{4}' as guid, '','{5}', 'Maxpos' from system_config where code = 'MS';",corpid,ls_sql,ls_ipaddress,ls_sql,ls_sql,organCode);
 					if(!remote.ExecuteSQLTransaction(sqlStr)){
 						MsgBox.Show(remote.ErrorMessage);
 						return;
