@@ -75,7 +75,7 @@ namespace Gob.Config
             // If the path does not resolve to a List<object>, ret is null and Cast throws
             // ArgumentNullException.
             var ret = Json.DictionaryExtensions.query(_dic_cfg, path) as System.Collections.Generic.List<object>;
-            // A list item that is not a DefaultDictionary throws InvalidCastException only when it
+            // A list item that is not an xdic throws InvalidCastException only when it
             // is reached.
             var data = ret.Cast<g.xdic>();
 
