@@ -49,13 +49,13 @@ namespace Json
             return dr.GetDateTime(dr.GetOrdinal(name));
         }
 
-        public static DefaultDictionary ToDictionary(this IDataReader dr)
+        public static g.xdic ToDictionary(this IDataReader dr)
         {
-            var o = new DefaultDictionary();
+            var o = new g.xdic();
             dr.FillDictionary(o);
             return o;
         }
-        public static void FillDictionary(this IDataReader dr, DefaultDictionary dic)
+        public static void FillDictionary(this IDataReader dr, g.xdic dic)
         {
             for (var i = 0; i < dr.FieldCount; i++)
             {

@@ -15,9 +15,9 @@ namespace Json
         private static readonly string _base64header = "eyJhbGciOiJIUzI1NiJ9";
 
 
-        public static string encode(DefaultDictionary dic, string secret)
+        public static string encode(g.xdic dic, string secret)
         {
-            var secondary = Helper.base64url_encode(Json2.stringify(dic));
+            var secondary = Helper.base64url_encode(g.xjson.stringify(dic));
             var result = _base64header + "." + secondary;
             var signed = jwsign(result, secret);
             result = result + "." + signed;
@@ -25,8 +25,8 @@ namespace Json
         }
 
 
-        public static DefaultDictionary decode(string token) => decode(token, null);
-        public static DefaultDictionary decode(string token, string secret)
+        public static g.xdic decode(string token) => decode(token, null);
+        public static g.xdic decode(string token, string secret)
         {
             var split = token.Split('.');
             if (split.Length != 3)
@@ -38,7 +38,7 @@ namespace Json
                 if (!same_text(split[2], jwsign(split[0] + '.' + split[1], secret)))
                     return null;
             }
-            return Json2.dictify(Helper.base64url_decode(split[1], Encoding.UTF8));
+            return g.xjson.dictify(Helper.base64url_decode(split[1], Encoding.UTF8));
         }
 
         // Compares every character, so the time taken does not tell how much of a signature matches.
