@@ -152,19 +152,19 @@ namespace g
             }
             else if (ch == 't')
             {
-                if (_reader_token(reader, sbhelper) == "true") return true;
+                if (_read_token(reader, sbhelper) == "true") return true;
             }
             else if (ch == 'f')
             {
-                if (_reader_token(reader, sbhelper) == "false") return false;
+                if (_read_token(reader, sbhelper) == "false") return false;
             }
             else if (ch == 'n')
             {
-                if (_reader_token(reader, sbhelper) == "null") return null;
+                if (_read_token(reader, sbhelper) == "null") return null;
             }
             else if (ch != -1)
             {
-                string str = _reader_token(reader, sbhelper);
+                string str = _read_token(reader, sbhelper);
                 decimal num;
                 // Numbers become decimal, read the same in every culture.
                 if (decimal.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out num)) return num;
@@ -215,8 +215,7 @@ namespace g
                         digit4 = reader.Read();
                         digit3 = reader.Read();
                         digit21 += (hex(digit4) << 4) + hex(digit3);
-                        char temp = (char)digit21;
-                        sbhelper.Append(temp);
+                        sbhelper.Append((char)digit21);
                     }
                     else
                     {
@@ -236,7 +235,7 @@ namespace g
             throw new ArgumentOutOfRangeException("i");
         }
 
-        private static string _reader_token(StringReader reader, StringBuilder sbhelper)
+        private static string _read_token(StringReader reader, StringBuilder sbhelper)
         {
             sbhelper.Clear();
             while (true)
@@ -270,7 +269,7 @@ namespace g
             reader.Read();
             while (true)
             {
-                if (!_reader_dic_item(dic, reader, sbhelper)) { break; }
+                if (!_read_dic_item(dic, reader, sbhelper)) { break; }
                 if (_white(reader).Peek() != ',') break;
                 reader.Read();
             }
@@ -278,7 +277,7 @@ namespace g
             if (_white(reader).Read() != '}') throw new ArgumentException();
         }
 
-        private static bool _reader_dic_item(xdic dic, StringReader reader, StringBuilder sbhelper)
+        private static bool _read_dic_item(xdic dic, StringReader reader, StringBuilder sbhelper)
         {
             if (_white(reader).Peek() == '}') return false;
             string name = _read_string(reader, sbhelper);
