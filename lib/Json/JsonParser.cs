@@ -1,10 +1,8 @@
-#define XXX
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using System.Diagnostics;
 using System.Globalization;
 using g;
 
@@ -237,7 +235,6 @@ namespace Json
 
         private bool iswhitespace(char c) => c == ' ' || c == '\n' || c == '\r' || c == '\t';
 
-        [Conditional("XXX")]
         private void skipwhitespace()
         {
             while (_pos < _len && iswhitespace(_s[_pos])) ++_pos;
@@ -248,22 +245,22 @@ namespace Json
 
         private char readunicode()
         {
-            int i = read();
-            if (i == -1) throweof();
+            int hi = read();
+            if (hi == -1) throweof();
 
 
-            int tmp1 = read();
-            if (tmp1 == -1) throweof();
-            var res = (hex(i) << 4) + hex(tmp1);
+            int lo = read();
+            if (lo == -1) throweof();
+            var res = (hex(hi) << 4) + hex(lo);
             res <<= 8;
 
-            i = read();
-            if (i == -1) throweof();
+            hi = read();
+            if (hi == -1) throweof();
 
 
-            tmp1 = read();
-            if (tmp1 == -1) throweof();
-            res += (hex(i) << 4) + hex(tmp1);
+            lo = read();
+            if (lo == -1) throweof();
+            res += (hex(hi) << 4) + hex(lo);
 
 
             return (char)res;
