@@ -11,8 +11,7 @@ namespace Gob
     {
         public static Socket Connect(string host, int port)
         {
-            Socket socket;
-            socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
             socket.Connect(host, port);
             // Keep-alive probes start after 60000 ms idle and repeat every 10000 ms; set after

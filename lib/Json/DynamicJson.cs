@@ -59,8 +59,7 @@ namespace Json {
             }
             if (index >= __list.Count) {
                 while (__list.Count < index + 1) {
-                    var o = new DynamicJson();
-                    __list.Add(o);
+                    __list.Add(new DynamicJson());
                 }
             }
         }

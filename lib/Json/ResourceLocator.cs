@@ -76,9 +76,8 @@ namespace Json
                 using (var output = File.Create(filepath))
                 {
                     var buf = new byte[4096];
-                    var bufsz = buf.Length;
                     int c;
-                    while ((c = input.Read(buf, 0, bufsz)) != 0)
+                    while ((c = input.Read(buf, 0, buf.Length)) != 0)
                     {
                         output.Write(buf, 0, c);
                     }

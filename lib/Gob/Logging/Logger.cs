@@ -328,11 +328,10 @@ namespace Gob.Logging
                 if (len == 1)
                     continue;
 
-                int pos = len;
-                if (pos % 8 == 0)
+                if (len % 8 == 0)
                     sb.Append(' ');
 
-                if (pos % 24 == 0)
+                if (len % 24 == 0)
                 {
                     for (int i = len - 24; i < len; i++)
                     {
