@@ -49,9 +49,9 @@ namespace Json
 
         public static List<xdic> sql_to_dic_list(this DataAccessBase data, string format, params object[] args)
         {
-            var go = new List<xdic>();
-            data.sql_to_dic_list(go, format, args);
-            return go;
+            var list = new List<xdic>();
+            data.sql_to_dic_list(list, format, args);
+            return list;
         }
 
         public static void sql_to_dic_list(this DataAccessBase data, List<xdic> list, string format, params object[] args)
@@ -68,9 +68,9 @@ namespace Json
 
         public static List<object[]> sql_to_array_list(this DataAccessBase data, string format, params object[] args)
         {
-            var go = new List<object[]>();
-            data.sql_to_array_list(go, format, args);
-            return go;
+            var list = new List<object[]>();
+            data.sql_to_array_list(list, format, args);
+            return list;
         }
 
         public static void sql_to_array_list(this DataAccessBase data, List<object[]> list, string format, params object[] args)
