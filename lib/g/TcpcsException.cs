@@ -1,16 +1,4 @@
 using System;
-using System.Web;
-using System.IO.Compression;
-using System.Runtime.Remoting;
-using System.Net.Sockets;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
-using Microsoft.Win32;
-using System.Configuration.Install;
-using System.ServiceProcess;
-using System.Management;
-using System.Windows.Forms;
-using g;
 
 namespace g
 {
