@@ -90,7 +90,7 @@ namespace Jalmevik.FWS
 			Write(string.Format(format, args));
 		}
 
-		static readonly byte[] xfilex = Encoding.UTF8.GetBytes("<FILE>");
+		static readonly byte[] file_marker = Encoding.UTF8.GetBytes("<FILE>");
 		public void WriteFile(string filename)
 		{
 			WriteFile(filename, null, null);
@@ -127,7 +127,7 @@ namespace Jalmevik.FWS
 			byte[] bytes = ms.ToArray();
 			_context._dbg_stream?.Write(bytes, 0, bytes.Length);
 			// The debug copy gets the headers followed by a marker in place of the file bytes.
-			_context._dbg_stream?.Write(xfilex, 0, xfilex.Length);
+			_context._dbg_stream?.Write(file_marker, 0, file_marker.Length);
 
 			var client = _context.Socket;
 			// Header bytes go out as the pre-buffer ahead of the file body; WriteBehind lets the
